@@ -1,0 +1,7 @@
+#pragma warning disable 1591
+
+namespace CaltaRo {
+    public partial class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant {
+    }
+}
+#pragma warning restore 1591
