@@ -49,7 +49,7 @@ public partial class AboutPage : ContentPage
             // pushed.
             if (wbs.benutzerEinstellungen == null || wbs.benutzerEinstellungen.Personalnummer == null || wbs.benutzerEinstellungen.Personalnummer_Name == null || wbs.benutzerEinstellungen.Benutzername == null)
             {
-                scanp = new ScanPage(CaltaRo.Models.Deklarationen.GarraRio_Scan_Lizenz);
+                scanp = new ScanPage(CaltaRo.Models.Deklarationen.GarraRio_Scan_Lizenz, "", "", "", 0, "", 0, 0);
             }
 
             Navigation.PushAsync(scanp);
@@ -159,7 +159,7 @@ public partial class AboutPage : ContentPage
         try
         {
             ScanPage scanp = null;
-            scanp = new ScanPage(CaltaRo.Models.Deklarationen.GarraRio_Scan_Lizenz);
+            scanp = new ScanPage(CaltaRo.Models.Deklarationen.GarraRio_Scan_Lizenz, "", "", "", 0, "", 0, 0);
             Navigation.PushAsync(scanp);
         }
         catch (System.Exception ex)

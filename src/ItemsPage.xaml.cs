@@ -485,7 +485,7 @@ namespace CaltaRo
                             {
                                 Models.Deklarationen.webApi = new Services.WebApi();
                             }
-                            nfc = mdb.GetNFC(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, serialNumber);
+                            nfc = mdb.GetNFC(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, serialNumber, 0);
                         }
                         else
                         {
@@ -940,7 +940,7 @@ namespace CaltaRo
 
                             if (Models.Deklarationen.WartenAufSchreibenPushNachricht == false)
                             {
-                                if (await Models.Deklarationen.webApi.DatenSchreibenNachrichten() == false)
+                                if (await Models.Deklarationen.webApi.DatenSchreibenNachrichten(null) == false)
                                 {
                                     await DisplayAlert("Schreiben Nachrichten GarraRio " + AppInfo.VersionString, "Beim Speichern der Daten auf dem Server (Nachrichten) ist ein Fehler aufgetreten. Bitte kontaktieren Sie ihren Systemadministrator. Fehler: " + Models.Deklarationen.FehlerSpeichernNachrichten, "OK");
                                 }
@@ -948,7 +948,7 @@ namespace CaltaRo
 
                             if (Models.Deklarationen.WartenAufSchreibenPushNachrichtAnlage == false)
                             {
-                                if (await Models.Deklarationen.webApi.DatenSchreibenNachrichtenAnlage() == false)
+                                if (await Models.Deklarationen.webApi.DatenSchreibenNachrichtenAnlage(null) == false)
                                 {
                                     await DisplayAlert("Schreiben Nachrichten GarraRio " + AppInfo.VersionString, "Beim Speichern der Daten auf dem Server (Nachrichten-Anlage) ist ein Fehler aufgetreten. Bitte kontaktieren Sie ihren Systemadministrator. Fehler: " + Models.Deklarationen.FehlerSpeichernNachrichtenAnlage, "OK");
                                 }

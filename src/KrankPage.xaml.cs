@@ -473,9 +473,9 @@ public partial class KrankPage : ContentPage
                     firstAnlage.anhang = "Dokument";
                     firstAnlage.angelegt_am = DateTime.Now;
                     firstAnlage.angelegt_von = webapi.benutzerEinstellungen.Benutzername;
-                    firstAnlage.anlage_bez = lblUrlaubsantrag.Text + " vom " + dpDatumVon.Date.ToShortDateString() + " bis " + dpDatumBis.Date.ToShortDateString();
-                    firstAnlage.datum_von = dpDatumVon.Date;
-                    firstAnlage.datum_bis = dpDatumBis.Date;
+                    firstAnlage.anlage_bez = lblUrlaubsantrag.Text + " vom " + dpDatumVon.Date.Value.ToShortDateString() + " bis " + dpDatumBis.Date.Value.ToShortDateString();
+                    firstAnlage.datum_von = dpDatumVon.Date.Value;
+                    firstAnlage.datum_bis = dpDatumBis.Date.Value;
                     firstAnlage.pnr = webapi.benutzerEinstellungen.Personalnummer;
                     firstAnlage.fa = webapi.benutzerEinstellungen.Firma;
                     // The file name comes from the lower-cased title, e.g. "Krankmeldung" gives
@@ -639,7 +639,7 @@ public partial class KrankPage : ContentPage
         {
             if (dpDatumBis != null & dpDatumVon != null)
             {
-                if ((dpDatumBis.Date - dpDatumVon.Date).Days < 0)
+                if ((dpDatumBis.Date.Value - dpDatumVon.Date.Value).Days < 0)
                 {
                     dpDatumBis.Date = dpDatumVon.Date;
                     if (Bis)

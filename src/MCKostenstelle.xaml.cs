@@ -34,9 +34,9 @@ public partial class MCKostenstelle : ContentPage
     {
         try
         {
-            if (await webApi.DatenLesenKostenstelle())
+            if (await webApi.DatenLesenKostenstelle(""))
             {
-                lstKst = mdb.GetKostenstellen(webApi.benutzerEinstellungen.Firma);
+                lstKst = mdb.GetKostenstellen(webApi.benutzerEinstellungen.Firma, true);
                 MyListView.ItemsSource = lstKst;
             }
         }
@@ -59,7 +59,7 @@ public partial class MCKostenstelle : ContentPage
                 // until a refresh succeeds.
                 if (webApi.benutzerEinstellungen != null)
                 {
-                    lstKst = mdb.GetKostenstellen(webApi.benutzerEinstellungen.Firma);
+                    lstKst = mdb.GetKostenstellen(webApi.benutzerEinstellungen.Firma, true);
                     MyListView.ItemsSource = lstKst;
                 }
             }

@@ -1,7 +1,7 @@
 using Camera.MAUI;
 using Maui.FreakyControls.Extensions;
 using Plugin.Maui.Audio;
-using CaltaRo.Platforms.Android.IHTTPClientHandlerCreationService;
+using static CaltaRo.Platforms.Android.IHTTPClientHandlerCreationService;
 using CaltaRo.Services;
 
 namespace CaltaRo;

@@ -302,7 +302,7 @@ public partial class ScanPage : ContentPage
     }
 
 
-    private void CameraView_BarcodeDetected(object sender, ZXingHelper.BarcodeEventArgs args)
+    private void CameraView_BarcodeDetected(object sender, Camera.MAUI.ZXingHelper.BarcodeEventArgs args)
     {
         string sJson = "";
 

@@ -368,9 +368,9 @@ public partial class UrlaubPage : ContentPage
                     // The description combines the page title with both picker dates in the
                     // current culture's short date format, e.g. "Urlaubsantrag vom 21.06.2020 bis
                     // 23.06.2020" under a German culture.
-                    anlage.anlage_bez = lblUrlaubsantrag.Text + " vom " + dpDatumVon.Date.ToShortDateString() + " bis " + dpDatumBis.Date.ToShortDateString();
-                    anlage.datum_von = dpDatumVon.Date;
-                    anlage.datum_bis = dpDatumBis.Date;
+                    anlage.anlage_bez = lblUrlaubsantrag.Text + " vom " + dpDatumVon.Date.Value.ToShortDateString() + " bis " + dpDatumBis.Date.Value.ToShortDateString();
+                    anlage.datum_von = dpDatumVon.Date.Value;
+                    anlage.datum_bis = dpDatumBis.Date.Value;
                     anlage.pnr = webapi.benutzerEinstellungen.Personalnummer;
                     anlage.fa = webapi.benutzerEinstellungen.Firma;
                     anlage.anlage_dat_name = ("unterschrift_" + lblUrlaubsantrag.Text).ToLower();
@@ -486,7 +486,7 @@ public partial class UrlaubPage : ContentPage
                 // Both dates come from the pickers with their time parts at midnight, so a
                 // negative day difference means Bis lies before Von. Example: Von 10.03, Bis 08.03
                 // gives -2, and Bis is moved to 10.03.
-                if ((dpDatumBis.Date - dpDatumVon.Date).Days < 0)
+                if ((dpDatumBis.Date.Value - dpDatumVon.Date.Value).Days < 0)
                 {
                     dpDatumBis.Date = dpDatumVon.Date;
                     // Bis is corrected in both cases, but the alert appears only when the user

@@ -17,7 +17,12 @@ public partial class Zeitenanzeige : ContentPage
 {
 	#region Fields
 
-	private static string msLog = "Arbeitsplan";
+	private ToolbarItem ZeitSync;
+	private ActivityIndicator ZeitSyncKreis;
+	private ListView MyListView;
+	private StackLayout slSummeMonat;
+	private Label lblSummeMonat;
+	private Label lblStunden;
 
 	#endregion
 

@@ -7,8 +7,6 @@ using CaltaRo.Services;
 using CaltaRo.Models;
 using Microsoft.Maui.Platform;
 using System.Collections.ObjectModel;
-using NFC.Sample;
-using Java.Sql;
 
 namespace CaltaRo;
 

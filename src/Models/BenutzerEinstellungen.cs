@@ -138,6 +138,8 @@ namespace CaltaRo.Models
         public double foto_zoom { get; set; } = 1;
         [Ignore]
         public string Fehler { get; set; } = "";
+        [Ignore]
+        public string siMoID { get; set; } = "";
         #endregion Einstellungen
         #region Methoden
         /// <summary>

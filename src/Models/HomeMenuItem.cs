@@ -3,15 +3,6 @@ using CaltaRo.Models;
 namespace CaltaRo.Models;
 
 /// <summary>
-/// Menu targets; Browse is 0 and About is 1 by enum order.
-/// </summary>
-public enum MenuItemType
-{
-    Browse,
-    About
-}
-
-/// <summary>
 /// Sichtbar controls whether the entry is shown.
 /// </summary>
 public class HomeMenuItem

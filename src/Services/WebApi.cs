@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using Newtonsoft.Json;
 using static CaltaRo.Models.Deklarationen;
+using static CaltaRo.Services.base_;
 
 namespace CaltaRo.Services
 {
@@ -1370,7 +1371,7 @@ namespace CaltaRo.Services
                         if (getInternet(true))
                         {
                             Datenbank.DB db = new();
-                            IEnumerable<Models.Zeiterfassung>? posts = db.getZeiterfassung(benutzerEinstellungen.Firma, 0, "", new DateTime(), true);
+                            IEnumerable<Models.Zeiterfassung>? posts = db.getZeiterfassung(benutzerEinstellungen.Firma, 0, "", new DateTime(), true, "", false, false);
 
                             ZeiterfassungCount = posts.Count();
 

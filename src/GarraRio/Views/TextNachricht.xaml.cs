@@ -112,8 +112,6 @@ namespace GarraRio.Views
                 {
                     await DisplayAlert("GarraRio", "Bitte geben Sie einen Text ein.", "OK");
                 }
-                // This will notify the MainPage that a new item has been created and will send the new item to it.
-                MessagingCenter.Send(this, "AddItem", Item);
             }
             catch (Exception ex)
             {

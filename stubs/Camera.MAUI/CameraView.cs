@@ -1,0 +1,155 @@
+// Stand-in for Camera.MAUI's CameraView (the camera preview control): the lens sees the picture file a test
+// or try holds up in CameraView.PictureBeforeLens; barcodes in it are decoded while detection is on and the
+// camera is started, and TakePhotoAsync returns it.
+using System.Collections.ObjectModel;
+using Camera.MAUI.ZXingHelper;
+using SkiaSharp;
+
+namespace Camera.MAUI;
+
+public enum CameraResult { Success, NoCameraSelected, AccessError }
+
+public enum ImageFormat { JPEG, PNG }
+
+public enum CameraPosition { Unknown, Back, Front }
+
+public class CameraInfo
+{
+    public string Name { get; set; }
+    public string DeviceId { get; set; }
+    public CameraPosition Position { get; set; }
+    public override string ToString() => Name;
+}
+
+public static class AppBuilderExtensions
+{
+    public static MauiAppBuilder UseMauiCameraView(this MauiAppBuilder builder) => builder;
+}
+
+public class CameraView : View
+{
+    /// <summary>Path of the picture held up before the lens (null: nothing). Running cameras see a change at once.</summary>
+    public static string PictureBeforeLens { get; set; }
+
+    public event EventHandler CamerasLoaded;
+    public event EventHandler<BarcodeEventArgs> BarcodeDetected;
+
+    public CameraInfo Camera { get; set; }
+    public ObservableCollection<CameraInfo> Cameras { get; } = new();
+    public int NumCamerasDetected => Cameras.Count;
+    public bool TorchEnabled { get; set; }
+    public float ZoomFactor { get; set; } = 1f;
+    public IPluginDecoder BarCodeDecoder { get; set; }
+    public BarcodeDecodeOptions BarCodeOptions { get; set; } = new();
+    public int BarCodeDetectionFrameRate { get; set; } = 10;
+    public int BarCodeDetectionMaxThreads { get; set; } = 1;
+    public bool ControlBarcodeResultDuplicate { get; set; }
+    public bool BarCodeDetectionEnabled { get; set; }
+
+    Page page;
+    CancellationTokenSource running;
+    string lastText;
+    (string path, DateTime time, global::ZXing.Result[] results) lastDecode;
+
+    public CameraView() => ParentChanged += (s, e) => FindPage();
+
+    // The cameras are found once the view is on a page that is shown (the real control finds them when its
+    // platform view is made); ancestors still without a parent are watched until the page is reached.
+    void FindPage()
+    {
+        Element e = Parent;
+        while (e != null && e is not Page && e.Parent != null) e = e.Parent;
+        if (e is Page p)
+        {
+            if (p == page) return;
+            if (page != null) page.Appearing -= OnPageAppearing;
+            page = p;
+            page.Appearing += OnPageAppearing;
+        }
+        else if (e != null)
+        {
+            e.ParentChanged -= OnAncestorParentChanged;
+            e.ParentChanged += OnAncestorParentChanged;
+        }
+    }
+
+    void OnAncestorParentChanged(object sender, EventArgs e) => FindPage();
+
+    void OnPageAppearing(object sender, EventArgs e)
+    {
+        if (Cameras.Count > 0) return;
+        Cameras.Add(new CameraInfo { Name = "Rückkamera", DeviceId = "0", Position = CameraPosition.Back });
+        // After the page's own appearing code, as the real control reports once its platform view is up.
+        var ui = Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread();
+        if (ui != null) ui.Dispatch(() => CamerasLoaded?.Invoke(this, EventArgs.Empty));
+        else CamerasLoaded?.Invoke(this, EventArgs.Empty);
+    }
+
+    public void ForceAutoFocus() { }
+
+    public Task<CameraResult> StartCameraAsync(Size resolution = default)
+    {
+        if (Camera == null) return Task.FromResult(CameraResult.NoCameraSelected);
+        if (running == null)
+        {
+            running = new CancellationTokenSource();
+            var token = running.Token;
+            Task.Run(() => DetectLoop(token));
+        }
+        return Task.FromResult(CameraResult.Success);
+    }
+
+    public Task<CameraResult> StopCameraAsync()
+    {
+        running?.Cancel();
+        running = null;
+        return Task.FromResult(CameraResult.Success);
+    }
+
+    // As the real control does with its frames: off the UI thread, a few times a second.
+    async Task DetectLoop(CancellationToken token)
+    {
+        while (!token.IsCancellationRequested)
+        {
+            try { await Task.Delay(Math.Max(1, BarCodeDetectionFrameRate) * 33, token); }
+            catch (OperationCanceledException) { return; }
+            if (!BarCodeDetectionEnabled || BarCodeDecoder == null) continue;
+            global::ZXing.Result[] results;
+            try { results = Decode(PictureBeforeLens); }
+            catch (Exception ex) { Console.WriteLine("Kamera: Bild nicht lesbar: " + ex.Message); continue; }
+            if (results.Length == 0) { lastText = null; continue; }
+            if (ControlBarcodeResultDuplicate && results[0].Text == lastText) continue;
+            lastText = results[0].Text;
+            if (!token.IsCancellationRequested) BarcodeDetected?.Invoke(this, new BarcodeEventArgs { Result = results });
+        }
+    }
+
+    global::ZXing.Result[] Decode(string path)
+    {
+        if (path == null || !File.Exists(path)) return [];
+        var time = File.GetLastWriteTimeUtc(path);
+        if (lastDecode.path == path && lastDecode.time == time && lastDecode.results != null) return lastDecode.results;
+        using var picture = SKBitmap.Decode(path) ?? throw new InvalidDataException(path);
+        var results = BarCodeDecoder.Decode(picture, BarCodeOptions) ?? [];
+        lastDecode = (path, time, results);
+        return results;
+    }
+
+    public Task<Stream> TakePhotoAsync(ImageFormat imageFormat = ImageFormat.JPEG)
+    {
+        if (running == null) return Task.FromResult<Stream>(null);
+        var path = PictureBeforeLens;
+        using var picture = (path != null && File.Exists(path) ? SKBitmap.Decode(path) : null) ?? Nothing();
+        using var data = SKImage.FromBitmap(picture).Encode(
+            imageFormat == ImageFormat.PNG ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, 90);
+        return Task.FromResult<Stream>(new MemoryStream(data.ToArray()));
+    }
+
+    // What the lens sees when nothing is held up before it.
+    static SKBitmap Nothing()
+    {
+        var b = new SKBitmap(640, 480);
+        b.Erase(SKColors.Black);
+        return b;
+    }
+}
