@@ -1,0 +1,97 @@
+using Android;
+using Android.Content;
+using Android.Runtime;
+using System.Reflection;
+using CaltaRo.Models;
+using Microsoft.AspNetCore.Builder;
+using Server;
+
+namespace CaltaRo.Tests;
+
+/// <summary>
+/// One run of the app as Android starts it (example/ does the same): a fresh data folder, the web-service
+/// stand-in on a free localhost port with its example data, then MainApplication and MainActivity.
+/// With a module the settings that a passed licence check leaves are stored first, and the start page's
+/// check counts as done (Deklarationen.AppStart), so the run begins behind the check.
+/// </summary>
+internal sealed class AppLauf : IAsyncDisposable
+{
+    public string Ordner { get; } = Directory.CreateTempSubdirectory("caltaro-app").FullName;
+    public WebApplication Server { get; private set; }
+    public Daten Daten => Server.Services.GetService(typeof(Daten)) as Daten;
+    public int Port { get; private set; }
+
+    public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null)
+    {
+        var lauf = new AppLauf();
+        Phone.Reset();
+        // A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).
+        foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
+            feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
+        typeof(Deklarationen).TypeInitializer.Invoke(null, null);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
+        string daten = Path.Combine(lauf.Ordner, "daten.json");
+        File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
+        lauf.Server = Programm.Start(0, daten, Zertifikatordner());
+        lauf.Port = Programm.Port(lauf.Server);
+
+        if (modul != null)
+        {
+            var ben = new BenutzerEinstellungen
+            {
+                Benutzername = "m.muster", Kennwort = "geheim", Firma = "1", Personalnummer = "4711", Personalnummer_Name = "Max Muster",
+                Server = "localhost", Portnummer = lauf.Port.ToString(), IMEI = "352099001761481", Modul = modul,
+                AnmeldungErfolgreich = true, AnmeldungErfolgreichdatum = DateTime.Now,
+            };
+            einstellungen?.Invoke(ben);
+            var db = new Datenbank.DB();
+            db.Erstellen();
+            db.setBenutzer(ben);
+        }
+
+        new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
+        if (modul != null)
+            Deklarationen.AppStart = true;
+        await Phone.Start(new MainActivity(), intent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        return lauf;
+    }
+
+    /// <summary>Waits until the condition holds on the UI thread (the app works asynchronously).</summary>
+    public static async Task Warten(Func<bool> bedingung, int sekunden = 15, string was = null)
+    {
+        var ende = DateTime.UtcNow.AddSeconds(sekunden);
+        while (!await Phone.OnUi(bedingung))
+        {
+            if (DateTime.UtcNow > ende)
+                throw new TimeoutException("Nicht eingetreten: " + (was ?? "Bedingung") + "\n" + await Phone.OnUi(Phone.ShowScreen)
+                    + "\nProtokoll der App:\n" + new LogWriter("", "", false).LogRead());
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>The page the user sees now.</summary>
+    public static Page Seite => Shell.Current?.CurrentPage;
+
+    public async ValueTask DisposeAsync()
+    {
+        if (!Phone.Ended.IsCompleted)
+        {
+            try { await Phone.OnUi(() => Microsoft.Maui.Controls.Application.Current?.Quit()); } catch (Phone.PhoneException) { }
+            await Task.WhenAny(Phone.Ended, Task.Delay(5000));
+        }
+        await Server.DisposeAsync();
+    }
+
+    static string Projektordner()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+            dir = dir.Parent;
+        return dir.FullName;
+    }
+
+    /// <summary>The certificate folder the test command trusts through SSL_CERT_DIR (README).</summary>
+    static string Zertifikatordner() =>
+        (Environment.GetEnvironmentVariable("SSL_CERT_DIR") ?? "").Split(':').FirstOrDefault(d => File.Exists(Path.Combine(d, "cert.pem")))
+        ?? throw new InvalidOperationException("SSL_CERT_DIR nennt keinen Ordner mit cert.pem (README: Testbefehl).");
+}
