@@ -21,7 +21,7 @@ internal sealed class AppLauf : IAsyncDisposable
     public Daten Daten => Server.Services.GetService(typeof(Daten)) as Daten;
     public int Port { get; private set; }
 
-    public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null)
+    public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null, bool lizenzGeprueft = true)
     {
         var lauf = new AppLauf();
         Phone.Reset();
@@ -50,7 +50,7 @@ internal sealed class AppLauf : IAsyncDisposable
         }
 
         new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-        if (modul != null)
+        if (modul != null && lizenzGeprueft)
             Deklarationen.AppStart = true;
         await Phone.Start(new MainActivity(), intent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
         return lauf;
@@ -67,6 +67,18 @@ internal sealed class AppLauf : IAsyncDisposable
                     + "\nProtokoll der App:\n" + new LogWriter("", "", false).LogRead());
             await Task.Delay(100);
         }
+    }
+
+    /// <summary>A picture file of a QR code with the text, to hold up before the camera.</summary>
+    public string QrBild(string text)
+    {
+        var pixel = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 400, Margin = 2 } }.Write(text);
+        using var bild = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(pixel.Width, pixel.Height, SkiaSharp.SKColorType.Bgra8888));
+        System.Runtime.InteropServices.Marshal.Copy(pixel.Pixels, 0, bild.GetPixels(), pixel.Pixels.Length);
+        string datei = Path.Combine(Ordner, "qr-" + Guid.NewGuid().ToString("N") + ".png");
+        using (var f = File.Create(datei))
+            bild.Encode(f, SkiaSharp.SKEncodedImageFormat.Png, 100);
+        return datei;
     }
 
     /// <summary>The page the user sees now.</summary>
