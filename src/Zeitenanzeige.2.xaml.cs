@@ -60,6 +60,163 @@ public partial class Zeitenanzeige : ContentPage
 			HasUnevenRows = true,
 			IsPullToRefreshEnabled = true
 		};
+		MyListView.ItemAppearing += MyListView_ItemAppearing;
+		MyListView.ItemDisappearing += MyListView_Disappearing;
+
+		// Ein Tag je Zeile: Monat, dann je belegtem Platz (max. 15) Kostenstelle, Beginn-Ende, Soll und Ist, Grund
+		MyListView.ItemTemplate = new DataTemplate(() =>
+		{
+			StackLayout slTag = new()
+			{
+				Margin = new Thickness(0, 1, 0, 0),
+				Padding = new Thickness(8),
+				Spacing = 0
+			};
+			slTag.SetBinding(BackgroundColorProperty, "ColorBackgroundTag");
+
+			Label lblMonat = new()
+			{
+				FontSize = 16,
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				TextColor = Colors.Black
+			};
+			lblMonat.SetBinding(IsVisibleProperty, "monatvisible");
+			lblMonat.SetBinding(Label.TextProperty, "monat");
+			slTag.Children.Add(lblMonat);
+
+			for (int i = 0; i < 15; i++)
+			{
+				Grid gridKst = new()
+				{
+					Padding = new Thickness(0),
+					RowSpacing = 0,
+					ColumnSpacing = 0,
+					ColumnDefinitions = { new ColumnDefinition(25), new ColumnDefinition(10), new ColumnDefinition(GridLength.Star) }
+				};
+				Grid gridZeit = new()
+				{
+					Padding = new Thickness(0),
+					RowSpacing = 0,
+					ColumnSpacing = 0,
+					RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) },
+					ColumnDefinitions = { new ColumnDefinition(25), new ColumnDefinition(10), new ColumnDefinition(45), new ColumnDefinition(10), new ColumnDefinition(45),
+						new ColumnDefinition(GridLength.Star), new ColumnDefinition(50), new ColumnDefinition(50) }
+				};
+				// Platz 0 ist die Kopfzeile des Tages, weitere Plätze nur, wenn belegt
+				if (i == 0)
+				{
+					Label lblTag = new()
+					{
+						FontSize = 16,
+						VerticalOptions = LayoutOptions.Center,
+						TextColor = Colors.Black
+					};
+					lblTag.SetBinding(Label.TextProperty, new Binding("datum", stringFormat: "{0:dd}"));
+					gridKst.Add(lblTag, 0, 0);
+
+					Label lblWochentag = new()
+					{
+						FontSize = 12,
+						VerticalOptions = LayoutOptions.Center,
+						TextColor = Colors.Black
+					};
+					lblWochentag.SetBinding(Label.TextProperty, new Binding("datum", stringFormat: "{0:ddd}"));
+					gridZeit.Add(lblWochentag, 0, 1);
+
+					foreach (Grid grid in new[] { gridKst, gridZeit })
+					{
+						Label lblFarbe = new()
+						{
+							FontSize = 16,
+							Text = " "
+						};
+						lblFarbe.SetBinding(IsVisibleProperty, "werktag");
+						lblFarbe.SetBinding(BackgroundColorProperty, "ColorBackground");
+						grid.Add(lblFarbe, 1, grid == gridZeit ? 1 : 0);
+					}
+				}
+				else
+				{
+					gridKst.SetBinding(IsVisibleProperty, "kst[" + i + "]");
+					gridZeit.SetBinding(IsVisibleProperty, "zeit[" + i + "]");
+				}
+
+				Label lblKst = new()
+				{
+					FontSize = 12,
+					Margin = new Thickness(5, 0, 0, 0),
+					VerticalOptions = LayoutOptions.Center,
+					TextColor = Colors.Black,
+					MaxLines = 1
+				};
+				lblKst.SetBinding(Label.TextProperty, "kstbez[" + i + "]");
+				gridKst.Add(lblKst, 2, 0);
+				slTag.Children.Add(gridKst);
+
+				// Zeile 0: Überschriften, Zeile 1: Beginn - Ende, Pause, Soll, Ist
+				(string sFeld, int iSpalte, int iZeile, string sFarbe)[] felder =
+				{
+					("beginn_bez", 2, 0, ""), ("soll_bez", 6, 0, ""), ("ist_bez", 7, 0, ""),
+					("beginn", 2, 1, "ColorSync"), ("bindestrich", 3, 1, "ColorSync"), ("ende", 4, 1, "ColorSync"),
+					("pause_gesamt", 5, 1, ""), ("dauersoll", 6, 1, "ColorTextSoll"), ("dauer", 7, 1, "ColorDauerIstSync")
+				};
+				foreach (var feld in felder)
+				{
+					Label lblFeld = new()
+					{
+						FontSize = feld.iZeile == 0 ? 10 : 12,
+						Margin = new Thickness(feld.iSpalte == 2 ? 5 : 0, 0, 0, 0),
+						HorizontalOptions = feld.iSpalte >= 6 ? LayoutOptions.End : LayoutOptions.Start,
+						VerticalOptions = LayoutOptions.Center,
+						FontAttributes = feld.sFeld.Equals("dauer") ? FontAttributes.Bold : FontAttributes.None,
+						TextColor = Colors.Black,
+						MaxLines = 1
+					};
+					lblFeld.SetBinding(Label.TextProperty, feld.sFeld + "[" + i + "]");
+					if (feld.sFarbe.Length > 0)
+					{
+						lblFeld.SetBinding(Label.TextColorProperty, feld.sFarbe + "[" + i + "]");
+					}
+					gridZeit.Add(lblFeld, feld.iSpalte, feld.iZeile);
+				}
+				slTag.Children.Add(gridZeit);
+
+				Label lblGrund = new()
+				{
+					FontSize = 12,
+					Margin = new Thickness(40, 0, 0, 0),
+					TextColor = Colors.Black
+				};
+				lblGrund.SetBinding(IsVisibleProperty, "grund_sichtbar[" + i + "]");
+				lblGrund.SetBinding(Label.TextProperty, "grund[" + i + "]");
+				slTag.Children.Add(lblGrund);
+			}
+
+			ViewCell vcTag = new()
+			{
+				View = slTag
+			};
+
+			// Urlaub für den Tag beantragen oder stornieren (CommandParameter = Datum der Zeile)
+			MenuItem miBeantragen = new()
+			{
+				Text = "beantragen"
+			};
+			miBeantragen.SetBinding(MenuItem.CommandParameterProperty, "datum");
+			miBeantragen.Clicked += OnUrlaubBeantragen;
+			vcTag.ContextActions.Add(miBeantragen);
+
+			MenuItem miStornieren = new()
+			{
+				Text = "stornieren"
+			};
+			miStornieren.SetBinding(MenuItem.CommandParameterProperty, "datum");
+			miStornieren.Clicked += OnUrlaubStornieren;
+			vcTag.ContextActions.Add(miStornieren);
+
+			return vcTag;
+		});
 		slHaupt.Children.Add(MyListView);
 
 		slSummeMonat = new StackLayout
