@@ -1267,13 +1267,13 @@ namespace CaltaRo.Services
                                                             }
                                                         }
                                                         bDatenSchreibenUrlaubKrank = true;
-                                                        WartenAufSchreibenZeit = false;
+                                                        WartenAufSchreibenUrlaubKrank = false;
                                                     }
                                                     else
                                                     {
                                                         LogError(msLog + ".DatenSchreibenUrlaubKrank_Test", "13!");
                                                         bDatenSchreibenUrlaubKrank = false;
-                                                        WartenAufSchreibenZeit = true;
+                                                        WartenAufSchreibenUrlaubKrank = true;
                                                         FehlerSpeichernUrlKrank = s.ElementAt(0).Fehler;
                                                     }
                                                 }
@@ -1281,7 +1281,7 @@ namespace CaltaRo.Services
                                                 {
                                                     LogError(msLog + ".DatenSchreibenUrlaubKrank", "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject");
                                                     bDatenSchreibenUrlaubKrank = false;
-                                                    WartenAufSchreibenZeit = true;
+                                                    WartenAufSchreibenUrlaubKrank = true;
                                                     FehlerSpeichernUrlKrank = "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject";
                                                 }
                                             }
@@ -1289,7 +1289,7 @@ namespace CaltaRo.Services
                                             {
                                                 LogError(msLog + ".DatenSchreibenUrlaubKrank_Test", "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject posts");
                                                 bDatenSchreibenUrlaubKrank = false;
-                                                WartenAufSchreibenZeit = true;
+                                                WartenAufSchreibenUrlaubKrank = true;
                                                 FehlerSpeichernUrlKrank = "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject posts";
                                             }
                                         }
