@@ -19,7 +19,7 @@ public class ArbeitsplanTests
         return lauf;
     }
 
-    static void Soll(AppLauf lauf, DateTime tag, string beginn, string ende, string symbol) =>
+    internal static void Soll(AppLauf lauf, DateTime tag, string beginn, string ende, string symbol) =>
         lauf.Daten.Soll.Add(JObject.FromObject(new
         {
             fa = "1", pnr = 4711, kst = 200, loa = 0, datum = tag, guid = "soll-test-" + tag.ToString("yyyyMMdd"), beginn, ende,
@@ -30,16 +30,16 @@ public class ArbeitsplanTests
     static Zeiterfassung Ist(DateTime tag, string beginn, string ende, bool gesendet) =>
         new() { fa = "1", pnr = 4711, kst = 100, datum = tag, guid = Guid.NewGuid().ToString(), beginn = beginn, ende = ende, sync = gesendet };
 
-    static ListView Liste() => ((IVisualTreeElement)AppLauf.Seite).GetVisualTreeDescendants().OfType<ListView>().First();
+    internal static ListView Liste() => ((IVisualTreeElement)AppLauf.Seite).GetVisualTreeDescendants().OfType<ListView>().First();
 
-    static ViewCell Zelle(DateTime tag)
+    internal static ViewCell Zelle(DateTime tag)
     {
         var zellen = ((ITemplatedItemsView<Cell>)Liste()).TemplatedItems;
         return (ViewCell)Enumerable.Range(0, zellen.Count).Select(i => zellen[i]).FirstOrDefault(z => ((ZeiterfassungArbeitsplan)z.BindingContext).datum == tag);
     }
 
     /// <summary>What the row of the day shows: its visible texts (on the UI thread).</summary>
-    static string ZeileText(DateTime tag) => Zelle(tag) is { } zelle ? string.Join(" | ", Texte(zelle.View)) : "";
+    internal static string ZeileText(DateTime tag) => Zelle(tag) is { } zelle ? string.Join(" | ", Texte(zelle.View)) : "";
 
     static Task<string> Zeile(DateTime tag) => Phone.OnUi(() => ZeileText(tag));
 
@@ -56,7 +56,7 @@ public class ArbeitsplanTests
             .Where(l => l.Text != null && l.Parent is ContentView { Parent: StackLayout { IsVisible: true } }).Select(l => l.Text)));
 
     /// <summary>A long press on the day's row, then its context action.</summary>
-    static Task Kontextaktion(DateTime tag, string aktion) => Phone.OnUi(() =>
+    internal static Task Kontextaktion(DateTime tag, string aktion) => Phone.OnUi(() =>
         ((IMenuItemController)Zelle(tag).ContextActions.First(m => m.Text == aktion)).Activate());
 
     [Fact]
