@@ -21,14 +21,16 @@ internal sealed class AppLauf : IAsyncDisposable
     public Daten Daten => Server.Services.GetService(typeof(Daten)) as Daten;
     public int Port { get; private set; }
 
+    static readonly (FieldInfo, object)[] Anfangszustand = typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        .Where(f => !f.IsInitOnly && !f.IsLiteral).Select(f => (f, f.GetValue(null))).ToArray();
+
     public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null, bool lizenzGeprueft = true)
     {
         var lauf = new AppLauf();
         Phone.Reset();
-        // A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).
-        foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-            feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
-        typeof(Deklarationen).TypeInitializer.Invoke(null, null);
+        // A new app process: the app's shared state starts as it did at the first start.
+        foreach (var (feld, wert) in Anfangszustand)
+            feld.SetValue(null, wert);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
         string daten = Path.Combine(lauf.Ordner, "daten.json");
         File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
@@ -40,7 +42,7 @@ internal sealed class AppLauf : IAsyncDisposable
             var ben = new BenutzerEinstellungen
             {
                 Benutzername = "m.muster", Kennwort = "geheim", Firma = "1", Personalnummer = "4711", Personalnummer_Name = "Max Muster",
-                Server = "localhost", Portnummer = lauf.Port.ToString(), IMEI = "352099001761481", Modul = modul,
+                Server = "localhost", Portnummer = lauf.Port.ToString(), IMEI = "352099001761481", Modul = modul, VersionWebService = "6.0003.107",
                 AnmeldungErfolgreich = true, AnmeldungErfolgreichdatum = DateTime.Now,
             };
             einstellungen?.Invoke(ben);

@@ -11,7 +11,7 @@ public class ArbeitsplanTests
     /// <summary>Behind the licence check, with the web service's version that the passed check read; then menu "Arbeitsplan".</summary>
     static async Task<AppLauf> ArbeitsplanOeffnen(Action<AppLauf> vorher = null)
     {
-        var lauf = await AppLauf.Starten("402", ben => { ben.VersionWebService = "6.0003.107"; ben.AnzeigeIst = true; ben.MonatssummeArbeitsplan = true; });
+        var lauf = await AppLauf.Starten("402", ben => { ben.AnzeigeIst = true; ben.MonatssummeArbeitsplan = true; });
         await AppLauf.Warten(() => AppLauf.Seite is ItemsPage, was: "ItemsPage");
         lock (lauf.Daten) vorher?.Invoke(lauf);
         await Phone.OpenMenu("Arbeitsplan");

@@ -45,7 +45,7 @@ public class UrlaubKrankTests
     {
         await using var lauf = await Oeffnen("Urlaubsantrag", ben =>
         {
-            ben.VersionWebService = "6.0003.107"; ben.urlaubzusatz = true; ben.urlgrund1 = "Erholung"; ben.urlgrund3 = "Familienfeier";
+            ben.urlaubzusatz = true; ben.urlgrund1 = "Erholung"; ben.urlgrund3 = "Familienfeier";
         });
         await AppLauf.Warten(() => Feld<Label>("txtUrlans").Text == "30.0 Tage", was: "Resturlaub vom Server");
         Assert.Equal(new[] { "kein Grund", "Erholung", "Familienfeier" }, await Phone.OnUi(() => Feld<Picker>("cmbKrankGrund").Items.ToArray()));
@@ -120,7 +120,7 @@ public class UrlaubKrankTests
     public async Task Eine_abgelehnte_Krankmeldung_haelt_das_Senden_der_Zeiten_nicht_auf()
     {
         // An employee the service does not know: it refuses his documents.
-        await using var lauf = await Oeffnen("Krankmeldung", ben => { ben.Personalnummer = "4799"; ben.VersionWebService = "6.0003.107"; });
+        await using var lauf = await Oeffnen("Krankmeldung", ben => { ben.Personalnummer = "4799"; });
         Phone.Internet = false;
         await Abschicken("Krankmeldung abschicken");
         await AppLauf.Warten(() => AppLauf.Seite is ItemsPage, was: "zurück zur Zeiterfassung");
