@@ -32,6 +32,9 @@ namespace Android
         /// <summary>A picture file in the gallery that the user picks (null: the user picks nothing).</summary>
         public static string GalleryPicture { get; set; }
 
+        /// <summary>NFC switched on in the phone's settings (default true); off, the reader reads no tags.</summary>
+        public static bool Nfc { get; set; } = true;
+
         /// <summary>Internet reachable (default true); a change is reported to the app as Android does.</summary>
         public static bool Internet
         {
@@ -64,6 +67,7 @@ namespace Android
                 _answers.Clear();
                 Location = null;
                 GalleryPicture = null;
+                Nfc = true;
                 _internet = true;
                 Screen = Console.Out;
             }

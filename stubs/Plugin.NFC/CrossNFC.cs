@@ -52,7 +52,7 @@ public static class CrossNFC
         bool listening;
 
         public bool IsAvailable => Activity != null;
-        public bool IsEnabled => Activity != null;
+        public bool IsEnabled => Activity != null && Android.Phone.Nfc;
         public event NdefMessageReceivedEventHandler OnMessageReceived;
         public event TagDiscoveredEventHandler OnTagDiscovered;
         public event EventHandler OnTagListeningStatusChanged;
@@ -62,7 +62,7 @@ public static class CrossNFC
 
         public void Deliver(Intent intent)
         {
-            if (!listening || intent == null) return;
+            if (!listening || !IsEnabled || intent == null) return;
             if (intent.Action is not ("android.nfc.action.TAG_DISCOVERED" or "android.nfc.action.NDEF_DISCOVERED" or "android.nfc.action.TECH_DISCOVERED")) return;
             var id = intent.GetByteArrayExtra("android.nfc.extra.ID");
             if (id == null) return;
