@@ -94,7 +94,9 @@ public class CameraView : View
         {
             running = new CancellationTokenSource();
             var token = running.Token;
-            Task.Run(() => DetectLoop(token));
+            // The camera belongs to the app's process: it goes off when that ends (its UI thread takes no more work).
+            var ui = Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread();
+            Task.Run(() => DetectLoop(token, ui));
         }
         return Task.FromResult(CameraResult.Success);
     }
@@ -107,12 +109,13 @@ public class CameraView : View
     }
 
     // As the real control does with its frames: off the UI thread, a few times a second.
-    async Task DetectLoop(CancellationToken token)
+    async Task DetectLoop(CancellationToken token, Microsoft.Maui.Dispatching.IDispatcher ui)
     {
         while (!token.IsCancellationRequested)
         {
             try { await Task.Delay(Math.Max(1, BarCodeDetectionFrameRate) * 33, token); }
             catch (OperationCanceledException) { return; }
+            if (ui != null && !ui.Dispatch(() => { })) return;
             if (!BarCodeDetectionEnabled || BarCodeDecoder == null) continue;
             global::ZXing.Result[] results;
             try { results = Decode(PictureBeforeLens); }
