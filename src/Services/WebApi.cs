@@ -44,6 +44,7 @@ namespace CaltaRo.Services
                 benutzerEinstellungen = mdb!.GetBenutzer("");
                 if (benutzerEinstellungen != null)
                 {
+                    Modul = benutzerEinstellungen.Modul;
                     if ((benutzerEinstellungen.Benutzername != null) & (benutzerEinstellungen.Firma != null) & (benutzerEinstellungen.Portnummer != null) & (benutzerEinstellungen.Server != null))
                     {
                         ok = true;
