@@ -303,6 +303,7 @@ public partial class KstModus : ContentPage
                                                 dbEntry.latitude = base_.Latitude;
                                                 dbEntry.longitude = base_.Longitude;
                                                 dbEntry.sync = false;
+                                                dbEntry.zeitmanipulation = Deklarationen.FehlerUhrzeit24h;
 
                                                 if (mdb.setZeiterfassung(dbEntry))
                                                 {
@@ -316,11 +317,6 @@ public partial class KstModus : ContentPage
                                                     DisplayAlertToast("Zeiterfassung", "Es ist ein Fehler beim Speichern der Daten aufgetreten.");
                                                 }
                                             }
-
-                                            // This assignment comes after the record has been
-                                            // saved or the page has been pushed, so it does not
-                                            // reach the stored entry.
-                                            dbEntry.zeitmanipulation = Deklarationen.FehlerUhrzeit24h;
                                         }
                                     }
                                     else { DisplayAlertToast("Firma " + nfcLsg.fa, "Arbeitnehmer " + nfcLsg.pnr + " ist nicht in der GarraRio Kostenstellensteuerung zugeordnet"); }
@@ -843,6 +839,7 @@ public partial class KstModus : ContentPage
                 if (!Deklarationen.nFCGarraRio.NFC_StartenAsync())
                 {
                     // NFC nicht kompatibel oder ausgeschaltet QR-Code-Scanner wird genommen
+                    cameraViewEinschalten();
                     ScanArtKstModus.Text = Deklarationen.QRCode;
                     QRCodeScanner = true;
                 }
@@ -1190,10 +1187,10 @@ public partial class KstModus : ContentPage
                         string sEnde = dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00");
                         double dTime = Math.Round(base_.NullCut.Double_(Zeitenanzeige.BerechnungArbeitszeit(ErfDB.beginn, sEnde, ErfDB.pause1, ErfDB.pause2, ErfDB.pause3, ErfDB.pause4, ErfDB.pause5)), 2);
 
-                        // The entry is closed only when the computed working time exceeds the
-                        // threshold. Shifts still inside their window are left open and checked
-                        // again on the next tick.
-                        if (dTime > Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto)
+                        // The entry is closed once its start lies more than the threshold back.
+                        // Shifts still inside their window are left open and checked again on the
+                        // next tick.
+                        if (base_.DatumEuropa() > dt)
                         {
                             // Die Zeit ist länger als die Einstellungen des Benutzer Zeitbeenden Automatisch
                             ErfDB.dauer = dTime;
@@ -1640,6 +1637,7 @@ public partial class KstModus : ContentPage
                 }
                 else
                 {
+                    cameraViewEinschalten();
                     ScanArtKstModus.Text = Deklarationen.QRCode;
                     QRCodeScanner = true;
                 }
@@ -1651,6 +1649,7 @@ public partial class KstModus : ContentPage
                     ScanArtKstModus.Text = Deklarationen.NFC;
                     if (!Deklarationen.nFCGarraRio.NFC_StartenAsync())
                     {
+                        cameraViewEinschalten();
                         ScanArtKstModus.Text = Deklarationen.QRCode;
                         QRCodeScanner = true;
                     }
