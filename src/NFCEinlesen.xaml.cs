@@ -297,14 +297,14 @@ namespace CaltaRo
                 }
                 else
                 {
-                    // Both messages can appear one after the other. The second is shown whenever
-                    // the label text is non-empty, which includes the placeholder.
-                    if (msAN.Length > 0)
+                    // Both messages can appear one after the other: the first without an employee
+                    // number, the second while the label still shows the placeholder (no card read).
+                    if (msAN.Length == 0)
                     {
 
                         DisplayAlertToast("NFC-Lesen", "Bitte prüfen Sie die Arbeitnehmer*in - Nummer.");
                     }
-                    if (lblNFC.Text.Length > 0)
+                    if (lblNFC.Text.Equals(msNFC000))
                     {
 
                         DisplayAlertToast("NFC-Lesen", "Bitte prüfen Sie die NFC - Nummer.");
