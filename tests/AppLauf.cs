@@ -21,14 +21,15 @@ internal sealed class AppLauf : IAsyncDisposable
     public Daten Daten => Server.Services.GetService(typeof(Daten)) as Daten;
     public int Port { get; private set; }
 
-    static readonly (FieldInfo, object)[] Anfangszustand = typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+    static readonly (FieldInfo, object)[] Anfangszustand = typeof(Deklarationen).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
         .Where(f => !f.IsInitOnly && !f.IsLiteral).Select(f => (f, f.GetValue(null))).ToArray();
 
     public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null, bool lizenzGeprueft = true)
     {
         var lauf = new AppLauf();
         Phone.Reset();
-        // A new app process: the app's shared state starts as it did at the first start.
+        // A new app process: the app's static state starts as it did at the first start.
         foreach (var (feld, wert) in Anfangszustand)
             feld.SetValue(null, wert);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);

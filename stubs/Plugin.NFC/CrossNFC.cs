@@ -30,12 +30,13 @@ public interface INFC
 
 public static class CrossNFC
 {
-    static readonly NfcReader reader = new();
+    static NfcReader reader = new();
 
     public static bool IsSupported => true;
     public static INFC Current => reader;
 
-    public static void Init(Activity activity) => reader.Activity = activity;
+    /// <summary>The app's (one) activity: each new one is a new app process here, with a reader no old listener holds.</summary>
+    public static void Init(Activity activity) { if (reader.Activity != activity) reader = new NfcReader { Activity = activity }; }
     public static void OnResume() { }
     public static void OnNewIntent(Intent intent) => reader.Deliver(intent);
 
