@@ -31,6 +31,7 @@ public static class MauiProgram
         builder.Services.AddTransient<ICloseApplication, CloseApplicationAndroid>();
         builder.Services.AddTransient<ISdk, VersionService>();
         builder.Services.AddTransient<IMessage, MessageAndroid>();
+        builder.Services.AddTransient<IPhotoPickerService, Platforms.Android.PhotoPickerService>();
 
         return builder.Build();
     }

@@ -188,6 +188,14 @@ namespace CaltaRo
 
         async void NeueNachricht_Clicked(object sender, EventArgs e)
         {
+            try
+            {
+                await Navigation.PushModalAsync(new NavigationPage(new GarraRio.Views.NeueNachrichtenPage()));
+            }
+            catch (Exception ex)
+            {
+                CaltaRo.Services.base_.LogError(msLog + ".NeueNachricht_Clicked", ex.Message);
+            }
         }
 
         protected override void OnDisappearing()
@@ -335,6 +343,8 @@ namespace CaltaRo
             {
                 if ((e.SelectedItem as Nachrichten).Art.Equals("MSG"))
                 {
+                    Nachrichten n = e.SelectedItem as Nachrichten;
+                    await Navigation.PushModalAsync(new NavigationPage(new GarraRio.Views.NeueNachrichtenPage { Item = { Guid = n.Guid, Text = n.Bemerkung, VonName = n.Von_Name, EigeneNachricht = n.Personalnummer.Equals("0") } }));
                 }
             }
             catch (Exception)

@@ -59,6 +59,10 @@ namespace CaltaRo.Models
         public string pnr { get; set; } = "";
         [Column("sync")]
         public string sync { get; set; } = "F";
+        [Column("guid_sys_message")]
+        public string guid_sys_message { get; set; } = "";
+        [Column("daten")]
+        public byte[] daten { get; set; }
     }
 
     /// <summary>

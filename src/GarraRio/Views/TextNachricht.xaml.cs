@@ -14,6 +14,7 @@ namespace GarraRio.Views
         string msLog = "NewItemPage";
         string msTitle = "Neue Nachricht";
         WebApi? webApi;
+        byte[] mbAnlage;
 
         public NeueNachrichtenPage()
         {
@@ -101,6 +102,8 @@ namespace GarraRio.Views
                         // The record is written locally before the server call. If the send fails,
                         // the row stays in the database with the status set above.
                         dataStore.setNachrichten(datensatz);                        
+                        if (mbAnlage != null)
+                            dataStore.setNachrichtenAnlage(new NachrichtenAnlage { guid = base_.guid, guid_sys_message = datensatz.Guid, daten = mbAnlage, fa = datensatz.Firma, pnr = webApi.benutzerEinstellungen.Personalnummer });
                         webApi.DatenSchreibenNachrichten(datensatz);
                         
                     }
@@ -193,6 +196,23 @@ namespace GarraRio.Views
         }
         async void OnBilderClicked(object sender, EventArgs args)
         {
+            try
+            {
+                Stream stream = await Application.Current.MainPage.Handler.MauiContext.Services.GetService<IPhotoPickerService>().GetImageStreamAsync();
+                if (stream != null)
+                {
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        await stream.CopyToAsync(ms);
+                        mbAnlage = ms.ToArray();
+                    }
+                    imageAnlage.Source = ImageSource.FromStream(() => new MemoryStream(mbAnlage));
+                }
+            }
+            catch (Exception ex)
+            {
+                base_.LogError(msLog + ".OnBilderClicked", ex.Message);
+            }
         }
         async void Cancel_Clicked(object sender, EventArgs e)
         {
