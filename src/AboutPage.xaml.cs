@@ -35,7 +35,9 @@ public partial class AboutPage : ContentPage
     {
 
         // InitializeComponent runs on every appearance rather than in the constructor, so the XAML
-        // tree and its AboutViewModel binding context are rebuilt each time the page shows.
+        // tree and its AboutViewModel binding context are rebuilt each time the page shows. The XAML
+        // adds the page's resources (Primary, ...) again, so they are cleared first.
+        Resources.Clear();
         InitializeComponent();
         base.OnAppearing();
 
@@ -169,7 +171,7 @@ public partial class AboutPage : ContentPage
     }
 
     // Aktion
-    private async void ProtokollSeiteAufrufenAsync()
+    private async void ProtokollSeiteAufrufenAsync(object sender, EventArgs args)
     {
         try
         {

@@ -32,7 +32,7 @@ namespace Android
             return text;
         }
 
-        /// <summary>Taps the button, image button (name or picture), toolbar item or list row showing this text.</summary>
+        /// <summary>Taps the button, image button (name or picture), toolbar item, list row or linked text (a span with a tap gesture) showing this text.</summary>
         public static Task Tap(string text) => Act(() =>
         {
             var page = CurrentPage() ?? throw new PhoneException("Kein Bildschirm.");
@@ -48,6 +48,11 @@ namespace Android
                         for (var i = 0; i < cells.Count; i++)
                             if (Texts(cells[i]).Any(t => t.Contains(text, StringComparison.OrdinalIgnoreCase))) { lv.NotifyRowTapped(i, cells[i]); return; }
                         break;
+                    case Label l when l.FormattedText?.Spans.FirstOrDefault(s => Same(s.Text, text))?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } spanTap:
+                        // a touch on a span of the label's text: MAUI's label hands it to the span's tap gesture with the label as sender
+                        typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                            .Invoke(spanTap, new object[] { l, null });
+                        return;
                     case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap
                                      && Texts(v).Any(t => Same(t, text)):
                         // what a touch on the view does (TapGestureRecognizer.SendTapped is internal)
