@@ -26,17 +26,7 @@ internal sealed class AppLauf : IAsyncDisposable
     {
         var lauf = new AppLauf();
         Phone.Reset();
-        // A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).
-        foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-            feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
-        // TypeInitializer.Invoke does nothing once a type is initialised, so its compiled body is called.
-        var cctor = new DynamicMethod("Deklarationen_cctor", null, Type.EmptyTypes, typeof(Deklarationen).Module, true);
-        var il = cctor.GetILGenerator();
-        il.Emit(OpCodes.Ldc_I8, (long)typeof(Deklarationen).TypeInitializer.MethodHandle.GetFunctionPointer());
-        il.Emit(OpCodes.Conv_I);
-        il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, null, null, null);
-        il.Emit(OpCodes.Ret);
-        cctor.Invoke(null, null);
+        NeuerProzess();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
         string daten = Path.Combine(lauf.Ordner, "daten.json");
         File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
@@ -57,11 +47,43 @@ internal sealed class AppLauf : IAsyncDisposable
             db.setBenutzer(ben);
         }
 
+        lauf.hinterDerPruefung = modul != null && lizenzGeprueft;
+        await lauf.AppStarten(intent);
+        return lauf;
+    }
+
+    bool hinterDerPruefung;
+
+    async Task AppStarten(Intent intent)
+    {
         new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-        if (modul != null && lizenzGeprueft)
+        if (hinterDerPruefung)
             Deklarationen.AppStart = true;
         await Phone.Start(new MainActivity(), intent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        return lauf;
+    }
+
+    /// <summary>The app is closed and the user opens it again: a new process on the same data folder and service (behind the check if the first start was).</summary>
+    public async Task Neustart()
+    {
+        await Phone.OnUi(() => Microsoft.Maui.Controls.Application.Current.Quit());
+        await Phone.Ended;
+        NeuerProzess();
+        await AppStarten(null);
+    }
+
+    /// <summary>A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).</summary>
+    static void NeuerProzess()
+    {
+        foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
+            feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
+        // TypeInitializer.Invoke does nothing once a type is initialised, so its compiled body is called.
+        var cctor = new DynamicMethod("Deklarationen_cctor", null, Type.EmptyTypes, typeof(Deklarationen).Module, true);
+        var il = cctor.GetILGenerator();
+        il.Emit(OpCodes.Ldc_I8, (long)typeof(Deklarationen).TypeInitializer.MethodHandle.GetFunctionPointer());
+        il.Emit(OpCodes.Conv_I);
+        il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, null, null, null);
+        il.Emit(OpCodes.Ret);
+        cctor.Invoke(null, null);
     }
 
     /// <summary>Waits until the condition holds on the UI thread (the app works asynchronously).</summary>
