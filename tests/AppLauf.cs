@@ -29,9 +29,7 @@ internal sealed class AppLauf : IAsyncDisposable
     {
         var lauf = new AppLauf();
         Phone.Reset();
-        // A new app process: the app's static state starts as it did at the first start.
-        foreach (var (feld, wert) in Anfangszustand)
-            feld.SetValue(null, wert);
+        NeuerProzess();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
         string daten = Path.Combine(lauf.Ordner, "daten.json");
         File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
@@ -52,11 +50,35 @@ internal sealed class AppLauf : IAsyncDisposable
             db.setBenutzer(ben);
         }
 
+        lauf.hinterDerPruefung = modul != null && lizenzGeprueft;
+        await lauf.AppStarten(intent);
+        return lauf;
+    }
+
+    bool hinterDerPruefung;
+
+    async Task AppStarten(Intent intent)
+    {
         new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-        if (modul != null && lizenzGeprueft)
+        if (hinterDerPruefung)
             Deklarationen.AppStart = true;
         await Phone.Start(new MainActivity(), intent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        return lauf;
+    }
+
+    /// <summary>The app is closed and the user opens it again: a new process on the same data folder and service (behind the check if the first start was).</summary>
+    public async Task Neustart()
+    {
+        await Phone.OnUi(() => Microsoft.Maui.Controls.Application.Current.Quit());
+        await Phone.Ended;
+        NeuerProzess();
+        await AppStarten(null);
+    }
+
+    /// <summary>A new app process: the app's static state starts as it did at the first start.</summary>
+    static void NeuerProzess()
+    {
+        foreach (var (feld, wert) in Anfangszustand)
+            feld.SetValue(null, wert);
     }
 
     /// <summary>Waits until the condition holds on the UI thread (the app works asynchronously).</summary>
