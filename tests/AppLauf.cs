@@ -2,6 +2,7 @@ using Android;
 using Android.Content;
 using Android.Runtime;
 using System.Reflection;
+using System.Reflection.Emit;
 using CaltaRo.Models;
 using Microsoft.AspNetCore.Builder;
 using Server;
@@ -28,7 +29,14 @@ internal sealed class AppLauf : IAsyncDisposable
         // A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).
         foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
             feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
-        typeof(Deklarationen).TypeInitializer.Invoke(null, null);
+        // TypeInitializer.Invoke does nothing once a type is initialised, so its compiled body is called.
+        var cctor = new DynamicMethod("Deklarationen_cctor", null, Type.EmptyTypes, typeof(Deklarationen).Module, true);
+        var il = cctor.GetILGenerator();
+        il.Emit(OpCodes.Ldc_I8, (long)typeof(Deklarationen).TypeInitializer.MethodHandle.GetFunctionPointer());
+        il.Emit(OpCodes.Conv_I);
+        il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, null, null, null);
+        il.Emit(OpCodes.Ret);
+        cctor.Invoke(null, null);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
         string daten = Path.Combine(lauf.Ordner, "daten.json");
         File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
