@@ -30,12 +30,18 @@ public interface INFC
 
 public static class CrossNFC
 {
-    static readonly NfcReader reader = new();
+    static NfcReader reader = new();
 
     public static bool IsSupported => true;
     public static INFC Current => reader;
 
-    public static void Init(Activity activity) => reader.Activity = activity;
+    /// <summary>A new app process (a new Application) gets a reader that nobody listens to yet.</summary>
+    public static void Init(Activity activity)
+    {
+        if (reader.Application != Android.App.Application.Context)
+            reader = new NfcReader { Application = Android.App.Application.Context };
+        reader.Activity = activity;
+    }
     public static void OnResume() { }
     public static void OnNewIntent(Intent intent) => reader.Deliver(intent);
 
@@ -49,6 +55,7 @@ public static class CrossNFC
     class NfcReader : INFC
     {
         public Activity Activity;
+        public Context Application;
         bool listening;
 
         public bool IsAvailable => Activity != null;
