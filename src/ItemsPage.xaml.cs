@@ -2447,16 +2447,15 @@ namespace CaltaRo
                     {
                         await ZeitSetzenAsync(0, Models.Deklarationen.webApi.benutzerEinstellungen.Firma, Double.Parse(Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer),
                            miKst, msGuid, false, msRev, miJahr, miAsnr, Models.Deklarationen.QRCode_Ende, bScanQRCodeKstBeendenFalscheKSt);
-                        // The delay comes before EingabeLeeren because that method clears miKst,
-                        // miJahr and miAsnr. mbQRCode is saved first since it is reset too, so the
-                        // work-order call below receives the cleared zeros.
+                        // The work-order call comes before EingabeLeeren because that method clears
+                        // miKst, miJahr, miAsnr and mbQRCode.
                         await Task.Delay(1000);
                         bool bQRCode = mbQRCode;
-                        EingabeLeeren();
                         if (bQRCode)
                         {
                             Models.Deklarationen.gIMessage.AufrufProTeam(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, miJahr, miKst, miAsnr, 0, "");
                         }
+                        EingabeLeeren();
                     }
                 }
             }
