@@ -520,7 +520,7 @@ namespace CaltaRo
                             }
                         }
 
-                        if (lblScan.Text.ToString().Equals(msScanEnde))
+                        if (lblScan.Text.ToString().Equals(msScanEnde) | lblScan.Text.ToString().Equals(msScanPauseEnde))
                         {
                             if (ZeitspanneOK((lblPauseStart.Text.Replace(msPauseStart, "").Length > 0), lblStart.Text,
                                 lblEndeText.Text.Equals(msScanDauer) ? DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() : lblEnde.Text))
