@@ -1134,13 +1134,12 @@ namespace CaltaRo
                             {
                                 DateTime dt = Convert.ToDateTime(z.beginn).AddHours(Models.Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto);
                                 z.ende = dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00");
-                                // Only the first closed entry is marked as "not clocked out", set
-                                // to resync and used for the reminder text; any further entries
-                                // get the computed end time but keep their reason and sync flag.
+                                // Every closed entry is marked as "not clocked out" and set to
+                                // resync; only the first is used for the reminder text.
+                                z.grund = Models.Deklarationen.gsNichtAusgestempelt;
+                                z.sync = false;
                                 if (!bZeit)
                                 {
-                                    z.grund = Models.Deklarationen.gsNichtAusgestempelt;
-                                    z.sync = false;
                                     bZeit = true;
                                     if (z.kst > 0)
                                     {
