@@ -1311,6 +1311,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause3;
                                 iPause = i;
                                 mbPause[i] = true;
+                                lblPauseStartText.Text = "3. Pause";
                             }
                             mdatePauseBeginn3 = mlzeiterfassung[0].pause_beginn3;
                             if (mlzeiterfassung[0].pause3.Length > 0)
@@ -1326,11 +1327,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause4;
                                 iPause = i;
                                 mbPause[i] = true;
-                                // The label number lags the slot number from slot 4 on ("3. Pause"
-                                // for slot 4, "4. Pause" for slot 5), and slot 3 sets no label
-                                // text at all; the display follows these strings exactly as
-                                // written.
-                                lblPauseStartText.Text = "3. Pause";
+                                lblPauseStartText.Text = "4. Pause";
                             }
                             mdatePauseBeginn4 = mlzeiterfassung[0].pause_beginn4;
                             if (mlzeiterfassung[0].pause4.Length > 0)
@@ -1346,7 +1343,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause5;
                                 iPause = i;
                                 mbPause[i] = true;
-                                lblPauseStartText.Text = "4. Pause";
+                                lblPauseStartText.Text = "5. Pause";
                             }
                             mdatePauseBeginn5 = mlzeiterfassung[0].pause_beginn5;
                             if (mlzeiterfassung[0].pause5.Length > 0)
