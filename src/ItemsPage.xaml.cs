@@ -1433,8 +1433,7 @@ namespace CaltaRo
                 else
                 {
                     // The 10-second timer is armed when a time is finished, and its tick clears
-                    // the page. The handler is added again on every call, so repeated calls fire
-                    // EingabeLeeren several times per tick.
+                    // the page on the UI thread and removes the handler again.
                     if (((lblStart.Text.Length > 0) & (lblEnde.Text.Length > 0)) | ((lblStart.Text.Length == 0) & lblEndeText.Text.Equals(msScanDauer)))
                     {
                         Models.Deklarationen.mtimerZeit.Interval = 10000;
@@ -1454,7 +1453,8 @@ namespace CaltaRo
         {
             try
             {
-                EingabeLeeren();
+                Models.Deklarationen.mtimerZeit.Elapsed -= OnTimedEvent;
+                MainThread.BeginInvokeOnMainThread(EingabeLeeren);
             }
             catch (Exception ex)
             {
