@@ -2526,7 +2526,7 @@ namespace CaltaRo
                                                 lblStart.Text = z.beginn;
                                                 lblStartText.IsVisible = true;
                                             }
-                                            z.ende = actualTime.Hour.ToString("00") + ":" + actualTime.Minute.ToString("00");
+                                            z.ende = bScanQRCodeKstBeendenFalscheKSt ? lblEnde.Text : actualTime.Hour.ToString("00") + ":" + actualTime.Minute.ToString("00");
 
                                             if (zeit_qrcode.Length > 0)
                                             {
