@@ -748,7 +748,7 @@ public partial class ScanPage : ContentPage
                     }
                     if (iJahr != this.miJahr | iAsnr != miASnr)
                     {
-                        sJahrArbeitsschein = "  Jahr/Arbeitsschein: " + this.miJahr + "/" + qRCode.jahr + this.miASnr + " / " + qRCode.asnr;
+                        sJahrArbeitsschein = "  Jahr/Arbeitsschein: " + this.miJahr + "/" + this.miASnr + " / " + qRCode.jahr + "/" + qRCode.asnr;
 
                     }
 
