@@ -2,7 +2,6 @@ using Android;
 using Android.Content;
 using Android.Runtime;
 using System.Reflection;
-using System.Reflection.Emit;
 using CaltaRo.Models;
 using Microsoft.AspNetCore.Builder;
 using Server;
@@ -22,21 +21,17 @@ internal sealed class AppLauf : IAsyncDisposable
     public Daten Daten => Server.Services.GetService(typeof(Daten)) as Daten;
     public int Port { get; private set; }
 
-    public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null)
+    static readonly (FieldInfo, object)[] Anfangszustand = typeof(Deklarationen).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+        .Where(f => !f.IsInitOnly && !f.IsLiteral).Select(f => (f, f.GetValue(null))).ToArray();
+
+    public static async Task<AppLauf> Starten(string modul = null, Action<BenutzerEinstellungen> einstellungen = null, Intent intent = null, bool lizenzGeprueft = true)
     {
         var lauf = new AppLauf();
         Phone.Reset();
-        // A new app process: the app's shared state starts anew (fields set to null/0/false, then the initialisers).
-        foreach (var feld in typeof(Deklarationen).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-            feld.SetValue(null, feld.FieldType.IsValueType ? Activator.CreateInstance(feld.FieldType) : null);
-        // TypeInitializer.Invoke does nothing once a type is initialised, so its compiled body is called.
-        var cctor = new DynamicMethod("Deklarationen_cctor", null, Type.EmptyTypes, typeof(Deklarationen).Module, true);
-        var il = cctor.GetILGenerator();
-        il.Emit(OpCodes.Ldc_I8, (long)typeof(Deklarationen).TypeInitializer.MethodHandle.GetFunctionPointer());
-        il.Emit(OpCodes.Conv_I);
-        il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, null, null, null);
-        il.Emit(OpCodes.Ret);
-        cctor.Invoke(null, null);
+        // A new app process: the app's static state starts as it did at the first start.
+        foreach (var (feld, wert) in Anfangszustand)
+            feld.SetValue(null, wert);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", lauf.Ordner);
         string daten = Path.Combine(lauf.Ordner, "daten.json");
         File.Copy(Path.Combine(Projektordner(), "stubs", "Server", "daten.json"), daten);
@@ -48,7 +43,7 @@ internal sealed class AppLauf : IAsyncDisposable
             var ben = new BenutzerEinstellungen
             {
                 Benutzername = "m.muster", Kennwort = "geheim", Firma = "1", Personalnummer = "4711", Personalnummer_Name = "Max Muster",
-                Server = "localhost", Portnummer = lauf.Port.ToString(), IMEI = "352099001761481", Modul = modul,
+                Server = "localhost", Portnummer = lauf.Port.ToString(), IMEI = "352099001761481", Modul = modul, VersionWebService = "6.0003.107",
                 AnmeldungErfolgreich = true, AnmeldungErfolgreichdatum = DateTime.Now,
             };
             einstellungen?.Invoke(ben);
@@ -58,7 +53,7 @@ internal sealed class AppLauf : IAsyncDisposable
         }
 
         new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-        if (modul != null)
+        if (modul != null && lizenzGeprueft)
             Deklarationen.AppStart = true;
         await Phone.Start(new MainActivity(), intent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
         return lauf;
@@ -75,6 +70,18 @@ internal sealed class AppLauf : IAsyncDisposable
                     + "\nProtokoll der App:\n" + new LogWriter("", "", false).LogRead());
             await Task.Delay(100);
         }
+    }
+
+    /// <summary>A picture file of a QR code with the text, to hold up before the camera.</summary>
+    public string QrBild(string text)
+    {
+        var pixel = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 400, Margin = 2 } }.Write(text);
+        using var bild = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(pixel.Width, pixel.Height, SkiaSharp.SKColorType.Bgra8888));
+        System.Runtime.InteropServices.Marshal.Copy(pixel.Pixels, 0, bild.GetPixels(), pixel.Pixels.Length);
+        string datei = Path.Combine(Ordner, "qr-" + Guid.NewGuid().ToString("N") + ".png");
+        using (var f = File.Create(datei))
+            bild.Encode(f, SkiaSharp.SKEncodedImageFormat.Png, 100);
+        return datei;
     }
 
     /// <summary>The page the user sees now.</summary>

@@ -44,6 +44,7 @@ namespace CaltaRo.Services
                 benutzerEinstellungen = mdb!.GetBenutzer("");
                 if (benutzerEinstellungen != null)
                 {
+                    Modul = benutzerEinstellungen.Modul;
                     if ((benutzerEinstellungen.Benutzername != null) & (benutzerEinstellungen.Firma != null) & (benutzerEinstellungen.Portnummer != null) & (benutzerEinstellungen.Server != null))
                     {
                         ok = true;
@@ -1267,13 +1268,13 @@ namespace CaltaRo.Services
                                                             }
                                                         }
                                                         bDatenSchreibenUrlaubKrank = true;
-                                                        WartenAufSchreibenZeit = false;
+                                                        WartenAufSchreibenUrlaubKrank = false;
                                                     }
                                                     else
                                                     {
                                                         LogError(msLog + ".DatenSchreibenUrlaubKrank_Test", "13!");
                                                         bDatenSchreibenUrlaubKrank = false;
-                                                        WartenAufSchreibenZeit = true;
+                                                        WartenAufSchreibenUrlaubKrank = true;
                                                         FehlerSpeichernUrlKrank = s.ElementAt(0).Fehler;
                                                     }
                                                 }
@@ -1281,7 +1282,7 @@ namespace CaltaRo.Services
                                                 {
                                                     LogError(msLog + ".DatenSchreibenUrlaubKrank", "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject");
                                                     bDatenSchreibenUrlaubKrank = false;
-                                                    WartenAufSchreibenZeit = true;
+                                                    WartenAufSchreibenUrlaubKrank = true;
                                                     FehlerSpeichernUrlKrank = "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject";
                                                 }
                                             }
@@ -1289,7 +1290,7 @@ namespace CaltaRo.Services
                                             {
                                                 LogError(msLog + ".DatenSchreibenUrlaubKrank_Test", "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject posts");
                                                 bDatenSchreibenUrlaubKrank = false;
-                                                WartenAufSchreibenZeit = true;
+                                                WartenAufSchreibenUrlaubKrank = true;
                                                 FehlerSpeichernUrlKrank = "Anlage konnte nicht übermittelt werden. Fehler DeserializeObject posts";
                                             }
                                         }

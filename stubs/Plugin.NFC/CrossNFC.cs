@@ -35,13 +35,8 @@ public static class CrossNFC
     public static bool IsSupported => true;
     public static INFC Current => reader;
 
-    /// <summary>A new app process (a new Application) gets a reader that nobody listens to yet.</summary>
-    public static void Init(Activity activity)
-    {
-        if (reader.Application != Android.App.Application.Context)
-            reader = new NfcReader { Application = Android.App.Application.Context };
-        reader.Activity = activity;
-    }
+    /// <summary>The app's (one) activity: each new one is a new app process here, with a reader no old listener holds.</summary>
+    public static void Init(Activity activity) { if (reader.Activity != activity) reader = new NfcReader { Activity = activity }; }
     public static void OnResume() { }
     public static void OnNewIntent(Intent intent) => reader.Deliver(intent);
 
@@ -55,11 +50,10 @@ public static class CrossNFC
     class NfcReader : INFC
     {
         public Activity Activity;
-        public Context Application;
         bool listening;
 
         public bool IsAvailable => Activity != null;
-        public bool IsEnabled => Activity != null;
+        public bool IsEnabled => Activity != null && Android.Phone.Nfc;
         public event NdefMessageReceivedEventHandler OnMessageReceived;
         public event TagDiscoveredEventHandler OnTagDiscovered;
         public event EventHandler OnTagListeningStatusChanged;
@@ -69,7 +63,7 @@ public static class CrossNFC
 
         public void Deliver(Intent intent)
         {
-            if (!listening || intent == null) return;
+            if (!listening || !IsEnabled || intent == null) return;
             if (intent.Action is not ("android.nfc.action.TAG_DISCOVERED" or "android.nfc.action.NDEF_DISCOVERED" or "android.nfc.action.TECH_DISCOVERED")) return;
             var id = intent.GetByteArrayExtra("android.nfc.extra.ID");
             if (id == null) return;
