@@ -4,8 +4,6 @@ using Camera.MAUI;
 using CaltaRo.Models;
 using CaltaRo.Services;
 using Newtonsoft.Json.Linq;
-using SkiaSharp;
-using ZXing;
 
 namespace CaltaRo.Tests;
 
@@ -14,26 +12,7 @@ public class ZeiterfassungTests : IDisposable
 {
     static readonly byte[] Chip100 = Convert.FromHexString("04A1B2C3D4E501"), ChipGesperrt = Convert.FromHexString("04A1B2C3D4E503");
 
-    readonly List<string> bilder = new();
-
-    public void Dispose()
-    {
-        CameraView.PictureBeforeLens = null;
-        bilder.ForEach(File.Delete);
-    }
-
-    /// <summary>Ein QR-Code als PNG-Bild, das vor die Kamera gehalten wird.</summary>
-    string Qr(string text)
-    {
-        var writer = new BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 400, Margin = 2 } };
-        var pixel = writer.Write(text);
-        using var bild = new SKBitmap(new SKImageInfo(pixel.Width, pixel.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
-        System.Runtime.InteropServices.Marshal.Copy(pixel.Pixels, 0, bild.GetPixels(), pixel.Pixels.Length);
-        string pfad = Path.Combine(Path.GetTempPath(), "qr-" + Guid.NewGuid() + ".png");
-        bilder.Add(pfad);
-        using (var datei = File.Create(pfad)) bild.Encode(datei, SKEncodedImageFormat.Png, 100);
-        return pfad;
-    }
+    public void Dispose() => CameraView.PictureBeforeLens = null;
 
     /// <summary>Der verschlüsselte QR-Code einer Kostenstelle, wie ScanPage.DatenSchreibenKostenstelleAsync ihn liest.</summary>
     static string KstCode(string kst) => base_.Verentschlüsseln("{\"qrcode\":{\"fa\":\"1\",\"kst\":\"" + kst + "\",\"zeit\":\"\"}}", true);
@@ -99,19 +78,19 @@ public class ZeiterfassungTests : IDisposable
         await using var lauf = await AppLauf.Starten("402", ben => ben.ScanEndeErforderlich = true);
         await Bereit();
 
-        CameraView.PictureBeforeLens = Qr(KstCode("100"));
+        CameraView.PictureBeforeLens = lauf.QrBild(KstCode("100"));
         await Phone.Tap("tuerrein_gruen.png");
         await AppLauf.Warten(() => AppLauf.Seite is ItemsPage && Text("lblScan") == "Stop" && Text("txtNameKst") == "100 Verwaltung", 20, "Zeit auf Kst 100");
 
         // Der Arbeitsschein-Code einer anderen Kostenstelle: erst fragen, "Nein" lässt die Zeit laufen.
-        CameraView.PictureBeforeLens = Qr("V1.1.2026.4711.200");
+        CameraView.PictureBeforeLens = lauf.QrBild("V1.1.2026.4711.200");
         await Phone.Tap("tuerrein_rot.png");
         var frage = await Antworten("Kostenstelle schreiben", "Nein");
         Assert.StartsWith("Möchten Sie die Zeitmessung auf Kst 100 Verwaltung beenden?", frage.Message);
         Assert.Contains("Jahr/Arbeitsschein: 0/0 / 2026/4711", frage.Message);
         await AppLauf.Warten(() => AppLauf.Seite is ItemsPage && Text("lblScan") == "Stop", 20, "Zeit läuft weiter");
 
-        CameraView.PictureBeforeLens = Qr(KstCode("100"));
+        CameraView.PictureBeforeLens = lauf.QrBild(KstCode("100"));
         await Phone.Tap("tuerrein_rot.png");
         await AppLauf.Warten(() => ZeitenAmServer(lauf).Any(z => (string)z["ende"] != ""), 20, "beendete Zeit am Server");
 
@@ -259,12 +238,12 @@ public class ZeiterfassungTests : IDisposable
     {
         await using var lauf = await AppLauf.Starten("402", ben => { ben.ScanEndeErforderlich = true; ben.ZeitBeendenAuto = 10; });
         await Bereit();
-        CameraView.PictureBeforeLens = Qr(KstCode("100"));
+        CameraView.PictureBeforeLens = lauf.QrBild(KstCode("100"));
         await Phone.Tap("tuerrein_gruen.png");
         await AppLauf.Warten(() => AppLauf.Seite is ItemsPage && Text("lblScan") == "Stop", 20, "Zeit auf Kst 100");
         string beginn = await Phone.OnUi(() => Text("lblStart"));
 
-        CameraView.PictureBeforeLens = Qr(KstCode("200"));
+        CameraView.PictureBeforeLens = lauf.QrBild(KstCode("200"));
         await Phone.Tap("tuerrein_rot.png");
         var vorher = DateTime.Now;
         await Antworten("Kostenstelle schreiben", "ja");
