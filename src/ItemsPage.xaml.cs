@@ -520,7 +520,7 @@ namespace CaltaRo
                             }
                         }
 
-                        if (lblScan.Text.ToString().Equals(msScanEnde))
+                        if (lblScan.Text.ToString().Equals(msScanEnde) | lblScan.Text.ToString().Equals(msScanPauseEnde))
                         {
                             if (ZeitspanneOK((lblPauseStart.Text.Replace(msPauseStart, "").Length > 0), lblStart.Text,
                                 lblEndeText.Text.Equals(msScanDauer) ? DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() : lblEnde.Text))
@@ -1134,13 +1134,12 @@ namespace CaltaRo
                             {
                                 DateTime dt = Convert.ToDateTime(z.beginn).AddHours(Models.Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto);
                                 z.ende = dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00");
-                                // Only the first closed entry is marked as "not clocked out", set
-                                // to resync and used for the reminder text; any further entries
-                                // get the computed end time but keep their reason and sync flag.
+                                // Every closed entry is marked as "not clocked out" and set to
+                                // resync; only the first is used for the reminder text.
+                                z.grund = Models.Deklarationen.gsNichtAusgestempelt;
+                                z.sync = false;
                                 if (!bZeit)
                                 {
-                                    z.grund = Models.Deklarationen.gsNichtAusgestempelt;
-                                    z.sync = false;
                                     bZeit = true;
                                     if (z.kst > 0)
                                     {
@@ -1312,6 +1311,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause3;
                                 iPause = i;
                                 mbPause[i] = true;
+                                lblPauseStartText.Text = "3. Pause";
                             }
                             mdatePauseBeginn3 = mlzeiterfassung[0].pause_beginn3;
                             if (mlzeiterfassung[0].pause3.Length > 0)
@@ -1327,11 +1327,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause4;
                                 iPause = i;
                                 mbPause[i] = true;
-                                // The label number lags the slot number from slot 4 on ("3. Pause"
-                                // for slot 4, "4. Pause" for slot 5), and slot 3 sets no label
-                                // text at all; the display follows these strings exactly as
-                                // written.
-                                lblPauseStartText.Text = "3. Pause";
+                                lblPauseStartText.Text = "4. Pause";
                             }
                             mdatePauseBeginn4 = mlzeiterfassung[0].pause_beginn4;
                             if (mlzeiterfassung[0].pause4.Length > 0)
@@ -1347,7 +1343,7 @@ namespace CaltaRo
                                 sPauseDauer = mlzeiterfassung[0].pause5;
                                 iPause = i;
                                 mbPause[i] = true;
-                                lblPauseStartText.Text = "4. Pause";
+                                lblPauseStartText.Text = "5. Pause";
                             }
                             mdatePauseBeginn5 = mlzeiterfassung[0].pause_beginn5;
                             if (mlzeiterfassung[0].pause5.Length > 0)
@@ -1437,8 +1433,7 @@ namespace CaltaRo
                 else
                 {
                     // The 10-second timer is armed when a time is finished, and its tick clears
-                    // the page. The handler is added again on every call, so repeated calls fire
-                    // EingabeLeeren several times per tick.
+                    // the page on the UI thread and removes the handler again.
                     if (((lblStart.Text.Length > 0) & (lblEnde.Text.Length > 0)) | ((lblStart.Text.Length == 0) & lblEndeText.Text.Equals(msScanDauer)))
                     {
                         Models.Deklarationen.mtimerZeit.Interval = 10000;
@@ -1458,7 +1453,8 @@ namespace CaltaRo
         {
             try
             {
-                EingabeLeeren();
+                Models.Deklarationen.mtimerZeit.Elapsed -= OnTimedEvent;
+                MainThread.BeginInvokeOnMainThread(EingabeLeeren);
             }
             catch (Exception ex)
             {
@@ -2447,16 +2443,15 @@ namespace CaltaRo
                     {
                         await ZeitSetzenAsync(0, Models.Deklarationen.webApi.benutzerEinstellungen.Firma, Double.Parse(Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer),
                            miKst, msGuid, false, msRev, miJahr, miAsnr, Models.Deklarationen.QRCode_Ende, bScanQRCodeKstBeendenFalscheKSt);
-                        // The delay comes before EingabeLeeren because that method clears miKst,
-                        // miJahr and miAsnr. mbQRCode is saved first since it is reset too, so the
-                        // work-order call below receives the cleared zeros.
+                        // The work-order call comes before EingabeLeeren because that method clears
+                        // miKst, miJahr, miAsnr and mbQRCode.
                         await Task.Delay(1000);
                         bool bQRCode = mbQRCode;
-                        EingabeLeeren();
                         if (bQRCode)
                         {
                             Models.Deklarationen.gIMessage.AufrufProTeam(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, miJahr, miKst, miAsnr, 0, "");
                         }
+                        EingabeLeeren();
                     }
                 }
             }
@@ -2531,7 +2526,7 @@ namespace CaltaRo
                                                 lblStart.Text = z.beginn;
                                                 lblStartText.IsVisible = true;
                                             }
-                                            z.ende = actualTime.Hour.ToString("00") + ":" + actualTime.Minute.ToString("00");
+                                            z.ende = bScanQRCodeKstBeendenFalscheKSt ? lblEnde.Text : actualTime.Hour.ToString("00") + ":" + actualTime.Minute.ToString("00");
 
                                             if (zeit_qrcode.Length > 0)
                                             {
