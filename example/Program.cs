@@ -1,7 +1,8 @@
 // Does what Android does to start the app (MainApplication, then MainActivity with the launcher
 // intent), prints the first screen and then takes the user's input line by line:
 //   screen | tap <text> | type <field>=<text> | menu <title> | answer [<text>] (no text: cancel)
-//   back | home | return | tag <hex id> | quit
+//   back | home | return | tag <hex id> | picture [<file>] (held up before the camera; none: taken away)
+//   sign (a stroke drawn on the signature pad on the screen) | quit
 // Start: dotnet run --project example [-- --extra name=value ...]
 using Android;
 using Android.Content;
@@ -37,8 +38,13 @@ while (!Phone.Ended.IsCompleted)
             case "home": await Phone.Home(); break;
             case "return": await Phone.Return(); break;
             case "tag": await Phone.HoldTag(Convert.FromHexString(arg.Replace(":", ""))); break;
+            case "picture": Camera.MAUI.CameraView.PictureBeforeLens = arg; break;
+            case "sign":
+                await Phone.OnUi(() => ((IElementController)Shell.Current.CurrentPage).Descendants().OfType<Maui.FreakyControls.FreakySignaturePadView>().First()
+                    .Draw([new Point(20, 20), new Point(120, 60), new Point(220, 30)]));
+                break;
             case "quit": await Phone.OnUi(() => Microsoft.Maui.Controls.Application.Current.Quit()); break;
-            default: Console.WriteLine("? screen | tap <text> | type <feld>=<text> | menu <titel> | answer [<text>] | back | home | return | tag <hex> | quit"); break;
+            default: Console.WriteLine("? screen | tap <text> | type <feld>=<text> | menu <titel> | answer [<text>] | back | home | return | tag <hex> | picture [<datei>] | sign | quit"); break;
         }
     }
     catch (Exception e) { Console.WriteLine("? " + e.Message); }
