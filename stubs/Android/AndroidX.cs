@@ -31,20 +31,20 @@ namespace AndroidX.Core.App
 
     public static class NotificationCompat
     {
-        public const int PriorityMin = -2, PriorityLow = -1, PriorityDefault = 0, PriorityHigh = 1, PriorityMax = 2;
+        public const int PriorityMax = 2;
 
         public sealed class Builder : Java.Lang.Object
         {
             readonly Notification _n = new();
-            public Builder(Context context, string channelId) { _n.ChannelId = channelId; }
+            public Builder(Context context, string channelId) { }
             public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
             public Builder SetContentTitle(string title) { _n.Title = title; return this; }
             public Builder SetContentText(string text) { _n.Text = text; return this; }
-            public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
-            public Builder SetDefaults(int defaults) { _n.Defaults = defaults; return this; }
-            public Builder SetChannelId(string channelId) { _n.ChannelId = channelId; return this; }
             public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
-            public Builder SetPriority(int priority) { _n.Priority = priority; return this; }
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetDefaults(int defaults) => this;
+            public Builder SetChannelId(string channelId) => this;
+            public Builder SetPriority(int priority) => this;
             public Notification Build() => _n;
         }
     }
@@ -54,6 +54,5 @@ namespace AndroidX.Core.App
         NotificationManagerCompat() { }
         public static NotificationManagerCompat From(Context context) => new();
         public void Notify(int id, Notification notification) => global::Android.Phone.RecordNotification(id, notification);
-        public void CancelAll() => global::Android.Phone.CancelNotifications(null);
     }
 }

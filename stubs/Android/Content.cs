@@ -29,34 +29,28 @@ namespace Android.Content
     public enum ActivityFlags
     {
         ClearTop = 0x04000000,
-        NewTask = 0x10000000,
         SingleTop = 0x20000000,
     }
 
     public class Intent : Java.Lang.Object
     {
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         readonly Dictionary<string, object> _extras = new();
-        readonly List<string> _categories = new();
 
-        public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(Context packageContext, Type type) { Component = type; }
 
-        public string Action { get; set; }
+        public string Action { get; }
         public string Type { get; private set; }
-        /// <summary>The activity, service or receiver class the intent names (explicit intent), else null.</summary>
-        public Type Component { get; set; }
-        public ActivityFlags Flags { get; private set; }
-        public ICollection<string> Categories => _categories;
+        /// <summary>The activity or receiver class the intent names (explicit intent), else null.</summary>
+        public Type Component { get; }
 
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent AddCategory(string category) { _categories.Add(category); return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
+        public Intent AddCategory(string category) => this;
         public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
         public Intent PutExtra(string name, byte[] value) { _extras[name] = value; return this; }
         public bool HasExtra(string name) => _extras.ContainsKey(name);
@@ -69,7 +63,6 @@ namespace Android.Content
         {
             var sb = new StringBuilder("Intent {");
             if (Action != null) sb.Append(" act=").Append(Action);
-            if (_categories.Count > 0) sb.Append(" cat=[").Append(string.Join(",", _categories)).Append(']');
             if (Type != null) sb.Append(" typ=").Append(Type);
             if (Component != null) sb.Append(" cmp=").Append(Component.FullName);
             if (_extras.Count > 0)
@@ -89,7 +82,7 @@ namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum LaunchMode { SingleTop = 1 }
 
     [Flags]
     public enum ConfigChanges

@@ -1,7 +1,7 @@
 // Stands in for MAUI Essentials' Android implementations (AppInfo, DeviceInfo, Connectivity,
-// Preferences, FileSystem, Geolocation, Email, Browser, Launcher, MediaPicker, MainThread): what the
-// phone says about itself and does when the app asks. The app's data folder is the user's
-// LocalApplicationData (on Linux $XDG_DATA_HOME, else ~/.local/share).
+// Preferences, FileSystem, Geolocation, Email, Browser, MediaPicker, MainThread): what the
+// phone says about itself and does when the app asks (members the app does not call are trivial).
+// The app's data folder is the user's LocalApplicationData (on Linux $XDG_DATA_HOME, else ~/.local/share).
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
@@ -30,7 +30,6 @@ namespace Android
             Set(typeof(Geolocation), "SetDefault", new PhoneGeolocation());
             Set(typeof(Email), "SetDefault", new PhoneEmail());
             Set(typeof(Browser), "SetDefault", new PhoneBrowser());
-            Set(typeof(Launcher), "SetDefault", new PhoneLauncher());
             Set(typeof(MediaPicker), "SetDefault", new PhoneMediaPicker());
             typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)
                 .Invoke(null, new object[] { (Func<bool>)(() => !dispatcher.IsDispatchRequired), (Action<Action>)(a => dispatcher.Dispatch(a)) });
@@ -48,27 +47,26 @@ namespace Android
     {
         public static Assembly AppAssembly;
 
-        public string PackageName => PhonePermissions.PackageName ?? AppAssembly?.GetName().Name;
-        public string Name => AppAssembly?.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? AppAssembly?.GetName().Name;
+        public string PackageName => AppAssembly.GetName().Name;
+        public string Name => PackageName;
 
         /// <summary>The app's version: its informational version without the "+commit" part.</summary>
         public string VersionString =>
-            AppAssembly?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0]
-            ?? AppAssembly?.GetName().Version?.ToString(3) ?? "1.0";
+            AppAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion.Split('+')[0];
 
-        public Version Version => Version.TryParse(VersionString, out var v) ? v : new Version(1, 0);
-        public string BuildString => AppAssembly?.GetName().Version?.Revision.ToString(CultureInfo.InvariantCulture) ?? "1";
+        public Version Version => new(VersionString);
+        public string BuildString => "1";
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
-        public void ShowSettingsUI() => Phone.Print("[Einstellungen] " + PackageName);
+        public void ShowSettingsUI() { }
     }
 
     internal sealed class PhoneDeviceInfo : IDeviceInfo
     {
-        public string Model => Android.OS.Build.Model;
-        public string Manufacturer => Android.OS.Build.Manufacturer;
-        public string Name => Android.OS.Build.Model;
+        public string Model => "Pixel 7";
+        public string Manufacturer => "Google";
+        public string Name => Model;
         public string VersionString => Android.OS.Build.VERSION.Release;
         public Version Version => new(14, 0);
         public DevicePlatform Platform => DevicePlatform.Android;
@@ -96,140 +94,70 @@ namespace Android
         }
     }
 
+    /// <summary>The app's data folder; the files packaged with the app (Resources/Raw) lie in the app's folder.</summary>
     internal sealed class PhoneFileSystem : IFileSystem
     {
         public string AppDataDirectory => PhoneEssentials.DataFolder;
+        public string CacheDirectory => Path.Combine(AppDataDirectory, "cache");
 
-        public string CacheDirectory
-        {
-            get
-            {
-                var dir = Path.Combine(AppDataDirectory, "cache");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
+        public Task<Stream> OpenAppPackageFileAsync(string filename) =>
+            Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, filename)));
 
-        /// <summary>A file packaged with the app (Resources/Raw): in the app's folder or embedded as "Raw/name".</summary>
-        public Task<Stream> OpenAppPackageFileAsync(string filename)
-        {
-            var stream = Find(filename) ?? throw new FileNotFoundException($"Die Datei {filename} ist nicht im App-Paket.", filename);
-            return Task.FromResult(stream);
-        }
-
-        public Task<bool> AppPackageFileExistsAsync(string filename)
-        {
-            using var s = Find(filename);
-            return Task.FromResult(s != null);
-        }
-
-        static Stream Find(string filename)
-        {
-            var name = filename.Replace('\\', '/');
-            foreach (var path in new[] { Path.Combine(AppContext.BaseDirectory, name), Path.Combine(AppContext.BaseDirectory, "Raw", name) })
-                if (File.Exists(path)) return File.OpenRead(path);
-            foreach (var asm in new[] { PhoneAppInfo.AppAssembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()).Where(a => a != null && !a.IsDynamic))
-            {
-                var res = asm.GetManifestResourceNames().FirstOrDefault(r => r == "Raw/" + name || r == name);
-                if (res != null) return asm.GetManifestResourceStream(res);
-            }
-            return null;
-        }
+        public Task<bool> AppPackageFileExistsAsync(string filename) =>
+            Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
     }
 
-    /// <summary>Preferences kept in a JSON file in the app's data folder.</summary>
+    /// <summary>Preferences kept in a JSON file in the app's data folder (the app names no shared preferences).</summary>
     internal sealed class PhonePreferences : IPreferences
     {
         static readonly object Gate = new();
 
-        static string FilePath => Path.Combine(PhoneEssentials.DataFolder, (PhoneAppInfo.AppAssembly?.GetName().Name ?? "app") + ".preferences.json");
+        static string FilePath => Path.Combine(PhoneEssentials.DataFolder, PhoneAppInfo.AppAssembly.GetName().Name + ".preferences.json");
 
-        static Dictionary<string, Dictionary<string, string>> Load()
-        {
-            var path = FilePath;
-            if (!File.Exists(path)) return new();
-            return JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path)) ?? new();
-        }
+        static Dictionary<string, string> Load() =>
+            File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new();
 
-        static void Save(Dictionary<string, Dictionary<string, string>> all) =>
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(all, new JsonSerializerOptions { WriteIndented = true }));
-
-        static Dictionary<string, string> Shared(Dictionary<string, Dictionary<string, string>> all, string sharedName)
-        {
-            sharedName ??= "";
-            if (!all.TryGetValue(sharedName, out var d)) all[sharedName] = d = new();
-            return d;
-        }
-
-        public bool ContainsKey(string key, string sharedName = null)
-        {
-            lock (Gate) return Shared(Load(), sharedName).ContainsKey(key);
-        }
-
-        public void Remove(string key, string sharedName = null)
-        {
-            lock (Gate) { var all = Load(); if (Shared(all, sharedName).Remove(key)) Save(all); }
-        }
-
-        public void Clear(string sharedName = null)
-        {
-            lock (Gate) { var all = Load(); Shared(all, sharedName).Clear(); Save(all); }
-        }
-
-        public void Set<T>(string key, T value, string sharedName = null)
+        static void Change(Action<Dictionary<string, string>> change)
         {
             lock (Gate)
             {
                 var all = Load();
-                var d = Shared(all, sharedName);
-                if (value == null) d.Remove(key);
-                else d[key] = value switch
-                {
-                    DateTime dt => dt.ToBinary().ToString(CultureInfo.InvariantCulture),
-                    DateTimeOffset dto => dto.ToString("O", CultureInfo.InvariantCulture),
-                    IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-                    _ => value.ToString(),
-                };
-                Save(all);
+                change(all);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
             }
         }
 
+        public bool ContainsKey(string key, string sharedName = null)
+        {
+            lock (Gate) return Load().ContainsKey(key);
+        }
+
+        public void Remove(string key, string sharedName = null) => Change(all => all.Remove(key));
+
+        public void Clear(string sharedName = null) => Change(all => all.Clear());
+
+        public void Set<T>(string key, T value, string sharedName = null) =>
+            Change(all => all[key] = Convert.ToString(value, CultureInfo.InvariantCulture));
+
         public T Get<T>(string key, T defaultValue, string sharedName = null)
         {
-            string text;
             lock (Gate)
-                if (!Shared(Load(), sharedName).TryGetValue(key, out text)) return defaultValue;
-            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            object value = type == typeof(DateTime) ? DateTime.FromBinary(long.Parse(text, CultureInfo.InvariantCulture))
-                : type == typeof(DateTimeOffset) ? DateTimeOffset.Parse(text, CultureInfo.InvariantCulture)
-                : type == typeof(string) ? text
-                : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-            return (T)value;
+                return Load().TryGetValue(key, out var text) ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
         }
     }
 
+    /// <summary>The phone's position is Phone.Location; the app does not listen for changes.</summary>
     internal sealed class PhoneGeolocation : IGeolocation
     {
-        public bool IsListeningForeground { get; private set; }
+        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Phone.Location);
+        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Phone.Location);
+
+        public bool IsListeningForeground => false;
         public bool IsEnabled => true;
-        public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
+        public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
         public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
-
-        static Location Now() => Phone.Location == null ? null
-            : new Location(Phone.Location) { Timestamp = DateTimeOffset.UtcNow };
-
-        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Now());
-        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Now());
-
-        public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request)
-        {
-            IsListeningForeground = true;
-            var l = Now();
-            if (l != null) Phone.Post(() => LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(l)));
-            return Task.FromResult(true);
-        }
-
-        public void StopListeningForeground() => IsListeningForeground = false;
+        public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
+        public void StopListeningForeground() { }
     }
 
     /// <summary>The mail app: it is handed the message (recorded in Phone.Mails).</summary>
@@ -238,7 +166,7 @@ namespace Android
         public bool IsComposeSupported => true;
         public Task ComposeAsync(EmailMessage message)
         {
-            Phone.RecordMail(message ?? new EmailMessage());
+            Phone.RecordMail(message);
             return Task.CompletedTask;
         }
     }
@@ -247,36 +175,20 @@ namespace Android
     {
         public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
         {
-            Phone.RecordUri(uri, "Browser");
+            Phone.RecordUri(uri);
             return Task.FromResult(true);
         }
     }
 
-    internal sealed class PhoneLauncher : ILauncher
-    {
-        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
-        public Task<bool> OpenAsync(Uri uri) { Phone.RecordUri(uri, "Öffnen"); return Task.FromResult(true); }
-        public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
-        public Task<bool> OpenAsync(OpenFileRequest request) => OpenAsync(new Uri(request.File.FullPath));
-    }
-
-    /// <summary>The gallery / camera app: the user picks (or takes) Phone.GalleryPicture.</summary>
+    /// <summary>The gallery: the user picks Phone.GalleryPicture (null: none).</summary>
     internal sealed class PhoneMediaPicker : IMediaPicker
     {
         public bool IsCaptureSupported => true;
 
-        static FileResult Picture()
-        {
-            var path = Phone.GalleryPicture;
-            if (path == null) return null;
-            var type = Path.GetExtension(path).ToLowerInvariant() switch { ".png" => "image/png", ".jpg" or ".jpeg" => "image/jpeg", _ => "application/octet-stream" };
-            return new FileResult(Path.GetFullPath(path), type);
-        }
-
-        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Picture());
-        public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions options = null) =>
-            Task.FromResult(Picture() is { } p ? new List<FileResult> { p } : new List<FileResult>());
-        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Picture());
+        public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) =>
+            Task.FromResult(Phone.GalleryPicture == null ? null : new FileResult(Path.GetFullPath(Phone.GalleryPicture)));
+        public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
+        public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
         public Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
         public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);

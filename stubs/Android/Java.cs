@@ -4,12 +4,8 @@
 namespace Java.Lang
 {
     /// <summary>Base of every bound Java object.</summary>
-    public class Object : IDisposable
+    public class Object
     {
-        public Object() { }
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { Handle = handle; }
-        public IntPtr Handle { get; }
-        public void Dispose() { }
     }
 
     /// <summary>java.lang.String: a CharSequence wrapping a .NET string.</summary>
@@ -17,21 +13,18 @@ namespace Java.Lang
     {
         readonly string _value;
         public String(string value) { _value = value; }
-        public override string ToString() => _value;
         public static implicit operator string(String s) => s?._value;
     }
 
     /// <summary>java.lang.Exception: only exceptions thrown by the Java side are of this type.</summary>
     public class Exception : System.Exception
     {
-        public Exception() { }
-        public Exception(string message) : base(message) { }
     }
 }
 
 namespace Javax.Net.Ssl
 {
-    public interface ISSLSession { string PeerHost { get; } }
+    public interface ISSLSession { }
 
     public interface IHostnameVerifier
     {
@@ -40,20 +33,14 @@ namespace Javax.Net.Ssl
 
     public static class HttpsURLConnection
     {
-        /// <summary>The platform's verifier: the name must be the session's peer host.</summary>
-        public static IHostnameVerifier DefaultHostnameVerifier { get; set; } = new DefaultVerifier();
-
-        sealed class DefaultVerifier : Java.Lang.Object, IHostnameVerifier
-        {
-            public bool Verify(string hostname, ISSLSession session) =>
-                session != null && string.Equals(hostname, session.PeerHost, StringComparison.OrdinalIgnoreCase);
-        }
+        /// <summary>None: the app's only reader, IgnoreSSLHostnameVerifier, is never created.</summary>
+        public static IHostnameVerifier DefaultHostnameVerifier => null;
     }
 }
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 }
 
 namespace _Microsoft.Android.Resource.Designer

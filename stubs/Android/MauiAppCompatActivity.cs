@@ -2,8 +2,7 @@
 // Window with handlers carrying the MauiContext, lets the Shell create its pages, makes every page
 // able to show dialogs, and passes the activity's lifecycle to the Window as MAUI does on Android
 // (OnPostCreate -> Created/App.OnStart, OnResume -> Activated, OnPause -> Deactivated,
-// OnStop -> Stopped/App.OnSleep, OnRestart -> Resumed/App.OnResume, OnDestroy -> Destroying) and the
-// back key to the current page.
+// OnStop -> Stopped/App.OnSleep, OnRestart -> Resumed/App.OnResume) and the back key to the current page.
 using Android;
 using Android.OS;
 using AndroidX.AppCompat.App;
@@ -15,7 +14,6 @@ namespace Microsoft.Maui
     {
         internal Window Window { get; private set; }
         IMauiContext _context;
-        bool _destroyed;
 
         protected internal override void OnCreate(Bundle savedInstanceState)
         {
@@ -107,14 +105,6 @@ namespace Microsoft.Maui
         {
             base.OnRestart();
             ((IWindow)Window).Resumed();
-        }
-
-        protected internal override void OnDestroy()
-        {
-            base.OnDestroy();
-            if (_destroyed) return;
-            _destroyed = true;
-            ((IWindow)Window).Destroying();
         }
 
         /// <summary>The back key goes to the current page (Shell, navigation, modal); if nothing takes it, Android's default follows.</summary>

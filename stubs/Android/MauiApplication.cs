@@ -22,7 +22,6 @@ namespace Microsoft.Maui
 
         public IServiceProvider Services { get; private set; }
         public IApplication Application { get; private set; }
-        internal IMauiContext MauiContext { get; private set; }
 
         protected abstract MauiApp CreateMauiApp();
 
@@ -38,12 +37,12 @@ namespace Microsoft.Maui
             Phone.OnUi(() =>
             {
                 var mauiApp = CreateMauiApp();
-                MauiContext = new MauiContext(new PhoneServices(mauiApp.Services, loop.Dispatcher));
-                Services = MauiContext.Services;
+                var context = new MauiContext(new PhoneServices(mauiApp.Services, loop.Dispatcher));
+                Services = context.Services;
                 IPlatformApplication.Current = this;
                 Application = Services.GetRequiredService<IApplication>();
                 if (Application is Element app)
-                    app.Handler = new PhoneHandler(MauiContext);
+                    app.Handler = new PhoneHandler(context);
                 base.OnCreate();
             }).GetAwaiter().GetResult();
         }

@@ -2,27 +2,19 @@
 // Android.Widget.Toast as the app uses them. The phone is an Android 14 (API 34) phone.
 namespace Android.OS
 {
-    /// <summary>A key/value bag (an intent's extras, saved state).</summary>
+    /// <summary>A key/value bag (a copy of an intent's extras).</summary>
     public sealed class Bundle : Java.Lang.Object
     {
-        internal readonly Dictionary<string, object> Values = new();
-        public Bundle() { }
-        internal Bundle(IDictionary<string, object> values) { foreach (var kv in values) Values[kv.Key] = kv.Value; }
-        public ICollection<string> KeySet() => Values.Keys.ToList();
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-        public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
-        public byte[] GetByteArray(string key) => Values.TryGetValue(key, out var v) ? v as byte[] : null;
-        public void PutString(string key, string value) => Values[key] = value;
-        public bool IsEmpty => Values.Count == 0;
+        readonly Dictionary<string, object> _values;
+        internal Bundle(IDictionary<string, object> values) { _values = new(values); }
+        public ICollection<string> KeySet() => _values.Keys;
+        public string GetString(string key) => _values.TryGetValue(key, out var v) ? v as string : null;
     }
 
-    public enum BuildVersionCodes { M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { O = 26, UpsideDownCake = 34 }
 
     public static class Build
     {
-        public static string Manufacturer => "Google";
-        public static string Model => "Pixel 7";
-
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake;
@@ -45,12 +37,10 @@ namespace Android.OS
 
 namespace Android.Net
 {
+    /// <summary>The app parses one and does not use it.</summary>
     public sealed class Uri : Java.Lang.Object
     {
-        readonly string _text;
-        Uri(string text) { _text = text; }
-        public static Uri Parse(string uriString) => new Uri(uriString);
-        public override string ToString() => _text;
+        public static Uri Parse(string uriString) => new();
     }
 }
 
@@ -60,14 +50,7 @@ namespace Android
     {
         public static class Permission
         {
-            public const string Camera = "android.permission.CAMERA";
-            public const string Nfc = "android.permission.NFC";
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string Internet = "android.permission.INTERNET";
-            public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string Vibrate = "android.permission.VIBRATE";
         }
     }
 }

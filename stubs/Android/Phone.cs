@@ -16,9 +16,6 @@ namespace Android
         static TaskCompletionSource _ended = NewEnded();
         static bool _internet = true;
 
-        /// <summary>Where the screen's lines are printed (default Console.Out).</summary>
-        public static TextWriter Screen { get; set; } = Console.Out;
-
         public static List<string> Toasts { get; } = new();
         public static List<Alert> Alerts { get; } = new();
         public static List<Notification> Notifications { get; } = new();
@@ -47,13 +44,13 @@ namespace Android
             }
         }
 
-        /// <summary>Completes when the app has ended (Application.Quit, Process.KillProcess, last activity closed, crash).</summary>
+        /// <summary>Completes when the app has ended (Application.Quit, Process.KillProcess, crash).</summary>
         public static Task Ended => _ended.Task;
 
         /// <summary>The exception that crashed the app (unhandled on the UI thread), else null.</summary>
         public static Exception Crash { get; private set; }
 
-        /// <summary>The running activity (null before start and after it was closed).</summary>
+        /// <summary>The running activity (null before start and after the app ended).</summary>
         public static Activity Activity { get; private set; }
 
         internal static UiLoop Loop { get; private set; }
@@ -69,7 +66,6 @@ namespace Android
                 GalleryPicture = null;
                 Nfc = true;
                 _internet = true;
-                Screen = Console.Out;
             }
         }
 
@@ -105,12 +101,7 @@ namespace Android
 
         // ---- the screen ----
 
-        internal static void Print(string line)
-        {
-            var w = Screen;
-            if (w == null) return;
-            lock (w) { w.WriteLine(line); w.Flush(); }
-        }
+        internal static void Print(string line) => Console.WriteLine(line);
 
         static void Record<T>(List<T> list, T item, string line)
         {
@@ -134,17 +125,15 @@ namespace Android
 
         internal static void RecordMail(EmailMessage m)
         {
-            var text = m.Body ?? "";
-            if (text.Length > 200) text = text[..200] + "...";
-            Record(Mails, m, $"[Mail] An: {string.Join(", ", m.To ?? new List<string>())} | Betreff: {m.Subject} | " +
-                $"Anhänge: {string.Join(", ", m.Attachments?.Select(a => a.FileName) ?? Enumerable.Empty<string>())} | {text.ReplaceLineEndings(" ")}");
+            var text = m.Body.Length > 200 ? m.Body[..200] + "..." : m.Body;
+            Record(Mails, m, $"[Mail] Betreff: {m.Subject} | {text.ReplaceLineEndings(" ")}");
         }
 
-        internal static void RecordUri(Uri uri, string what) => Record(OpenedUris, uri, $"[{what}] {uri}");
+        internal static void RecordUri(Uri uri) => Record(OpenedUris, uri, "[Browser] " + uri);
 
         // ---- dialogs and answers ----
 
-        /// <summary>A dialog shown to the user: Kind is Alert, ActionSheet or Prompt.</summary>
+        /// <summary>A dialog shown to the user: Kind is Alert or Prompt.</summary>
         public sealed class Alert
         {
             internal Alert(string kind, string title, string message, string[] buttons)
@@ -154,8 +143,6 @@ namespace Android
             public string Message { get; }
             public IReadOnlyList<string> Buttons { get; }
             public bool Answered { get; internal set; }
-            /// <summary>The answer given (button text or text typed; null for cancel).</summary>
-            public string Answer { get; internal set; }
             public override string ToString() =>
                 $"[{Kind}] {Title}" + (Message == null ? "" : ": " + Message) + $" [{string.Join(" | ", Buttons)}]";
         }
@@ -208,7 +195,6 @@ namespace Android
                 return false;
             }
             p.Alert.Answered = true;
-            p.Alert.Answer = answer;
             _open.Remove(p);
             Print($"  -> {answer ?? "(abgebrochen)"}");
             return true;
@@ -271,7 +257,6 @@ namespace Android
             {
                 if (_ended.Task.IsCompleted) return;
                 Print($"[Ende] {reason}");
-                Android.App.AlarmManager.Instance.CancelAll();
                 Loop?.Stop();
                 Activity = null;
             }
@@ -287,7 +272,7 @@ namespace Android
 
         /// <summary>
         /// Starts the activity as Android does when the user opens the app: the intent, then OnCreate,
-        /// OnStart, OnPostCreate, OnResume on the UI thread.
+        /// OnPostCreate, OnResume on the UI thread.
         /// </summary>
         public static Task Start(Activity activity, Intent intent) => Act(() =>
         {
@@ -295,7 +280,6 @@ namespace Android
             Activity = activity;
             _inBackground = false;
             activity.OnCreate(null);
-            activity.OnStart();
             activity.OnPostCreate(null);
             activity.OnResume();
         });
@@ -306,14 +290,14 @@ namespace Android
         /// <summary>The home key: the app goes to the background (OnPause, OnStop).</summary>
         public static Task Home() => Act(() => ToBackground(Running()));
 
-        /// <summary>The user comes back to the app from the background (OnRestart, OnStart, OnResume).</summary>
+        /// <summary>The user comes back to the app from the background (OnRestart, OnResume).</summary>
         public static Task Return() => Act(() =>
         {
             var a = Running();
             if (!_inBackground) return;
             _inBackground = false;
             Print("[Vordergrund] App wieder offen");
-            a.OnRestart(); a.OnStart(); a.OnResume();
+            a.OnRestart(); a.OnResume();
         });
 
         static bool _inBackground;
@@ -338,9 +322,7 @@ namespace Android
         public static Task TapNotification(Notification notification) => Act(() =>
         {
             if (notification.AutoCancel) CancelNotifications(notification.Id);
-            var pi = notification.ContentIntent;
-            if (pi == null) return;
-            if (pi.IsBroadcast) pi.Send(); else StartActivity(pi.Intent);
+            StartActivity(notification.ContentIntent.Intent);
         });
 
         static Activity Running() => Activity ?? throw new PhoneException("Keine Activity läuft.");
@@ -370,7 +352,7 @@ namespace Android
             if (_inBackground)
             {
                 _inBackground = false;
-                a.OnRestart(); a.OnStart();
+                a.OnRestart();
             }
             else
                 a.OnPause();
@@ -387,19 +369,6 @@ namespace Android
                 if (Activity != null && intent.Component != null && intent.Component.IsInstanceOfType(Activity))
                     NewIntent(Activity, intent);
             });
-        }
-
-        /// <summary>After Activity.Finish: OnPause, OnStop, OnDestroy; with no activity left the app is closed.</summary>
-        internal static void FinishActivity(Activity a)
-        {
-            a.OnPause();
-            a.OnStop();
-            a.OnDestroy();
-            if (Activity == a)
-            {
-                Activity = null;
-                EndApp("App geschlossen");
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 // The phone's screen as its user reads and touches it: ShowScreen prints what the current page shows
 // (title, texts, buttons, input fields, list rows, the Shell's menu); Tap, Type and OpenMenu touch it
 // as a finger would. Part of the Phone test and try surface.
-using System.Collections;
 using System.Text;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -50,25 +49,27 @@ namespace Android
                         break;
                     case Label l when l.FormattedText?.Spans.FirstOrDefault(s => Same(s.Text, text))?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } spanTap:
                         // a touch on a span of the label's text: MAUI's label hands it to the span's tap gesture with the label as sender
-                        typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                            .Invoke(spanTap, new object[] { l, null });
+                        Tapped(spanTap, l);
                         return;
                     case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap
                                      && Texts(v).Any(t => Same(t, text)):
-                        // what a touch on the view does (TapGestureRecognizer.SendTapped is internal)
-                        typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                            .Invoke(tap, new object[] { v, null });
+                        Tapped(tap, v);
                         return;
                 }
             }
             throw new PhoneException($"Auf dem Bildschirm ist nichts mit \"{text}\" zum Antippen.");
         });
 
+        /// <summary>What a touch on the view does (TapGestureRecognizer.SendTapped is internal).</summary>
+        static void Tapped(TapGestureRecognizer tap, View sender) =>
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(tap, new object[] { sender, null });
+
         /// <summary>Types text into the input field with this placeholder or name (replacing what was there).</summary>
         public static Task Type(string field, string text) => Act(() =>
         {
             var input = Visible(CurrentPage()).OfType<InputView>()
-                .FirstOrDefault(i => Same(i.Placeholder, field) || Same(i.StyleId, field) || Same(i.AutomationId, field))
+                .FirstOrDefault(i => Same(i.Placeholder, field) || Same(i.StyleId, field))
                 ?? throw new PhoneException($"Kein Eingabefeld \"{field}\".");
             input.Text = text;
         });
@@ -103,8 +104,6 @@ namespace Android
                 {
                     Shell s => s.CurrentPage,
                     NavigationPage n => n.CurrentPage,
-                    FlyoutPage f => f.Detail,
-                    TabbedPage t => t.CurrentPage,
                     _ => null,
                 };
                 if (inner == null || inner == page) return page;
@@ -124,19 +123,13 @@ namespace Android
         {
             if (e is VisualElement { IsVisible: false }) yield break;
             yield return e;
-            if (e is ListView or ItemsView) yield break;
+            if (e is ListView) yield break;
             foreach (var child in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>())
                 foreach (var d in Visible(child)) yield return d;
         }
 
-        /// <summary>The texts an element shows (its own and its children's).</summary>
-        static IEnumerable<string> Texts(object e) => e switch
-        {
-            TextCell tc => new[] { tc.Text, tc.Detail }.Where(t => !string.IsNullOrEmpty(t)),
-            ViewCell vc => vc.View == null ? Enumerable.Empty<string>() : Lines(vc.View),
-            Element el => Lines(el),
-            _ => new[] { e?.ToString() },
-        };
+        /// <summary>The texts an element (a list row: its view) shows, its own and its children's.</summary>
+        static IEnumerable<string> Texts(Element e) => Lines(e is ViewCell vc ? vc.View : e);
 
         static IEnumerable<string> Lines(Element root)
         {
@@ -164,26 +157,9 @@ namespace Android
                     case DatePicker d:
                         yield return $"Datum: {d.Date:dd.MM.yyyy}";
                         break;
-                    case TimePicker tp:
-                        yield return $"Zeit: {tp.Time:hh\\:mm}";
-                        break;
-                    case CheckBox c:
-                        yield return c.IsChecked ? "[x]" : "[ ]";
-                        break;
-                    case Switch s:
-                        yield return s.IsToggled ? "(an)" : "(aus)";
-                        break;
                     case ListView lv:
                         foreach (Cell cell in ((ITemplatedItemsView<Cell>)lv).TemplatedItems)
                             yield return "  - " + string.Join(" | ", Texts(cell));
-                        break;
-                    case ItemsView iv when iv.ItemsSource != null:
-                        foreach (var item in iv.ItemsSource)
-                        {
-                            var template = iv.ItemTemplate is DataTemplateSelector sel ? sel.SelectTemplate(item, iv) : iv.ItemTemplate;
-                            if (template?.CreateContent() is View v) { v.BindingContext = item; yield return "  - " + string.Join(" | ", Texts(v)); }
-                            else yield return "  - " + item;
-                        }
                         break;
                 }
             }

@@ -1,7 +1,7 @@
 // Stands in for MAUI's Android handlers as far as the app needs them: a handler that draws nothing
 // but carries the MauiContext (for the Application, the Window and the root page), and the services
-// of that context, which add Android's dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync)
-// answered by the phone's user (Phone.Answer).
+// of that context, which add Android's dialogs (DisplayAlert, DisplayPromptAsync) answered by the
+// phone's user (Phone.Answer), and the font sizes XAML's named sizes stand for.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -55,8 +55,6 @@ namespace Android
             {
                 case "Microsoft.Maui.Controls.DisplayAlert" when serviceType == typeof(Func<Page, AlertArguments, Task<bool>>):
                     return (Func<Page, AlertArguments, Task<bool>>)Dialogs.Alert;
-                case "Microsoft.Maui.Controls.DisplayActionSheet" when serviceType == typeof(Func<Page, ActionSheetArguments, Task<string>>):
-                    return (Func<Page, ActionSheetArguments, Task<string>>)Dialogs.ActionSheet;
                 case "Microsoft.Maui.Controls.DisplayPrompt" when serviceType == typeof(Func<Page, PromptArguments, Task<string>>):
                     return (Func<Page, PromptArguments, Task<string>>)Dialogs.Prompt;
             }
@@ -86,46 +84,26 @@ namespace Android
                 : (false, false));
         }
 
-        public static Task<string> ActionSheet(Page page, ActionSheetArguments a)
-        {
-            var buttons = new List<string>();
-            if (a.Destruction != null) buttons.Add(a.Destruction);
-            buttons.AddRange(a.Buttons?.Where(b => b != null) ?? Enumerable.Empty<string>());
-            if (a.Cancel != null) buttons.Add(a.Cancel);
-            return Phone.ShowDialog<string>(new Phone.Alert("ActionSheet", a.Title, null, buttons.ToArray()), answer =>
-            {
-                if (answer == null) return (true, a.Cancel);
-                var hit = buttons.FirstOrDefault(b => Is(answer, b));
-                return hit != null ? (true, hit) : (false, null);
-            });
-        }
-
         /// <summary>The answer is the text typed and OK pressed; a null answer presses Cancel (result null).</summary>
         public static Task<string> Prompt(Page page, PromptArguments a)
         {
             var buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToArray();
-            return Phone.ShowDialog<string>(new Phone.Alert("Prompt", a.Title, a.Message, buttons), answer =>
-                (true, answer == null ? null : a.MaxLength >= 0 && answer.Length > a.MaxLength ? answer[..a.MaxLength] : answer));
+            return Phone.ShowDialog<string>(new Phone.Alert("Prompt", a.Title, a.Message, buttons), answer => (true, answer));
         }
     }
 }
 
 namespace Android
 {
-    /// <summary>MAUI's Android font sizes for XAML's named sizes (FontSize="Medium" ...), in sp.</summary>
+    /// <summary>MAUI's Android font sizes for the named sizes the app's XAML uses (FontSize="Medium" ...), in sp.</summary>
     internal sealed class PhoneFontNamedSizes : IFontNamedSizeService
     {
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
         {
-            NamedSize.Micro => 10,
-            NamedSize.Small => 14,
             NamedSize.Medium => 17,
             NamedSize.Large => 22,
             NamedSize.Body => 16,
-            NamedSize.Header => 96,
             NamedSize.Title => 24,
-            NamedSize.Subtitle => 16,
-            NamedSize.Caption => 12,
             _ => 14,
         };
     }
