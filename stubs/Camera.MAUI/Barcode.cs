@@ -1,5 +1,5 @@
-// Stand-in for Camera.MAUI's barcode parts (options, decoder plug-in, the ZXing decoder and its event
-// arguments): decodes the camera's picture with ZXing.Net from pixels SkiaSharp reads.
+// Stand-in for Camera.MAUI's barcode parts (options, the ZXing decoder and its event arguments): decodes
+// the camera's picture with ZXing.Net from pixels SkiaSharp reads.
 using SkiaSharp;
 
 namespace Camera.MAUI
@@ -13,11 +13,6 @@ namespace Camera.MAUI
         public bool ReadMultipleCodes { get; set; }
         public bool TryHarder { get; set; }
         public bool TryInverted { get; set; }
-    }
-
-    public interface IPluginDecoder
-    {
-        global::ZXing.Result[] Decode(SKBitmap picture, BarcodeDecodeOptions options);
     }
 }
 
@@ -33,11 +28,11 @@ namespace Camera.MAUI.ZXing
 {
     using global::ZXing;
 
-    public class ZXingBarcodeDecoder : IPluginDecoder
+    public class ZXingBarcodeDecoder
     {
+        /// <summary>The code found in the picture (none: empty); the app reads one code at a time (ReadMultipleCodes false).</summary>
         public Result[] Decode(SKBitmap picture, BarcodeDecodeOptions options)
         {
-            options ??= new BarcodeDecodeOptions();
             // Drawn on white first, so transparent pixels read as paper, in the byte order the source is told.
             using var bgra = new SKBitmap(picture.Width, picture.Height, SKColorType.Bgra8888, SKAlphaType.Opaque);
             using (var canvas = new SKCanvas(bgra))
@@ -51,7 +46,6 @@ namespace Camera.MAUI.ZXing
             reader.Options.TryInverted = options.TryInverted;
             if (options.PossibleFormats.Count > 0)
                 reader.Options.PossibleFormats = options.PossibleFormats.Select(f => Enum.Parse<global::ZXing.BarcodeFormat>(f.ToString())).ToList();
-            if (options.ReadMultipleCodes) return reader.DecodeMultiple(source) ?? [];
             var result = reader.Decode(source);
             return result == null ? [] : [result];
         }

@@ -7,18 +7,13 @@ using SkiaSharp;
 
 namespace Camera.MAUI;
 
-public enum CameraResult { Success, NoCameraSelected, AccessError }
+public enum CameraResult { Success, NoCameraSelected }
 
-public enum ImageFormat { JPEG, PNG }
+public enum ImageFormat { PNG }
 
-public enum CameraPosition { Unknown, Back, Front }
-
+/// <summary>One camera of the phone (its back camera).</summary>
 public class CameraInfo
 {
-    public string Name { get; set; }
-    public string DeviceId { get; set; }
-    public CameraPosition Position { get; set; }
-    public override string ToString() => Name;
 }
 
 public static class AppBuilderExtensions
@@ -38,8 +33,8 @@ public class CameraView : View
     public ObservableCollection<CameraInfo> Cameras { get; } = new();
     public int NumCamerasDetected => Cameras.Count;
     public bool TorchEnabled { get; set; }
-    public float ZoomFactor { get; set; } = 1f;
-    public IPluginDecoder BarCodeDecoder { get; set; }
+    public float ZoomFactor { get; set; }
+    public ZXing.ZXingBarcodeDecoder BarCodeDecoder { get; set; }
     public BarcodeDecodeOptions BarCodeOptions { get; set; } = new();
     public int BarCodeDetectionFrameRate { get; set; } = 10;
     public int BarCodeDetectionMaxThreads { get; set; } = 1;
@@ -78,11 +73,9 @@ public class CameraView : View
     void OnPageAppearing(object sender, EventArgs e)
     {
         if (Cameras.Count > 0) return;
-        Cameras.Add(new CameraInfo { Name = "Rückkamera", DeviceId = "0", Position = CameraPosition.Back });
-        // After the page's own appearing code, as the real control reports once its platform view is up.
-        var ui = Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread();
-        if (ui != null) ui.Dispatch(() => CamerasLoaded?.Invoke(this, EventArgs.Empty));
-        else CamerasLoaded?.Invoke(this, EventArgs.Empty);
+        Cameras.Add(new CameraInfo());
+        // After the page's own appearing code (on the UI thread), as the real control reports once its platform view is up.
+        Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().Dispatch(() => CamerasLoaded?.Invoke(this, EventArgs.Empty));
     }
 
     public void ForceAutoFocus() { }
@@ -133,18 +126,17 @@ public class CameraView : View
         var time = File.GetLastWriteTimeUtc(path);
         if (lastDecode.path == path && lastDecode.time == time && lastDecode.results != null) return lastDecode.results;
         using var picture = SKBitmap.Decode(path) ?? throw new InvalidDataException(path);
-        var results = BarCodeDecoder.Decode(picture, BarCodeOptions) ?? [];
+        var results = BarCodeDecoder.Decode(picture, BarCodeOptions);
         lastDecode = (path, time, results);
         return results;
     }
 
-    public Task<Stream> TakePhotoAsync(ImageFormat imageFormat = ImageFormat.JPEG)
+    public Task<Stream> TakePhotoAsync(ImageFormat imageFormat)
     {
         if (running == null) return Task.FromResult<Stream>(null);
         var path = PictureBeforeLens;
         using var picture = (path != null && File.Exists(path) ? SKBitmap.Decode(path) : null) ?? Nothing();
-        using var data = SKImage.FromBitmap(picture).Encode(
-            imageFormat == ImageFormat.PNG ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, 90);
+        using var data = SKImage.FromBitmap(picture).Encode(SKEncodedImageFormat.Png, 90);
         return Task.FromResult<Stream>(new MemoryStream(data.ToArray()));
     }
 

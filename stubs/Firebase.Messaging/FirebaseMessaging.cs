@@ -11,20 +11,12 @@ public class FirebaseMessagingService : Service
     public virtual void OnMessageReceived(RemoteMessage message) { }
 }
 
-public class RemoteMessage
+/// <summary>A push message with its notification part (title, body) and its data.</summary>
+public class RemoteMessage(string title, string body, IDictionary<string, string> data)
 {
-    readonly Notification notification;
+    public IDictionary<string, string> Data { get; } = data;
 
-    /// <summary>A push message; title and body both null make a data-only message (no notification part).</summary>
-    public RemoteMessage(string title, string body, IDictionary<string, string> data = null)
-    {
-        notification = title == null && body == null ? null : new Notification(title, body);
-        Data = data ?? new Dictionary<string, string>();
-    }
-
-    public IDictionary<string, string> Data { get; }
-
-    public Notification GetNotification() => notification;
+    public Notification GetNotification() => new(title, body);
 
     public class Notification(string title, string body)
     {

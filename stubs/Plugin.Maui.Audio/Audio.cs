@@ -9,16 +9,6 @@ public static class AudioExtensions
     public static MauiAppBuilder AddAudio(this MauiAppBuilder builder) => builder;
 }
 
-public interface IAudioManager
-{
-    IAudioPlayer CreatePlayer(Stream audioStream);
-}
-
-public interface IAudioPlayer
-{
-    void Play();
-}
-
 /// <summary>A sound the speaker played.</summary>
 public record PlayedSound(int Channels, int SampleRate, int BitsPerSample, TimeSpan Duration)
 {
@@ -26,16 +16,16 @@ public record PlayedSound(int Channels, int SampleRate, int BitsPerSample, TimeS
         $"Ton gespielt: {(int)Duration.TotalMilliseconds} ms, {Channels} Kanal/Kanäle, {SampleRate} Hz, {BitsPerSample} Bit";
 }
 
-public class AudioManager : IAudioManager
+public class AudioManager
 {
-    public static IAudioManager Current { get; } = new AudioManager();
+    public static AudioManager Current { get; } = new();
 
     /// <summary>Everything played so far, oldest first.</summary>
     public static List<PlayedSound> Played { get; } = new();
 
-    public IAudioPlayer CreatePlayer(Stream audioStream) => new Player(audioStream);
+    public Player CreatePlayer(Stream audioStream) => new(audioStream);
 
-    class Player(Stream stream) : IAudioPlayer
+    public class Player(Stream stream)
     {
         public void Play()
         {

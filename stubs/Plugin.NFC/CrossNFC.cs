@@ -6,15 +6,11 @@ using Android.Content;
 namespace Plugin.NFC;
 
 public delegate void NdefMessageReceivedEventHandler(ITagInfo tagInfo);
-public delegate void TagDiscoveredEventHandler(ITagInfo tagInfo, bool format);
 
 public interface ITagInfo
 {
-    byte[] Identifier { get; }
     /// <summary>The id as hex bytes joined with ':', e.g. "04:2C:35:32:8D:5B:80".</summary>
     string SerialNumber { get; }
-    /// <summary>True when the tag holds no NDEF records (the tags here carry only their id).</summary>
-    bool IsEmpty { get; }
 }
 
 public interface INFC
@@ -22,8 +18,6 @@ public interface INFC
     bool IsAvailable { get; }
     bool IsEnabled { get; }
     event NdefMessageReceivedEventHandler OnMessageReceived;
-    event TagDiscoveredEventHandler OnTagDiscovered;
-    event EventHandler OnTagListeningStatusChanged;
     void StartListening();
     void StopListening();
 }
@@ -32,7 +26,6 @@ public static class CrossNFC
 {
     static NfcReader reader = new();
 
-    public static bool IsSupported => true;
     public static INFC Current => reader;
 
     /// <summary>The app's (one) activity: each new one is a new app process here, with a reader no old listener holds.</summary>
@@ -42,9 +35,7 @@ public static class CrossNFC
 
     class TagInfo(byte[] id) : ITagInfo
     {
-        public byte[] Identifier { get; } = id;
         public string SerialNumber { get; } = string.Join(":", id.Select(b => b.ToString("X2")));
-        public bool IsEmpty => true;
     }
 
     class NfcReader : INFC
@@ -55,21 +46,16 @@ public static class CrossNFC
         public bool IsAvailable => Activity != null;
         public bool IsEnabled => Activity != null && Android.Phone.Nfc;
         public event NdefMessageReceivedEventHandler OnMessageReceived;
-        public event TagDiscoveredEventHandler OnTagDiscovered;
-        public event EventHandler OnTagListeningStatusChanged;
 
-        public void StartListening() { listening = true; OnTagListeningStatusChanged?.Invoke(this, EventArgs.Empty); }
-        public void StopListening() { listening = false; OnTagListeningStatusChanged?.Invoke(this, EventArgs.Empty); }
+        public void StartListening() => listening = true;
+        public void StopListening() => listening = false;
 
+        /// <summary>An intent carrying a tag id (Android's extra "android.nfc.extra.ID") is a tag read.</summary>
         public void Deliver(Intent intent)
         {
-            if (!listening || !IsEnabled || intent == null) return;
-            if (intent.Action is not ("android.nfc.action.TAG_DISCOVERED" or "android.nfc.action.NDEF_DISCOVERED" or "android.nfc.action.TECH_DISCOVERED")) return;
             var id = intent.GetByteArrayExtra("android.nfc.extra.ID");
-            if (id == null) return;
-            var tag = new TagInfo(id);
-            OnMessageReceived?.Invoke(tag);
-            OnTagDiscovered?.Invoke(tag, false);
+            if (listening && IsEnabled && id != null)
+                OnMessageReceived?.Invoke(new TagInfo(id));
         }
     }
 }
