@@ -132,18 +132,13 @@ namespace Android
             public string Message { get; }
             public IReadOnlyList<string> Buttons { get; }
             public bool Answered { get; internal set; }
-            public override string ToString() =>
-                $"[{Kind}] {Title}" + (Message == null ? "" : ": " + Message) + $" [{string.Join(" | ", Buttons)}]";
-        }
-
-        sealed class Pending
-        {
-            public Alert Alert;
-            public Func<string, bool> TryAnswer;
+            /// <summary>Takes the answer if the dialog has it (a button it shows, a text typed).</summary>
+            internal Func<string, bool> TryAnswer;
+            public override string ToString() => $"[{Kind}] {Title}: {Message} [{string.Join(" | ", Buttons)}]";
         }
 
         static readonly Queue<string> _answers = new();
-        static readonly List<Pending> _open = new();
+        static readonly List<Alert> _open = new();
         static TaskCompletionSource<Alert> _nextAlert = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
         /// <summary>
@@ -160,7 +155,7 @@ namespace Android
         }
 
         /// <summary>The dialog waiting for an answer (the top one), else null.</summary>
-        public static Alert PendingAlert { get { lock (Gate) return _open.Count > 0 ? _open[^1].Alert : null; } }
+        public static Alert PendingAlert { get { lock (Gate) return _open.Count > 0 ? _open[^1] : null; } }
 
         /// <summary>Waits until a dialog waits for an answer and returns it (the one open now, or the next).</summary>
         public static async Task<Alert> WaitForAlert(int timeoutMs = 10000)
@@ -168,7 +163,7 @@ namespace Android
             Task<Alert> next;
             lock (Gate)
             {
-                if (_open.Count > 0) return _open[^1].Alert;
+                if (_open.Count > 0) return _open[^1];
                 next = _nextAlert.Task;
             }
             if (await Task.WhenAny(next, Task.Delay(timeoutMs)) != next)
@@ -176,15 +171,15 @@ namespace Android
             return await next;
         }
 
-        static bool Give(Pending p, string answer)
+        static bool Give(Alert alert, string answer)
         {
-            if (!p.TryAnswer(answer))
+            if (!alert.TryAnswer(answer))
             {
                 Print($"  (keine solche Taste: {answer})");
                 return false;
             }
-            p.Alert.Answered = true;
-            _open.Remove(p);
+            alert.Answered = true;
+            _open.Remove(alert);
             Print($"  -> {answer ?? "(abgebrochen)"}");
             return true;
         }
@@ -192,24 +187,20 @@ namespace Android
         internal static Task<T> ShowDialog<T>(Alert alert, Func<string, (bool Ok, T Result)> interpret)
         {
             var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var p = new Pending
+            alert.TryAnswer = answer =>
             {
-                Alert = alert,
-                TryAnswer = answer =>
-                {
-                    var (ok, result) = interpret(answer);
-                    if (ok) tcs.TrySetResult(result);
-                    return ok;
-                },
+                var (ok, result) = interpret(answer);
+                if (ok) tcs.TrySetResult(result);
+                return ok;
             };
             TaskCompletionSource<Alert> shown = null;
             lock (Gate)
             {
                 Alerts.Add(alert);
                 Print(alert.ToString());
-                _open.Add(p);
+                _open.Add(alert);
                 while (_answers.Count > 0)
-                    if (Give(p, _answers.Dequeue())) break;
+                    if (Give(alert, _answers.Dequeue())) break;
                 if (!alert.Answered)
                 {
                     shown = _nextAlert;

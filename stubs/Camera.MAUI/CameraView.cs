@@ -1,7 +1,6 @@
 // Stand-in for Camera.MAUI's CameraView (the camera preview control): the lens sees the picture file a test
 // or try holds up in CameraView.PictureBeforeLens; barcodes in it are decoded while detection is on and the
 // camera is started, and TakePhotoAsync returns it.
-using System.Collections.ObjectModel;
 using Camera.MAUI.ZXingHelper;
 using SkiaSharp;
 
@@ -30,14 +29,14 @@ public class CameraView : View
     public event EventHandler<BarcodeEventArgs> BarcodeDetected;
 
     public CameraInfo Camera { get; set; }
-    public ObservableCollection<CameraInfo> Cameras { get; } = new();
+    public List<CameraInfo> Cameras { get; } = new();
     public int NumCamerasDetected => Cameras.Count;
     public bool TorchEnabled { get; set; }
     public float ZoomFactor { get; set; }
     public ZXing.ZXingBarcodeDecoder BarCodeDecoder { get; set; }
-    public BarcodeDecodeOptions BarCodeOptions { get; set; } = new();
+    public BarcodeDecodeOptions BarCodeOptions { get; set; }
     public int BarCodeDetectionFrameRate { get; set; } = 10;
-    public int BarCodeDetectionMaxThreads { get; set; } = 1;
+    public int BarCodeDetectionMaxThreads { get; set; }
     public bool ControlBarcodeResultDuplicate { get; set; }
     public bool BarCodeDetectionEnabled { get; set; }
 
@@ -124,7 +123,7 @@ public class CameraView : View
     {
         if (path == null || !File.Exists(path)) return [];
         var time = File.GetLastWriteTimeUtc(path);
-        if (lastDecode.path == path && lastDecode.time == time && lastDecode.results != null) return lastDecode.results;
+        if (lastDecode.path == path && lastDecode.time == time) return lastDecode.results;
         using var picture = SKBitmap.Decode(path) ?? throw new InvalidDataException(path);
         var results = BarCodeDecoder.Decode(picture, BarCodeOptions);
         lastDecode = (path, time, results);
