@@ -75,7 +75,8 @@ public class ZeiterfassungTests : IDisposable
     [Fact]
     public async Task QR_Code_der_Kostenstelle_startet_und_beendet_die_Zeit_ein_anderer_fragt_vorher()
     {
-        await using var lauf = await AppLauf.Starten("402", ben => ben.ScanEndeErforderlich = true);
+        await using var lauf = await AppLauf.Starten("402", ben => { ben.ScanEndeErforderlich = true; ben.GPS = true; });
+        Phone.Location = new Microsoft.Maui.Devices.Sensors.Location(48.137, 11.575) { Accuracy = 10 };
         await Bereit();
 
         CameraView.PictureBeforeLens = lauf.QrBild(KstCode("100"));
@@ -98,6 +99,7 @@ public class ZeiterfassungTests : IDisposable
         Assert.Equal(100, (int)zeit["kst"]);
         Assert.Matches(@"^\d\d:\d\d$", (string)zeit["beginn"]);
         Assert.Matches(@"^\d\d:\d\d$", (string)zeit["ende"]);
+        Assert.Equal((48.137, 11.575), ((double)zeit["latitude"], (double)zeit["longitude"]));
     }
 
     [Fact]

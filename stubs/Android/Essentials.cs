@@ -146,11 +146,11 @@ namespace Android
         }
     }
 
-    /// <summary>The phone knows no position (null, as Android answers without a fix); the app does not listen for changes.</summary>
+    /// <summary>The phone's position is Phone.Location; the app does not listen for changes.</summary>
     internal sealed class PhoneGeolocation : IGeolocation
     {
-        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult<Location>(null);
-        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult<Location>(null);
+        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Phone.Location);
+        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Phone.Location);
 
         public bool IsListeningForeground => false;
         public bool IsEnabled => true;

@@ -1,11 +1,12 @@
 // The phone as its user sees it (test and try surface): what the screen shows (toasts, dialogs,
 // notifications, started activities, mails, opened links), the user's answers and keys (back, home,
-// an NFC tag held to the phone), and what the phone knows (NFC and internet switched on, a picture in the
+// an NFC tag held to the phone), and what the phone knows (position, NFC and internet switched on, a picture in the
 // gallery). Android's system side of starting, pausing and ending the app lives here too.
 using Android.App;
 using Android.Content;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.Devices.Sensors;
 
 namespace Android
 {
@@ -21,6 +22,9 @@ namespace Android
         public static List<Intent> StartedActivities { get; } = new();
         public static List<EmailMessage> Mails { get; } = new();
         public static List<Uri> OpenedUris { get; } = new();
+
+        /// <summary>The phone's position (null: no position known).</summary>
+        public static Location Location { get; set; }
 
         /// <summary>A picture file in the gallery that the user picks (null: the user picks nothing).</summary>
         public static string GalleryPicture { get; set; }
@@ -57,6 +61,7 @@ namespace Android
             lock (Gate)
             {
                 _answers.Clear();
+                Location = null;
                 GalleryPicture = null;
                 Nfc = true;
                 _internet = true;
