@@ -1,5 +1,5 @@
 // Stands in for MAUI Essentials' Android implementations (AppInfo, DeviceInfo, Connectivity,
-// Preferences, FileSystem, Geolocation, Email, Browser, MediaPicker, MainThread): what the
+// Preferences, FileSystem, Geolocation, Email, Browser, Launcher, MediaPicker, MainThread): what the
 // phone says about itself and does when the app asks (members the app does not call are trivial).
 // The app's data folder is the user's LocalApplicationData (on Linux $XDG_DATA_HOME, else ~/.local/share).
 using System.Globalization;
@@ -30,6 +30,7 @@ namespace Android
             Set(typeof(Geolocation), "SetDefault", new PhoneGeolocation());
             Set(typeof(Email), "SetDefault", new PhoneEmail());
             Set(typeof(Browser), "SetDefault", new PhoneBrowser());
+            Set(typeof(Launcher), "SetDefault", new PhoneLauncher());
             Set(typeof(MediaPicker), "SetDefault", new PhoneMediaPicker());
             typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)
                 .Invoke(null, new object[] { (Func<bool>)(() => !dispatcher.IsDispatchRequired), (Action<Action>)(a => dispatcher.Dispatch(a)) });
@@ -178,6 +179,15 @@ namespace Android
             Phone.RecordUri(uri);
             return Task.FromResult(true);
         }
+    }
+
+    /// <summary>Another app opens what it is handed (its address is printed and recorded like the browser's).</summary>
+    internal sealed class PhoneLauncher : ILauncher
+    {
+        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
+        public Task<bool> OpenAsync(Uri uri) { Phone.RecordUri(uri); return Task.FromResult(true); }
+        public Task<bool> OpenAsync(OpenFileRequest request) => OpenAsync(new Uri(request.File.FullPath));
+        public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
     }
 
     /// <summary>The gallery: the user picks Phone.GalleryPicture (null: none).</summary>

@@ -31,7 +31,7 @@ namespace Android
         }
 
         static PermissionStatus Status(Permissions.BasePermission permission) =>
-            !Required.TryGetValue(permission.GetType().Name, out var names) || names.Any(IsDeclared)
+            Required.TryGetValue(permission.GetType().Name, out var names) && names.Any(IsDeclared)
                 ? PermissionStatus.Granted : PermissionStatus.Denied;
 
         public static void Install()
