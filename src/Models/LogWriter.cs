@@ -9,8 +9,6 @@ namespace CaltaRo.Models;
 internal class LogWriter
 {
     private const string msDateiname = "garrario_protokoll.txt";
-    // Wird die Datei größer, beginnt ein neues Protokoll.
-    private const long mlMaxGroesse = 1024 * 1024;
     private static readonly object mSperre = new object();
 
     /// <summary>
@@ -43,12 +41,7 @@ internal class LogWriter
     {
         lock (mSperre)
         {
-            FileInfo fiDatei = new FileInfo(Dateipfad());
-            if (fiDatei.Exists && fiDatei.Length > mlMaxGroesse)
-            {
-                fiDatei.Delete();
-            }
-            File.AppendAllText(fiDatei.FullName, base_.DatumEuropa().ToString("dd.MM.yyyy HH:mm:ss") + " " + sWo + Deklarationen.LogTag + sMeldung + Environment.NewLine);
+            File.AppendAllText(Dateipfad(), base_.DatumEuropa().ToString("dd.MM.yyyy HH:mm:ss") + " " + sWo + Deklarationen.LogTag + sMeldung + Environment.NewLine);
         }
     }
 
