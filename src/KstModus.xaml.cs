@@ -889,6 +889,8 @@ public partial class KstModus : ContentPage
             {
                 mbcameraView = true;
                 cameraView.CamerasLoaded += CameraView_CamerasLoaded;
+                // Cameras found when the page first appeared (before this subscription) are taken here.
+                CameraView_CamerasLoaded(cameraView, EventArgs.Empty);
                 cameraView.BarcodeDetected += CameraView_BarcodeDetected;
                 cameraView.Loaded += CameraViewOnLoaded;
                 // Enable the barcode decoder

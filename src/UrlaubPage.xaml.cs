@@ -468,7 +468,8 @@ public partial class UrlaubPage : ContentPage
         {
             await SpeichernAsync();
             // Navigation happens after SpeichernAsync returns, whatever the outcome, including
-            // when the user answered "Nein".
+            // when the user answered "Nein". A form opened from the work plan leaves its stack first.
+            await Navigation.PopToRootAsync(false);
             await Shell.Current.GoToAsync("//Zeiterfassung");
         }
         catch (Exception ex)

@@ -78,6 +78,19 @@ public class KostenstellenModusTests
         await Phone.Tap("Baustelle Nord");
         await AppLauf.Warten(() => Terminal?.FindByName<Button>("cmdkst").Text == "200  Baustelle Nord", was: "gewählte Kostenstelle");
 
+        // The terminal started without a cost centre: the camera found then reads a badge now.
+        try
+        {
+            await ZuordnungenGelesen(200, 4712);
+            int toene = Plugin.Maui.Audio.AudioManager.Played.Count;
+            await Phone.Tap("Kamera einschalten");
+            await VorDieKamera(Ausweis("1", "4712", "Erika Musterfrau"));
+            await Dialog("Zeit wurde erfasst!", "OK");
+            await AppLauf.Warten(() => Gesendet(lauf, 4712).Any(z => (int)z["kst"] == 200), 20, "Zeit von 4712 auf 200 beim Server");
+            await AppLauf.Warten(() => Plugin.Maui.Audio.AudioManager.Played.Count > toene, was: "Scannerton");
+        }
+        finally { CameraView.PictureBeforeLens = null; }
+
         await Phone.OpenMenu("Info");
         await AppLauf.Warten(() => AppLauf.Seite is AboutPage, was: "Info");
         Assert.Equal("200", new Datenbank.DB().GetBenutzer("").KstModusKostenstelle);

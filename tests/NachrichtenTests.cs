@@ -59,6 +59,9 @@ public class NachrichtenTests
         string[] zeilen = (await Phone.OnUi(Phone.ShowScreen)).Split('\n');
         Assert.Contains(zeilen, z => z.Contains(new DateTime(2026, 12, 1).ToString("MMMM")) && z.Contains("von Personalbüro") && z.Contains("Ihr Urlaubsantrag für den 28.12. ist genehmigt."));
         Assert.Contains(zeilen, z => z.Contains(new DateTime(2026, 11, 1).ToString("MMMM")) && z.Contains("an Personalbüro") && z.Contains("Bin krank."));
+        // Any other kind than "MSG" (the service's SMS) shows its date range and its text.
+        string tag = new DateTime(2026, 12, 1).ToShortDateString();
+        Assert.Contains(zeilen, z => z.Contains($"{tag} | - | {tag}") && z.Contains("Baustelle Nord"));
     }
 
     [Fact]

@@ -83,6 +83,11 @@ public class UrlaubKrankTests
         await AppLauf.Warten(() => Gesendet(storno), was: "Stornierung als gesendet markiert");
         Assert.Equal((Heute.AddDays(2), Heute.AddDays(2), "unterschrift_urlaubsantrag stornieren"),
             ((DateTime)storno["datum_von"], (DateTime)storno["datum_bis"], (string)storno["anlage_dat_name"]));
+
+        // The form sent from the plan is gone from the plan's stack: the menu shows the plan again.
+        await AppLauf.Warten(() => AppLauf.Seite is ItemsPage, was: "zurück zur Zeiterfassung nach der Stornierung");
+        await Phone.OpenMenu("Arbeitsplan");
+        await AppLauf.Warten(() => AppLauf.Seite is Zeitenanzeige, was: "Arbeitsplan statt des gesendeten Formulars");
     }
 
     [Fact]

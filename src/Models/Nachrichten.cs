@@ -36,7 +36,7 @@ namespace CaltaRo.Models
         [Ignore] public string Fehler { get; set; } = ""; //Fehlermeldung des Servers ("KEINSATZ" = keine Daten)
         [Ignore] public string monat { get; set; } = ""; //Nur für das UI
         [Ignore] public bool monatvisible { get; set; }
-        [Ignore] public bool Nachricht { get; set; }
+        [Ignore] public bool Nachricht { get; set; } = true; //Vorlage: alle Einträge außer "MSG" zeigen die Nachricht-Zeilen
         [Ignore] public bool PushNachricht { get; set; }
         [Ignore] public Microsoft.Maui.Graphics.Color ColorBackground { get; set; } = Microsoft.Maui.Graphics.Colors.White;
         [Ignore] public Microsoft.Maui.Graphics.Color ColorBackgroundTag { get; set; } = Microsoft.Maui.Graphics.Colors.White;

@@ -22,7 +22,7 @@ namespace Android
                     sb.AppendLine("Menü: " + string.Join(" | ", menu.Select(m => m.Title)));
                 if (page != null)
                 {
-                    foreach (var t in page.ToolbarItems) sb.AppendLine($"[{t.Text}] (Leiste)");
+                    foreach (var t in page.ToolbarItems) sb.AppendLine($"[{t.Text}] (Leiste)" + (t.IsEnabled ? "" : " (gesperrt)"));
                     foreach (var line in Lines(page)) sb.AppendLine(line);
                 }
                 return sb.ToString().TrimEnd();
@@ -35,7 +35,7 @@ namespace Android
         public static Task Tap(string text) => Act(() =>
         {
             var page = CurrentPage() ?? throw new PhoneException("Kein Bildschirm.");
-            if (page.ToolbarItems.FirstOrDefault(t => Same(t.Text, text)) is IMenuItemController item) { item.Activate(); return; }
+            if (page.ToolbarItems.FirstOrDefault(t => Same(t.Text, text)) is { } item) { if (item.IsEnabled) ((IMenuItemController)item).Activate(); return; }
             foreach (var e in Visible(page))
             {
                 switch (e)
