@@ -31,7 +31,7 @@ namespace Android
             return text;
         }
 
-        /// <summary>Taps the button, image button (name or picture), toolbar item, list row or linked text (a span with a tap gesture) showing this text.</summary>
+        /// <summary>Taps the button, image button (name or picture), toolbar item (a disabled one does nothing), list row or linked text (a span with a tap gesture) showing this text.</summary>
         public static Task Tap(string text) => Act(() =>
         {
             var page = CurrentPage() ?? throw new PhoneException("Kein Bildschirm.");
