@@ -109,6 +109,12 @@ public class ArbeitsplanTests
         await Phone.Tap("Senden");
         Assert.Equal("Es wurden keine Zeiten zum Senden gefunden.", (await Phone.WaitForAlert()).Message);
         Phone.Answer("OK");
+
+        // The service cannot be reached: the time is not reported as sent.
+        await lauf.Server.StopAsync();
+        await Phone.OnUi(() => { new Datenbank.DB().setZeiterfassung(Ist(Heute, "13:00", "15:00", false)); return Phone.Tap("Senden"); });
+        Assert.StartsWith("Zeiten konnten nicht gesendet werden", (await Phone.WaitForAlert()).Message);
+        Phone.Answer("OK");
     }
 
     [Fact]

@@ -106,5 +106,18 @@ public class NachrichtenTests
         var anlage = lauf.Daten.Lesen(d => d.NachrichtenAnlagen[0]);
         Assert.Equal((string)AmServer(lauf, "Schaden am Tor.")["Guid"], (string)anlage["guid_sys_message"]);
         Assert.Equal(bild, Convert.FromBase64String((string)anlage["daten"]));
+
+        // The service cannot be reached: the sync reports the message and its picture as not sent.
+        await lauf.Server.StopAsync();
+        formular = await FormularOeffnen("Neue Nachricht");
+        await Phone.Tap("Anhang");
+        await AppLauf.Warten(() => formular.FindByName<Image>("imageAnlage").Source != null, was: "Bild im Formular");
+        await Senden(formular, "txtNachricht", "Tor klemmt.");
+        await AppLauf.Warten(() =>
+        {
+            if (Phone.PendingAlert != null) Phone.Answer("OK");
+            return Phone.Alerts.Any(a => a.Message.Contains("(Nachrichten-Anlage) ist ein Fehler aufgetreten"));
+        }, 30, "Anlage als nicht gesendet gemeldet");
+        Assert.Contains(await Phone.OnUi(() => Phone.Alerts.ToList()), a => a.Message.Contains("(Nachrichten) ist ein Fehler aufgetreten"));
     }
 }

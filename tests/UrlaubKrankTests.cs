@@ -139,6 +139,12 @@ public class UrlaubKrankTests
         Assert.Equal("Es wurde/n 1 Zeit/en erfolgreich gesendet.", (await Phone.WaitForAlert()).Message);
         Phone.Answer("OK");
         Assert.Empty(lauf.Daten.Lesen(d => d.Anlagen.ToList()));
+
+        // The service cannot be reached: the sick note is not reported as sent.
+        await lauf.Server.StopAsync();
+        await Phone.OpenMenu("Krankmeldung");
+        await AppLauf.Warten(() => AppLauf.Seite is KrankPage, was: "Krankmeldung");
+        Assert.StartsWith("Krankmeldung konnte nicht gesendet werden.", await Abschicken("Krankmeldung abschicken"));
     }
 
     [Theory]

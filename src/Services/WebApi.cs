@@ -110,7 +110,7 @@ namespace CaltaRo.Services
             {
                 if (getInternet(false))
                 {
-                    HttpClient client = getHttpClient();
+                    using HttpClient client = getHttpClient();
                     string reqbin = "https://reqbin.com/echo/get/json";
 
                     HttpResponseMessage response = await client.GetAsync(reqbin);
@@ -460,7 +460,7 @@ namespace CaltaRo.Services
                     {
                         if (!(t666()) && (getInternet(true)))
                         {
-                            HttpClient client = getHttpClient();
+                            using HttpClient client = getHttpClient();
                             string url = benutzerEinstellungen!.Uri() + "/firma/" + benutzerEinstellungen.Firma + "/kostenstelle/";
 
                             if (sKostenstelle.Length > 0)
@@ -518,7 +518,7 @@ namespace CaltaRo.Services
                     {
                         if (getInternet(false))
                         {
-                            HttpClient client = getHttpClient();
+                            using HttpClient client = getHttpClient();
                             string url = benutzerEinstellungen!.Uri() + "/version";
                             HttpResponseMessage response = await client.GetAsync(url);
 
@@ -545,7 +545,7 @@ namespace CaltaRo.Services
                                         if ((NullCut.Integer_(benutzerEinstellungen.VersionWebService.Replace(".", ""))) >= 60003044 & (Math.Abs(ts.TotalMinutes) > 15))
                                         {
                                             FehlerUhrzeit24h = true;
-                                            gsFehlerUhrzeit24hBemerkung = "Zeitmanipulation festgestellt Differenz: " + Convert.ToUInt16(ts.TotalMinutes).ToString() + " Minuten. Zeit Server " + UhrzeitServer + " - Zeit Handy " + UhrzeitHandy;
+                                            gsFehlerUhrzeit24hBemerkung = "Zeitmanipulation festgestellt Differenz: " + Convert.ToInt32(ts.TotalMinutes).ToString() + " Minuten. Zeit Server " + UhrzeitServer + " - Zeit Handy " + UhrzeitHandy;
                                         }
                                     }
                                     catch (Exception Fehler)
@@ -610,7 +610,7 @@ namespace CaltaRo.Services
                     {
                         if (!(t666()) && (getInternet(true)))
                         {
-                            HttpClient client = getHttpClient();
+                            using HttpClient client = getHttpClient();
                             string url = benutzerEinstellungen!.Uri() + "/firma/" + benutzerEinstellungen.Firma;
 
                             if (bKstModus)
@@ -698,7 +698,7 @@ namespace CaltaRo.Services
                     {
                         if (!(t666()) && (getInternet(true)))
                         {
-                            HttpClient client = getHttpClient();
+                            using HttpClient client = getHttpClient();
                             string url = benutzerEinstellungen!.Uri() + "/firma/" + benutzerEinstellungen.Firma + "/kostenstelle/";
 
                             if (sKostenstelle.Length > 0)
@@ -754,7 +754,7 @@ namespace CaltaRo.Services
 
         private HttpClient getHttpClient()
         {
-            HttpClient client = new();
+            HttpClient? client = null;
 
             try
             {
@@ -775,7 +775,7 @@ namespace CaltaRo.Services
                 LogError(msLog + ".getHttpClient", Fehler.Message);
             }
 
-            return client;
+            return client ?? new();
         }
 
         public async Task<Boolean> DatenLesenAsyncZeitenerfassung()
@@ -938,6 +938,7 @@ namespace CaltaRo.Services
             {
                 LogError(msLog + ".DatenSchreibenNFC.2", Fehler.Message);
                 bDatenSchreibenZeiterfassung = false;
+                WartenAufSchreibenNFC = false;
                 mbOfflineWgFehler = true;
             }
 
@@ -1027,7 +1028,7 @@ namespace CaltaRo.Services
                                         FehlerSpeichernNachrichten = "Nachrichten konnte nicht übermittelt werden.";
                                         bDatenSchreibenNachrichten = false;
                                     }
-                                });
+                                }).Unwrap();
 
                             }
                             WartenAufSchreibenPushNachricht = false;
@@ -1039,6 +1040,7 @@ namespace CaltaRo.Services
             {
                 LogError(msLog + ".DatenSchreibenNachrichten", Fehler.Message);
                 bDatenSchreibenNachrichten = false;
+                WartenAufSchreibenPushNachricht = false;
                 FehlerSpeichernNachrichten = "Exception Nachrichten in GarraRio: " + Fehler.Message;
                 mbOfflineWgFehler = true;
             }
@@ -1128,7 +1130,7 @@ namespace CaltaRo.Services
                                         bDatenSchreibenNachrichtenAnlage = false;
                                         FehlerSpeichernNachrichtenAnlage = "Nachrichten-Anlage konnte nicht übermittelt werden.";
                                     }
-                                });
+                                }).Unwrap();
 
                             }
                             WartenAufSchreibenPushNachrichtAnlage = false;
@@ -1140,6 +1142,7 @@ namespace CaltaRo.Services
             {
                 LogError(msLog + ".DatenSchreibenNachrichten", Fehler.Message);
                 bDatenSchreibenNachrichtenAnlage = false;
+                WartenAufSchreibenPushNachrichtAnlage = false;
                 FehlerSpeichernNachrichtenAnlage = "Exception Update Nachrichten-Anlage in GarraRio: " + Fehler.Message;
                 mbOfflineWgFehler = true;
             }
@@ -1201,6 +1204,7 @@ namespace CaltaRo.Services
             {
                 LogError(msLog + ".DatenSchreibenNotification.1", Fehler.Message);
                 bDatenSchreibenNotification = false;
+                WartenAufSchreibenNotification = false;
                 mbOfflineWgFehler = true;
             }
 
@@ -1329,7 +1333,7 @@ namespace CaltaRo.Services
                                         FehlerSpeichernUrlKrnkAnzahl = 0;
                                     }
                                 }
-                                });
+                                }).Unwrap();
                                 }
                             }
                         }
@@ -1340,6 +1344,7 @@ namespace CaltaRo.Services
             {
                 LogError(msLog + ".DatenSchreibenUrlaubKrank.3", Fehler.Message);
                 bDatenSchreibenUrlaubKrank = false;
+                WartenAufSchreibenUrlaubKrank = false;
                 FehlerSpeichernUrlKrank = Fehler.Message;
                 mbOfflineWgFehler = true;
             }
@@ -1445,7 +1450,7 @@ namespace CaltaRo.Services
                                             mbOfflineWgFehler = true;
                                         }
                                         WartenAufSchreibenZeit = false;
-                                    });
+                                    }).Unwrap();
                                 }
                             }
                             else
@@ -1502,7 +1507,7 @@ namespace CaltaRo.Services
                                     bDatenSchreibenZeiterfassung = false;
                                     string json = JsonConvert.SerializeObject(posts);
                                     var oTaskPostAsync = client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json"));
-                                    result = await oTaskPostAsync.Result.Content.ReadAsStringAsync();
+                                    result = await (await oTaskPostAsync).Content.ReadAsStringAsync();
 
                                     await oTaskPostAsync.ContinueWith((oHttpResponseMessage) =>
                                     {
