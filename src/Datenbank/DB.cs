@@ -19,6 +19,7 @@ namespace CaltaRo.Datenbank
     {
         private const string msLog = "dp.";
         private SQLiteConnection db;
+        private static readonly object mSperre = new object();
 
         public DB()
         {
@@ -301,8 +302,8 @@ namespace CaltaRo.Datenbank
                 {
                     // Running the CREATE again adds kst_pnr to databases that were created before
                     // that table existed. On databases that already have it, the statement's own
-                    // clause decides whether this errors. Any error reaches the outer catch and
-                    // ends the migration run.
+                    // clause decides whether this errors. Any error reaches the outer catch, ends
+                    // the migration run and makes Erstellen return false.
                     db.Execute(DB_Tabellen.sSelCreateKst_Pnr());
                     SpalteAnlegen("Neg_ZtI_Zeit_Soll", "ist", Datentyp.Datentyp_Char, 1, true, "F");
                     SpalteAnlegen("Neg_ZtI_Zeit_Soll", "zeit_freigegeben", Datentyp.Datentyp_Char, 1, true, "F");
@@ -416,6 +417,7 @@ namespace CaltaRo.Datenbank
             catch (Exception ex)
             {
                 base_.LogError(msLog + "Erstellen", ex.Message);
+                success = false;
             }
 
             return success;
@@ -591,7 +593,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     foreach (var lineValue in obj)
                     {
@@ -609,7 +611,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     db.InsertOrReplace(obj);
                 }
@@ -631,7 +633,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Kostenstelle> kollkost = new ObservableCollection<Kostenstelle>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM obk_kst WHERE Gesperrt = False  AND fa=?");
                     if (KstModus)
@@ -660,7 +662,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Arbeitnehmer> kollkost = new ObservableCollection<Arbeitnehmer>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM var_pst WHERE Gesperrt = False  AND fa=?");
 
@@ -686,7 +688,7 @@ namespace CaltaRo.Datenbank
             Arbeitnehmer kostenstelle = new Arbeitnehmer();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     // pnr becomes part of the SQL text, so it must be a numeric literal. An empty
                     // string makes the statement invalid, which is logged and gives the empty
@@ -780,7 +782,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Anlage> publist = new ObservableCollection<Anlage>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     // pnr is written into the SQL text and must be numeric. A null pnr throws on
                     // .Length and gives an empty list.
@@ -813,7 +815,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<NachrichtenAnlage> publist = new ObservableCollection<NachrichtenAnlage>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM sys_message_anlage WHERE fa=? and pnr= " + (pnr.Length > 0 ? pnr : "0"));
                     sSql.Append(" AND sync = '" + (NochNichtSync ? "T" : "F") + "' ");
@@ -939,7 +941,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     db.InsertOrReplace(anlage);
                 }
@@ -953,7 +955,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     db.InsertOrReplace(nfc);
                 }
@@ -967,7 +969,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     db.InsertOrReplace(ben);
                 }
@@ -988,7 +990,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Zeiterfassung> kollzeit = new ObservableCollection<Zeiterfassung>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM Neg_ZErf_Imp WHERE fa=? ");
                     if (pnr.Length > 0)
@@ -1061,7 +1063,7 @@ namespace CaltaRo.Datenbank
                     {
                         sSql.Append(" AND NOT EXISTS ( SELECT * FROM Neg_ZtI_Zeit_Soll where Neg_ZErf_Imp.guid = Neg_ZtI_Zeit_Soll.guid_negzerfzeit  ) ");
                     }
-                    sSql.Append(" ORDER BY datetime(datum) desc, datetime(beginn) desc ,  pause_beginn desc ");
+                    sSql.Append(" ORDER BY datum desc, datetime(beginn) desc ,  pause_beginn desc ");
 
                     IEnumerable<Models.Zeiterfassung> query;
                     if (datum != default(DateTime))
@@ -1099,7 +1101,7 @@ namespace CaltaRo.Datenbank
                             sSqlSoll.Append(" AND datum = ? ");
                         }
 
-                        sSqlSoll.Append(" ORDER BY datetime(datum) desc, datetime(beginn) desc ,  pause_beginn desc ");
+                        sSqlSoll.Append(" ORDER BY datum desc, datetime(beginn) desc ,  pause_beginn desc ");
 
                         IEnumerable<Models.ZeiterfassungSoll> querySoll = null;
                         if (datum != default(DateTime))
@@ -1159,7 +1161,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Nachrichten> kollnachrichten = new ObservableCollection<Nachrichten>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM sys_message WHERE Geloescht='F' AND  fa=? ");
                     if (pnr.Length > 0)
@@ -1208,7 +1210,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<ZeiterfassungSoll> kollzeit = new ObservableCollection<ZeiterfassungSoll>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM neg_zti_zeit_soll WHERE fa=? and ist = false ");
                     if (pnr.Length > 0)
@@ -1227,7 +1229,7 @@ namespace CaltaRo.Datenbank
                     {
                         sSql.Append(" AND symbol in ('U')");
                     }
-                    sSql.Append(" ORDER BY datetime(datum) desc, datetime(beginn) desc ,  pause_beginn desc ");
+                    sSql.Append(" ORDER BY datum desc, datetime(beginn) desc ,  pause_beginn desc ");
 
                     IEnumerable<Models.ZeiterfassungSoll> query;
 
@@ -1261,7 +1263,7 @@ namespace CaltaRo.Datenbank
             ObservableCollection<Fehler> publist = new ObservableCollection<Fehler>();
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM sys_err ");
                     if (Txt2Email)
@@ -1294,7 +1296,7 @@ namespace CaltaRo.Datenbank
             int iRes = 0;
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     iRes = db.InsertOrReplace(ze);
                 }
@@ -1315,7 +1317,7 @@ namespace CaltaRo.Datenbank
             int iRes = 0;
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     iRes = db.Insert(nachrichten);
                 }
@@ -1332,7 +1334,7 @@ namespace CaltaRo.Datenbank
             int iRes = 0;
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     iRes = db.Insert(nachrichtenanlage);
                 }
@@ -1349,7 +1351,7 @@ namespace CaltaRo.Datenbank
             int iRes = 0;
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
                     iRes = db.InsertOrReplace(ze);
                 }
@@ -1369,7 +1371,7 @@ namespace CaltaRo.Datenbank
         {
             try
             {
-                lock (new object())
+                lock (mSperre)
                 {
 
                     db.InsertAll(lstKanban);
