@@ -18,6 +18,7 @@ public class StartTests
         Assert.Contains("Herzlich Willkommen", bildschirm);
         Assert.Contains("Anmelden", bildschirm);
         Assert.Equal(new[] { "Willkommen", "Nachrichten", "Info" }, await Menue());
+        Assert.Equal("402", Deklarationen.Modul);
     }
 
     [Theory]

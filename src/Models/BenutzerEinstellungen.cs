@@ -162,6 +162,7 @@ namespace CaltaRo.Models
         {
             Firma = "";
             Benutzername = "";
+            Personalnummer = "";
             Personalnummer_Name = "";
             Kennwort = "";
             Server = "";

@@ -66,13 +66,13 @@ class Deklarationen
     /// Accuracy threshold for GPS positions; 100 with no unit stated in this file.
     /// </summary>
     public static double GpsGenauigkeit { get; } = 100;
-    /// <summary>
-    /// Starts as ModulGarraRio ("402"). ModulGarraRioKstModus ("405") is the other module code
-    /// defined here.
-    /// </summary>
-    public static string Modul { get; set; } = ModulGarraRio;
     public static string ModulGarraRio { get; } = "402";
     public static string ModulGarraRioKstModus { get; } = "405";
+    /// <summary>
+    /// Starts as ModulGarraRio ("402"). ModulGarraRioKstModus ("405") is the other module code
+    /// defined here. Static initializers run in textual order, so this stands after ModulGarraRio.
+    /// </summary>
+    public static string Modul { get; set; } = ModulGarraRio;
 
     public static bool WartenAufSchreibenZeit { get; set; } = false;
     public static bool WartenAufSchreibenUrlaubKrank { get; set; } = false;
@@ -175,12 +175,14 @@ class Deklarationen
 
             var audioManager = AudioManager.Current;
             // The file is opened from the app package, so filename must name a packaged asset. If
-            // it is missing, the open throws, and the catch below shows that as an alert.
-            var audioPlayer = audioManager.CreatePlayer(
-                            await FileSystem.OpenAppPackageFileAsync(filename));
+            // it is missing, the open throws, and the catch below shows that as an alert. The
+            // player has the sound from the stream once Play returns, so the stream is disposed
+            // when this block ends.
+            using Stream audioStream = await FileSystem.OpenAppPackageFileAsync(filename);
+            var audioPlayer = audioManager.CreatePlayer(audioStream);
 
             // Play starts playback and returns; the player is a local and is not kept or disposed
-            // here.
+            // here, since disposing it would stop the sound.
             audioPlayer.Play();
         }
         catch (Exception ex)
