@@ -1004,15 +1004,14 @@ namespace CaltaRo
                 }
 
                 // The version check and message fetch run once per flag reset. Versions are
-                // compared as numbers, so only strings that parse as a single number compare
-                // correctly; for example, "2.10" is less than "2.9".
+                // compared part by part, so "2.10" is greater than "2.9".
                 if (Models.Deklarationen.version_akt_app.Length > 0
                     && AppInfo.VersionString.Length > 0
                     && !Models.Deklarationen.version_akt_app_msg)
                 {
                     Models.Deklarationen.version_akt_app_msg = true;
 
-                    if (base_.NullCut.Double_(Models.Deklarationen.version_akt_app) > base_.NullCut.Double_(AppInfo.VersionString))
+                    if (Version.TryParse(Models.Deklarationen.version_akt_app, out Version versionAktApp) && Version.TryParse(AppInfo.VersionString, out Version versionApp) && versionAktApp > versionApp)
                     {
                         await DisplayAlert("GarraRio mobile", "Eine aktuellere Version von GarraRio mobile ist im App Store (Version: " + Models.Deklarationen.version_akt_app + ") erhältlich. "
                             + "Ihre Version ist " + AppInfo.VersionString + ". Bitte aktualisieren Sie ihre Version!", "OK");
@@ -1432,11 +1431,13 @@ namespace CaltaRo
                 }
                 else
                 {
-                    // The 10-second timer is armed when a time is finished, and its tick clears
-                    // the page on the UI thread and removes the handler again.
+                    // The 10-second timer is armed when a time is finished, with its handler added
+                    // once; its tick clears the page on the UI thread, and clearing the page removes
+                    // the handler, so a later break that enables the timer does not fire it.
                     if (((lblStart.Text.Length > 0) & (lblEnde.Text.Length > 0)) | ((lblStart.Text.Length == 0) & lblEndeText.Text.Equals(msScanDauer)))
                     {
                         Models.Deklarationen.mtimerZeit.Interval = 10000;
+                        Models.Deklarationen.mtimerZeit.Elapsed -= OnTimedEvent;
                         Models.Deklarationen.mtimerZeit.Elapsed += OnTimedEvent;
                         bEnabled = true;
                     }
@@ -1509,6 +1510,7 @@ namespace CaltaRo
                 if (Models.Deklarationen.mtimerZeit != null)
                 {
                     Models.Deklarationen.mtimerZeit.Enabled = false;
+                    Models.Deklarationen.mtimerZeit.Elapsed -= OnTimedEvent;
                 }
                 indi.IsRunning = false;
                 indi.IsEnabled = false;
@@ -1587,8 +1589,8 @@ namespace CaltaRo
                     if ((datePauseBeginn != default(DateTime)) & (datePauseEnde == default(DateTime)))
                     {
                         // The live break display is only started while the last used slot has a
-                        // begin without an end. mbPauseTimerStart is never set here, so each call
-                        // adds another 1-second timer.
+                        // begin without an end. mbPauseTimerStart is set once the 1-second timer
+                        // runs, so later breaks and reloads use that one timer.
                         if ((base_.DatumEuropa() - datePauseBeginn).TotalMinutes > 0 && !mbPauseTimerStart)
                         {
                             var timer = Dispatcher.CreateTimer();
@@ -1601,6 +1603,7 @@ namespace CaltaRo
                                 });
                             };
                             timer.Start();
+                            mbPauseTimerStart = true;
                         }
                     }
                 }
@@ -1671,6 +1674,7 @@ namespace CaltaRo
                                 });
                             };
                             timer.Start();
+                            mbPauseTimerStart = true;
                         }
                     }
                 }
@@ -2635,9 +2639,9 @@ namespace CaltaRo
 
                                     z.programm = Models.Deklarationen.Modul;
                                     // The start coordinates are only filled while either of them
-                                    // is zero or negative, so a position already written at start
-                                    // is kept.
-                                    if (z.latitude <= 0 | z.longitude <= 0)
+                                    // is zero (unset), so a position already written at start is
+                                    // kept, west and south ones included.
+                                    if (z.latitude == 0 | z.longitude == 0)
                                     {
                                         z.latitude = base_.Latitude;
                                         z.longitude = base_.Longitude;
@@ -3011,9 +3015,9 @@ namespace CaltaRo
                 {
                     Models.Deklarationen.nFCGarraRio = new Models.NFCGarraRio();
                 }
-                // The NFC handler is added on every appearance and never removed here, so repeated
-                // appearances deliver each tag more than once; the 3-second guard drops the later
-                // deliveries.
+                // The NFC handler is removed before it is added, so repeated appearances deliver
+                // each tag once.
+                Models.Deklarationen.nFCGarraRio.StartNfCScan -= onStartNfCScanAsync;
                 Models.Deklarationen.nFCGarraRio.StartNfCScan += onStartNfCScanAsync;
             }
             catch (Exception ex)

@@ -93,6 +93,16 @@ namespace CaltaRo
                                 Microsoft.Maui.Storage.Preferences.Remove("NavigationID");
                             Microsoft.Maui.Storage.Preferences.Set("NavigationID", _navigationid);
                         }
+                // A new launch by the other app while this one runs brings its job extras here;
+                // they replace the shared job values as in OnCreate.
+                if (intent.HasExtra("fa") && intent.HasExtra("jahr") && intent.HasExtra("as") && intent.HasExtra("kostenstelle") && intent.HasExtra("pos"))
+                {
+                    IHTTPClientHandlerCreationService.msFirma = intent.GetStringExtra("fa");
+                    IHTTPClientHandlerCreationService.msJahr = intent.GetStringExtra("jahr");
+                    IHTTPClientHandlerCreationService.msArbeitsschein = intent.GetStringExtra("as");
+                    IHTTPClientHandlerCreationService.msKostenstelle = intent.GetStringExtra("kostenstelle");
+                    IHTTPClientHandlerCreationService.msPosition = intent.GetStringExtra("pos");
+                }
                 // Every new intent is also passed to NFC so tag reads arriving at the running
                 // activity are handled.
                 Plugin.NFC.CrossNFC.OnNewIntent(intent);

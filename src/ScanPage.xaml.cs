@@ -59,9 +59,6 @@ public partial class ScanPage : ContentPage
             miJahr = jahr;
             miASnr = asnr;
 
-
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-
         }
         catch (Exception ex)
         {
@@ -99,6 +96,8 @@ public partial class ScanPage : ContentPage
         try
         {
 
+
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             cameraViewEinschalten();
 
@@ -392,6 +391,9 @@ public partial class ScanPage : ContentPage
 
             mbScan = false;
             cameraViewAusschalten();
+            timerCameraViewRefresh?.Stop();
+            timerCameraAus?.Stop();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
 
 
             MainThread.BeginInvokeOnMainThread(async () =>
@@ -699,6 +701,8 @@ public partial class ScanPage : ContentPage
                 if (qRCode.revier == null) { qRCode.revier = ""; }
                 if (qRCode.jahr == null) { qRCode.jahr = ""; }
                 if (qRCode.asnr == null) { qRCode.asnr = ""; }
+                if (qRCode.kst == null) { qRCode.kst = ""; }
+                if (qRCode.zeit == null) { qRCode.zeit = ""; }
 
                 int iJahr = 0;
                 int iAsnr = 0;

@@ -185,6 +185,30 @@ public class ZeiterfassungTests : IDisposable
         await AppLauf.Warten(() => ZeitenAmServer(lauf).Any(z => (string)z["ende"] != ""), 20, "beendete Zeit am Server");
         var zeit = Assert.Single(ZeitenAmServer(lauf));
         Assert.Equal((200, 2026, 4711, true), ((int)zeit["kst"], (int)zeit["jahr"], (int)zeit["asnr"], (bool)zeit["qr_code"]));
+
+        // Die andere App startet die laufende App (singleTop) erneut, mit dem nächsten Arbeitsschein; die Seite fragt, wenn sie wieder erscheint.
+        await Phone.OnUi(() => Phone.Activity.StartActivity(new Intent(Phone.Activity, typeof(MainActivity))
+            .PutExtra("fa", "1").PutExtra("jahr", "2027").PutExtra("as", "4712").PutExtra("kostenstelle", "100").PutExtra("pos", "1")));
+        await Phone.OpenMenu("Nachrichten");
+        await Phone.OpenMenu("Zeiterfassung");
+        Assert.Equal("Möchten sie die Zeit für den Arbeitsschein: 4712 - Jahr: 2027 für Kostenstelle: 100 starten",
+            (await Antworten("Zeit mobiler Arbeitsschein starten", "Nein")).Message);
+    }
+
+    [Fact]
+    public async Task Arbeitsschein_Code_ohne_laufende_Zeit_startet_sie_und_derselbe_Code_beendet_sie()
+    {
+        await using var lauf = await AppLauf.Starten("402", ben => ben.ScanEndeErforderlich = true);
+        await Bereit();
+
+        CameraView.PictureBeforeLens = lauf.QrBild("V1.1.2026.4711.200");
+        await Phone.Tap("tuerrein_gruen.png");
+        await AppLauf.Warten(() => AppLauf.Seite is ItemsPage && Text("lblScan") == "Stop" && Text("txtNameRevier") == "  Arbeitsschein: 2026/4711", 20, "Zeit des Arbeitsscheins läuft");
+        await Phone.Tap("tuerrein_rot.png");
+        await AppLauf.Warten(() => ZeitenAmServer(lauf).Any(z => (string)z["ende"] != ""), 20, "beendete Zeit am Server");
+
+        var zeit = Assert.Single(ZeitenAmServer(lauf));
+        Assert.Equal((200, 2026, 4711), ((int)zeit["kst"], (int)zeit["jahr"], (int)zeit["asnr"]));
     }
 
     [Fact]
