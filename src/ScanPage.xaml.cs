@@ -701,8 +701,6 @@ public partial class ScanPage : ContentPage
                 if (qRCode.revier == null) { qRCode.revier = ""; }
                 if (qRCode.jahr == null) { qRCode.jahr = ""; }
                 if (qRCode.asnr == null) { qRCode.asnr = ""; }
-                if (qRCode.kst == null) { qRCode.kst = ""; }
-                if (qRCode.zeit == null) { qRCode.zeit = ""; }
 
                 int iJahr = 0;
                 int iAsnr = 0;

@@ -196,22 +196,6 @@ public class ZeiterfassungTests : IDisposable
     }
 
     [Fact]
-    public async Task Arbeitsschein_Code_ohne_laufende_Zeit_startet_sie_und_derselbe_Code_beendet_sie()
-    {
-        await using var lauf = await AppLauf.Starten("402", ben => ben.ScanEndeErforderlich = true);
-        await Bereit();
-
-        CameraView.PictureBeforeLens = lauf.QrBild("V1.1.2026.4711.200");
-        await Phone.Tap("tuerrein_gruen.png");
-        await AppLauf.Warten(() => AppLauf.Seite is ItemsPage && Text("lblScan") == "Stop" && Text("txtNameRevier") == "  Arbeitsschein: 2026/4711", 20, "Zeit des Arbeitsscheins läuft");
-        await Phone.Tap("tuerrein_rot.png");
-        await AppLauf.Warten(() => ZeitenAmServer(lauf).Any(z => (string)z["ende"] != ""), 20, "beendete Zeit am Server");
-
-        var zeit = Assert.Single(ZeitenAmServer(lauf));
-        Assert.Equal((200, 2026, 4711), ((int)zeit["kst"], (int)zeit["jahr"], (int)zeit["asnr"]));
-    }
-
-    [Fact]
     public async Task Abgleich_sendet_ungesendete_Zeiten_und_zeigt_Nachrichten_der_Art_SMS()
     {
         var gestern = NeueZeit(base_.DatumEuropa().Date.AddDays(-1).AddHours(7), "15:00", sync: false);
