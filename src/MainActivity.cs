@@ -82,8 +82,8 @@ namespace CaltaRo
             base.OnNewIntent(intent);
             try
             {
-                // Only the NavigationID extra is stored; it replaces any earlier value so the
-                // newest notification target wins.
+                // The NavigationID extra is stored; it replaces any earlier value so the newest
+                // notification target wins.
                 if (intent.Extras != null)
                     foreach (var key in intent.Extras.KeySet())
                         if (key == "NavigationID")
