@@ -77,6 +77,7 @@ internal sealed class AppLauf : IAsyncDisposable
     /// <summary>A new app process: the app's static state starts as it did at the first start.</summary>
     static void NeuerProzess()
     {
+        Deklarationen.mtimerZeit?.Dispose(); // the old process's system timer ends with it
         foreach (var (feld, wert) in Anfangszustand)
             feld.SetValue(null, wert);
     }
