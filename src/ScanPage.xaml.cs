@@ -59,9 +59,6 @@ public partial class ScanPage : ContentPage
             miJahr = jahr;
             miASnr = asnr;
 
-
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-
         }
         catch (Exception ex)
         {
@@ -99,6 +96,8 @@ public partial class ScanPage : ContentPage
         try
         {
 
+
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             cameraViewEinschalten();
 
@@ -392,6 +391,9 @@ public partial class ScanPage : ContentPage
 
             mbScan = false;
             cameraViewAusschalten();
+            timerCameraViewRefresh?.Stop();
+            timerCameraAus?.Stop();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
 
 
             MainThread.BeginInvokeOnMainThread(async () =>

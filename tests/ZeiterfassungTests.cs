@@ -185,6 +185,14 @@ public class ZeiterfassungTests : IDisposable
         await AppLauf.Warten(() => ZeitenAmServer(lauf).Any(z => (string)z["ende"] != ""), 20, "beendete Zeit am Server");
         var zeit = Assert.Single(ZeitenAmServer(lauf));
         Assert.Equal((200, 2026, 4711, true), ((int)zeit["kst"], (int)zeit["jahr"], (int)zeit["asnr"], (bool)zeit["qr_code"]));
+
+        // Die andere App startet die laufende App (singleTop) erneut, mit dem nächsten Arbeitsschein; die Seite fragt, wenn sie wieder erscheint.
+        await Phone.OnUi(() => Phone.Activity.StartActivity(new Intent(Phone.Activity, typeof(MainActivity))
+            .PutExtra("fa", "1").PutExtra("jahr", "2027").PutExtra("as", "4712").PutExtra("kostenstelle", "100").PutExtra("pos", "1")));
+        await Phone.OpenMenu("Nachrichten");
+        await Phone.OpenMenu("Zeiterfassung");
+        Assert.Equal("Möchten sie die Zeit für den Arbeitsschein: 4712 - Jahr: 2027 für Kostenstelle: 100 starten",
+            (await Antworten("Zeit mobiler Arbeitsschein starten", "Nein")).Message);
     }
 
     [Fact]
