@@ -180,7 +180,11 @@ public partial class KstModus : ContentPage
                         // form the reader delivers.
                         serialNumber = serialNumber.ToUpper().Replace(":", "-");
                         NearFieldCommunication? nfcLsg = mdb.GetNFC(Deklarationen.webApi.benutzerEinstellungen.Firma, serialNumber, 0);
-                        if (nfcLsg.gesperrt)
+                        if (nfcLsg == null)
+                        {
+                            DisplayAlertToast("NFC in DB nicht vorhanden", "Es konnte kein gültiger NFC gefunden werden.");
+                        }
+                        else if (nfcLsg.gesperrt)
                         {
                             DisplayAlertToast("NFC", "Dieser NFC-Chip ist gesperrt.");
                         }
@@ -856,8 +860,8 @@ public partial class KstModus : ContentPage
                 }
             }
 
-            // This subscribes on every appearance without unsubscribing, so the handler can run
-            // several times per pull. mbRefreshing limits the reload to one of them.
+            // The handler is taken off first so that repeated appearances leave one subscription.
+            ListViewKstModus.Refreshing -= MyListView_Refreshing;
             ListViewKstModus.Refreshing += MyListView_Refreshing;
 
             TimerKstModus();
@@ -1169,13 +1173,12 @@ public partial class KstModus : ContentPage
             }
 
             msAktDatum = base_.DatumEuropa().ToShortDateString();
-            mbRefreshing = true;
 
-            // Auto-close only runs when ZeitBeendenAuto is above 10, which is stricter than the
-            // 10..24 range StundenMinus accepts; a setting of exactly 10 widens the read window
-            // but never closes shifts.
-            if (Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto > 10)
+            // Auto-close runs when ZeitBeendenAuto is 10 or more, as in the 10..24 range
+            // StundenMinus accepts.
+            if (Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto >= 10)
             {
+                mbRefreshing = true;
                 foreach (var ErfDB in mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, 0, "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, true, true, true, false))
                 {
                     if (ErfDB != null)
@@ -1387,10 +1390,9 @@ public partial class KstModus : ContentPage
                 if (lst.FirstOrDefault().ende.Equals(dtAktuell.Hour.ToString("00") + ":" + dtAktuell.Minute.ToString("00")))
                 {
                     DisplayAlertToast("Start GarraRio " + AppInfo.VersionString, "Bitte warten Sie noch " + (60 - base_.DatumEuropa().Second) + " Sekunden, bevor Sie erneut die Arbeitszeit starten dürfen.");
-                    // This returns true although nothing was written.
-                    // DatenSchreibenArbeitnehmerAsync then treats the scan as a success and leaves
-                    // the page.
-                    return bLsg;
+                    // Nothing was written, so DatenSchreibenArbeitnehmerAsync does not treat the
+                    // scan as a success.
+                    return false;
                 }
             }
 
@@ -1542,7 +1544,7 @@ public partial class KstModus : ContentPage
             ScanLoeschen(5);
             if (cameraView != null)
             {
-                cameraView.StopCameraAsync();
+                await cameraView.StopCameraAsync();
                 await cameraView.StartCameraAsync(eSize);
             }
         }
@@ -1661,8 +1663,9 @@ public partial class KstModus : ContentPage
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                         {
                             Deklarationen.gIMessage.CrossNFC_OnResume();
-                            // This adds another subscription on each switch back to NFC, on top of
-                            // the one made in the constructor.
+                            // The handler is taken off first, so the switch back to NFC keeps the one
+                            // subscription made in the constructor.
+                            Deklarationen.nFCGarraRio.StartNfCScan -= onStartNfCScanAsync;
                             Deklarationen.nFCGarraRio.StartNfCScan += onStartNfCScanAsync;
                         }
                         else
