@@ -202,6 +202,22 @@ public partial class KstModusAuswahl : ContentPage
         }
     }
 
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        try
+        {
+            // The duration and break timers stop on their next tick; OnAppearing starts them again.
+            mbTScanTimer = false;
+            Deklarationen.gbAlleTimerAus = false;
+            mbPauseTimerStart = false;
+        }
+        catch (Exception ex)
+        {
+            base_.LogError(msLog + ".OnDisappearing", ex.Message, "", false);
+        }
+    }
+
     bool DatenLesenPause()
     {
         bool bPause = false;
@@ -959,9 +975,9 @@ public partial class KstModusAuswahl : ContentPage
                 // Breaks can only be changed while a shift is running. That means a start time
                 // must be shown and the right-hand label must still read "Dauer" rather than
                 // "Stop".
+                bool bJa = false;
                 if (lblStart.Text.Length > 0 & lblEndeText.Text.Equals(msScanDauer))
                 {
-                    bool bJa = false;
                     if (mbNFC)
                     {
                         bJa = true;
@@ -1080,9 +1096,9 @@ public partial class KstModusAuswahl : ContentPage
                     }
                 }
                 // The buttons are refreshed before the page is popped. The user returns to the
-                // previous page after every break start or break end.
+                // previous page after a confirmed break start or break end.
                 StartStop(false);
-                await Navigation.PopAsync(true);
+                if (bJa) { await Navigation.PopAsync(true); }
             }
         }
         catch (Exception ex)
@@ -1153,10 +1169,11 @@ public partial class KstModusAuswahl : ContentPage
                 {
                     // Only one break timer may be started, which is guarded by mbPauseTimerStart.
                     // It keeps running while the shared flag Deklarationen.gbAlleTimerAus stays
-                    // true, and it stops on the first tick after another part of the program
-                    // clears it.
+                    // true, and it stops on the first tick after OnDisappearing or another part
+                    // of the program clears it.
                     if ((base_.DatumEuropa() - dateStart).TotalMinutes > 0 & !mbPauseTimerStart)
                     {
+                        mbPauseTimerStart = true;
                         Deklarationen.gbAlleTimerAus = true;
                         var timer = Dispatcher.CreateTimer();
                         timer.Interval = TimeSpan.FromSeconds(1.0);
