@@ -17,13 +17,12 @@ public partial class MCKostenstelle : ContentPage
     string msTitle = "Kostenstellenauswahl";
 
     /// <summary>
-    /// The connectivity handler is attached once per page instance, so the title follows network
-    /// changes even while the page is hidden.
+    /// The connectivity handler is attached while the page is shown (OnAppearing, OnDisappearing),
+    /// so the static event does not keep a closed page alive.
     /// </summary>
     public MCKostenstelle()
     {
         InitializeComponent();
-        Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
     }
 
     /// <summary>
@@ -53,6 +52,7 @@ public partial class MCKostenstelle : ContentPage
             // A new WebApi is created on every appearance, so settings are reread each time the
             // page is shown.
             webApi = new WebApi();
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             try
             {
                 // Without user settings there is no company to filter by, so the list stays empty
@@ -84,6 +84,18 @@ public partial class MCKostenstelle : ContentPage
         catch (Exception ex)
         {
             base_.LogError(msLog + ".OnAppearing", ex.Message, "");
+        }
+    }
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        try
+        {
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+        }
+        catch (Exception ex)
+        {
+            base_.LogError(msLog + ".OnDisappearing", ex.Message, "");
         }
     }
     /// <summary>
