@@ -74,6 +74,7 @@ public class KostenstellenModusTests
         await Phone.OnUi(() => Terminal.FindByName<Button>("cmdkst").SendClicked());
         IEnumerable<Kostenstelle> Liste() => (AppLauf.Seite as MCKostenstelle)?.FindByName<ListView>("MyListView").ItemsSource as IEnumerable<Kostenstelle> ?? [];
         await AppLauf.Warten(() => Liste().Any(), was: "Kostenstellen vom Server");
+        var kstAuswahl = AppLauf.Seite;
         Assert.Equal(new[] { "100 Verwaltung", "200 Baustelle Nord" }, await Phone.OnUi(() => Liste().Select(k => k.Kst + " " + k.bez).ToArray()));
         await Phone.Tap("Baustelle Nord");
         await AppLauf.Warten(() => Terminal?.FindByName<Button>("cmdkst").Text == "200  Baustelle Nord", was: "gewählte Kostenstelle");
@@ -96,6 +97,12 @@ public class KostenstellenModusTests
         Assert.Equal("200", new Datenbank.DB().GetBenutzer("").KstModusKostenstelle);
         await Phone.OpenMenu("Kostenstellenmodus");
         await AppLauf.Warten(() => Terminal?.FindByName<Button>("cmdkst").Text == "200  Baustelle Nord", was: "Kostenstelle beim erneuten Öffnen");
+
+        // The closed selection page no longer follows the network.
+        Phone.Internet = false;
+        await AppLauf.Warten(() => Terminal.Title.EndsWith(Deklarationen.GarraRio_Offline), was: "Terminal offline");
+        Assert.Equal("Kostenstellenauswahl", await Phone.OnUi(() => kstAuswahl.Title));
+        Phone.Internet = true;
     }
 
     [Fact]
@@ -114,6 +121,9 @@ public class KostenstellenModusTests
         await ZuordnungenGelesen(100, 4711);
         Assert.Equal("NFC", await Phone.OnUi(() => Terminal.ToolbarItems[0].Text));
 
+        await Phone.HoldTag(Convert.FromHexString("04A1B2C3D4E5FF"));
+        await AppLauf.Warten(() => Phone.Toasts.Contains("Es konnte kein gültiger NFC gefunden werden."), was: "unbekannter Chip");
+
         await Phone.HoldTag(Convert.FromHexString("04A1B2C3D4E547"));
         await AppLauf.Warten(() => Zeilen().Any(z => z.pnr == 4711 && z.kst == 100 && z.ende == ""), was: "Zeit von 4711 auf 100");
         await AppLauf.Warten(() => Gesendet(lauf, 4711).Any(), 20, "Zeit beim Server");
@@ -125,8 +135,14 @@ public class KostenstellenModusTests
         await Phone.HoldTag(Convert.FromHexString("04A1B2C3D4E547"));
         await AppLauf.Warten(() => AppLauf.Seite is KstModusAuswahl, was: "KstModusAuswahl");
         Assert.Contains("Ausweis Max Mustermann", await Phone.OnUi(Phone.ShowScreen));
+        var auswahl = AppLauf.Seite;
         await Phone.Back();
         await AppLauf.Warten(() => Terminal != null, was: "zurück am Terminal");
+        // The closed selection stops counting the running duration.
+        await Task.Delay(1500);
+        string dauer = await Phone.OnUi(() => auswahl.FindByName<Label>("lblEnde").Text);
+        await Task.Delay(2000);
+        Assert.Equal(dauer, await Phone.OnUi(() => auswahl.FindByName<Label>("lblEnde").Text));
 
         await Phone.HoldTag(Convert.FromHexString("04A1B2C3D4E548"));
         await AppLauf.Warten(() => Phone.Toasts.Contains("Arbeitnehmer 4712 ist nicht in der GarraRio Kostenstellensteuerung zugeordnet"), was: "Abweisung");
@@ -138,8 +154,21 @@ public class KostenstellenModusTests
     {
         try
         {
-            await using var lauf = await AppLauf.Starten("405", ben => { ben.KstModusKostenstelle = "200"; ben.VersionWebService = Version; });
+            // A shift forgotten 14 hours ago, with shifts ended automatically after 12 hours.
+            DateTime beginn = base_.DatumEuropa().AddHours(-14);
+            var vergessen = new Zeiterfassung { guid = Guid.NewGuid().ToString(), fa = "1", kst = 200, pnr = 4713, pnr_name = "Vergessen", datum = beginn.Date,
+                beginn = beginn.ToString("HH:mm"), ende = "", symbol = "K", programm = "405", angelegt_am = beginn, angelegt_von = "m.muster", sync = true };
+            await using var lauf = await AppLauf.Starten("405", ben =>
+            {
+                ben.KstModusKostenstelle = "200"; ben.VersionWebService = Version; ben.ZeitBeendenAuto = 12;
+                var db = new Datenbank.DB();
+                db.Erstellen();
+                db.setZeiterfassung(vergessen);
+            });
             await AppLauf.Warten(() => Terminal?.ToolbarItems[0].Text == "QR-Scan", was: "QR-Scanner am Terminal");
+            await AppLauf.Warten(() => Gesendet(lauf, 4713).Any(), 20, "vergessene Zeit beim Server");
+            var beendet = Gesendet(lauf, 4713).Single();
+            Assert.Equal((beginn.AddHours(12).ToString("HH:mm"), "**nicht ausgestempelt in vorheriger Kst**"), ((string)beendet["ende"], (string)beendet["grund"]));
             await ZuordnungenGelesen(200, 4712);
             int toene = Plugin.Maui.Audio.AudioManager.Played.Count;
 
@@ -187,6 +216,13 @@ public class KostenstellenModusTests
             Assert.Equal(200, (int)zeit["kst"]);
             Assert.Equal("0", (string)zeit["pause1"]);
             Assert.Equal("405", (string)zeit["programm"]);
+
+            // Pulling the list after the background sync has run reloads it and ends the spinner.
+            await AppLauf.Warten(() => Terminal != null, was: "Terminal");
+            await Task.Delay(7000);
+            var liste = await Phone.OnUi(() => Terminal.FindByName<ListView>("ListViewKstModus"));
+            await Phone.OnUi(() => liste.SendRefreshing());
+            await AppLauf.Warten(() => !liste.IsRefreshing, was: "Ende des Ziehens");
         }
         finally { CameraView.PictureBeforeLens = null; }
     }
