@@ -43,5 +43,11 @@ public class PushTests
         await Phone.TapNotification(benachrichtigung);
         await AppLauf.Warten(() => Preferences.Get("NavigationID", "") == "Nachrichten", was: "MainActivity erhält die Benachrichtigung");
         Assert.Equal(typeof(MainActivity), Phone.StartedActivities.Single().Component);
+
+        // A data-only message (no notification part): its data still opens the app where it says.
+        await Task.Run(() => new FirebaseService().OnMessageReceived(new RemoteMessage(null, null,
+            new Dictionary<string, string> { ["NavigationID"] = "Arbeitsplan" })));
+        await Phone.TapNotification(Phone.Notifications.Single());
+        await AppLauf.Warten(() => Preferences.Get("NavigationID", "") == "Arbeitsplan", was: "MainActivity erhält die Daten-Nachricht");
     }
 }

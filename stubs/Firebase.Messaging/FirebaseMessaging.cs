@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Firebase.Messaging (the push service's side in the app): a test or try hands a token or a
 // message to the app's service as the push service would: new FirebaseService().OnNewToken(token) /
-// .OnMessageReceived(new RemoteMessage(title, body, data)).
+// .OnMessageReceived(new RemoteMessage(title, body, data)); title and body null: a data-only message.
 using Android.App;
 
 namespace Firebase.Messaging;
@@ -16,7 +16,8 @@ public class RemoteMessage(string title, string body, IDictionary<string, string
 {
     public IDictionary<string, string> Data { get; } = data;
 
-    public Notification GetNotification() => new(title, body);
+    /// <summary>The notification part; null for a data-only message (no title, no body).</summary>
+    public Notification GetNotification() => title == null && body == null ? null : new(title, body);
 
     public class Notification(string title, string body)
     {

@@ -41,9 +41,10 @@ namespace CaltaRo.Platforms.Android.Services
         public override void OnMessageReceived(RemoteMessage message)
         {
             base.OnMessageReceived(message);
+            // Eine reine Daten-Nachricht hat keinen Notification-Teil; ihre Daten gehen trotzdem mit.
             var notification = message.GetNotification();
 
-            SendNotification(notification.Body, notification.Title, message.Data);
+            SendNotification(notification?.Body, notification?.Title, message.Data);
         }
 
         /// <summary>
