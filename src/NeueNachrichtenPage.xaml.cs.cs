@@ -115,7 +115,11 @@ namespace CaltaRo
 
                 DatenSyncAsync();
 
+                // A timer of an earlier appearance still waiting for its next tick is stopped, so
+                // only one runs.
+                mTimer?.Stop();
                 var timer = Dispatcher.CreateTimer();
+                mTimer = timer;
 
                 timer.Interval = TimeSpan.FromSeconds(5);
                 // Each tick runs a reload with bSync false, which only rebuilds the list when
@@ -134,6 +138,7 @@ namespace CaltaRo
 
                 timer.Start();
 
+                MyListView.Refreshing -= MyListView_Refreshing;
                 MyListView.Refreshing += MyListView_Refreshing;
             }
             catch (Exception e)
@@ -144,6 +149,7 @@ namespace CaltaRo
 
 
         bool mbRefreshing = false;
+        IDispatcherTimer mTimer = null;
 
         private void MyListView_Refreshing(object? sender, EventArgs e)
         {
@@ -168,20 +174,22 @@ namespace CaltaRo
         {
             try
             {
-                // The list is reloaded and the refresh spinner stopped only when the sync reports
-                // success. Otherwise mbRefreshing stays true and later pull-to-refresh gestures
-                // are ignored.
+                // The list is reloaded only when the sync reports success. The refresh spinner is
+                // stopped and mbRefreshing cleared in every case, so a later pull-to-refresh syncs
+                // again.
                 if (await webApi.DatenLesenAsyncNachrichtenDatum())
                 {
                     DatenLesen(true);
-                    MyListView.EndRefresh();
-
-                    mbRefreshing = false;
                 }
+                MyListView.EndRefresh();
+
+                mbRefreshing = false;
             }
             catch (Exception ex)
             {
                 CaltaRo.Services.base_.LogError(msLog + ".DatenSyncAsync", ex.Message);
+                MyListView.EndRefresh();
+                mbRefreshing = false;
             }
         }
 

@@ -496,14 +496,14 @@ public partial class Zeitenanzeige : ContentPage
 					}
 				}
 
-				// The list is reloaded and refreshing stops only when the server read succeeds;
-				// otherwise the pull-down indicator and the busy flag stay set.
+				// The list is reloaded only when the server read succeeds; the pull-down indicator
+				// and the busy flag are reset in every case.
 				if (await webApi.DatenLesenAsyncSoll(mListViewDatum, iTage + miTageSync))
 				{
 					DatenLesen();
-					MyListView.EndRefresh();
-					mbRefreshing = false;
 				}
+				MyListView.EndRefresh();
+				mbRefreshing = false;
 
 				miTageSync = 0;
 			}
@@ -516,6 +516,8 @@ public partial class Zeitenanzeige : ContentPage
 		catch (Exception ex)
 		{
 			Services.base_.LogError(msLog + ".DatenSyncAsync", ex.Message, "");
+			MyListView.EndRefresh();
+			mbRefreshing = false;
 		}
 	}
 
