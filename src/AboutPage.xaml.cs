@@ -206,14 +206,14 @@ public partial class AboutPage : ContentPage
                 CaltaRo.Models.LogWriter log = new CaltaRo.Models.LogWriter("", "", false);
                 // The Android error log comes first, then the app log after a blank line.
                 msMessage.Append("\n\n" + log.LogRead());
-                // The app log is cleared before sending, so its contents survive only in the
-                // outgoing message even if sending fails.
-                log.LogDelete("");
                 // Protokoll
                 string lsMessage = CaltaRo.Services.base_.EmailSendenAsync("Protokoll", "Protokoll anzeigen", null, false, msMessage.ToString());
                 // An empty result means success; any other text is shown to the user as the error.
                 if (lsMessage.Length == 0)
                 {
+                    // The app log is cleared only once the mail app took it, so it is kept when
+                    // sending fails.
+                    log.LogDelete("");
                     await DisplayAlert("GarraRio", "Protokoll wurde erfolgreich gesendet.", "OK");
                 }
                 else

@@ -41,7 +41,8 @@ public partial class KrankPage : ContentPage
     ImageSource mImage;
     /// <summary>
     /// True while the camera preview is running and ready for a shot. CameraButton_Clicked flips it
-    /// after each press, so one press takes a photo and the next press starts the preview again.
+    /// after each press that succeeds, so one press takes a photo and the next press starts the
+    /// preview again.
     /// </summary>
     bool mbFoto;
 
@@ -101,13 +102,12 @@ public partial class KrankPage : ContentPage
             // Sending is allowed at once only for a sick report without a photo requirement. Every
             // other case waits for a stroke or a photo. EingabeLeeren repeats this rule, so the
             // two must stay in step.
-            if (lblUrlaubsantrag.Text.Equals(Deklarationen.Krankmeldung) & !webapi.benutzerEinstellungen.KrankFoto) cmdSend.IsEnabled = true; else cmdSend.IsEnabled = false;
+            if (lblUrlaubsantrag.Text.Equals(Deklarationen.Krankmeldung) & webapi.benutzerEinstellungen?.KrankFoto != true) cmdSend.IsEnabled = true; else cmdSend.IsEnabled = false;
 
             svgPad.IsVisible = (sTitel.Equals(Deklarationen.Urlaubsantrag) || sTitel.Equals(Deklarationen.UrlaubsantragStorno));
 
-            // benutzerEinstellungen is dereferenced here without the null check used for lblName,
-            // so a null here ends setup in the catch block.
-            if (webapi.benutzerEinstellungen.KrankFoto)
+            // Without user settings there is no photo requirement, as with KrankFoto off.
+            if (webapi.benutzerEinstellungen?.KrankFoto == true)
             {
                 CameraButton.IsVisible = sTitel.Equals(Deklarationen.Krankmeldung);
                 // The camera is started only after the library reports its cameras, because
@@ -385,8 +385,8 @@ public partial class KrankPage : ContentPage
     }
 
     /// <summary>
-    /// Toggles between taking a photo and restarting the preview. mbFoto is flipped even when the
-    /// camera call fails, so the button text can get out of step with its state.
+    /// Toggles between taking a photo and restarting the preview. mbFoto changes only when the
+    /// camera call succeeds, so it stays in step with the button text.
     /// </summary>
     private async void CameraButton_Clicked(object? sender, EventArgs e)
     {
@@ -397,14 +397,16 @@ public partial class KrankPage : ContentPage
                 mImageStream = Stream.Null;
 
                 // The first capture is thrown away, and only the second capture is stored.
-                await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG);
-                mb1 = ReadFully(await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG));
+                (await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG))?.Dispose();
+                using (var foto = await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG))
+                    mb1 = ReadFully(foto);
 
                 var result = await cameraView.StopCameraAsync();
                 if (result == CameraResult.Success)
                 {
                     cmdSend.IsEnabled = true;
                     CameraButton.Text = "Krankmeldung löschen";
+                    mbFoto = false;
                 }
             }
             else
@@ -414,9 +416,9 @@ public partial class KrankPage : ContentPage
                 {
                     cmdSend.IsEnabled = false;
                     CameraButton.Text = ("Krankmeldung Fotografieren");
+                    mbFoto = true;
                 }
             }
-            mbFoto = !mbFoto;
         }
         catch (Exception ex)
         {
@@ -559,7 +561,7 @@ public partial class KrankPage : ContentPage
     }
 
     /// <summary>
-    /// Reads the whole stream in one Read call, sized by stream.Length. This needs a seekable
+    /// Reads the whole stream, sized by stream.Length. This needs a seekable
     /// stream. The cast throws for any ImageSource that is not a StreamImageSource, and the method
     /// then returns null.
     /// </summary>
@@ -570,7 +572,7 @@ public partial class KrankPage : ContentPage
         {
             var stream = await ((StreamImageSource)imageSource).Stream(CancellationToken.None);
             bytesAvailable = new byte[stream.Length];
-            stream.Read(bytesAvailable, 0, bytesAvailable.Length);
+            stream.ReadExactly(bytesAvailable, 0, bytesAvailable.Length);
         }
         catch (Exception ex)
         {

@@ -206,9 +206,9 @@ namespace CaltaRo
                         if ((DeviceInfo.Platform == DevicePlatform.Android))
                         {
                             Deklarationen.gIMessage.CrossNFC_OnResume();
-                            // This subscribes again on every Android appearance, on top of the
-                            // constructor's subscription. Each extra subscription adds another
-                            // call to the handler for a single tag read.
+                            // The earlier subscription (the constructor's or a former appearance's)
+                            // is removed first, so a tag read calls the handler once.
+                            Deklarationen.nFCGarraRio.StartNfCScan -= onStartNfCScanAsync;
                             Deklarationen.nFCGarraRio.StartNfCScan += onStartNfCScanAsync;
                         }
                     }

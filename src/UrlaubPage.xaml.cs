@@ -36,9 +36,6 @@ public partial class UrlaubPage : ContentPage
         try
         {
             msTitle = "GarraRio " + sTitel;
-            // The handler updates the title's offline suffix while the page exists; OnAppearing
-            // sets the initial state.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             lblUrlaubsantrag.Text = sTitel;
             // Anzeige des Anzuziehenden Namens
@@ -55,7 +52,7 @@ public partial class UrlaubPage : ContentPage
 
             // A sick note without the photo option needs no signature, so sending is enabled at
             // once. Every other case waits for a stroke on the signature pad.
-            if (lblUrlaubsantrag.Text.Equals(Deklarationen.Krankmeldung) & webapi.benutzerEinstellungen.KrankFoto == false)
+            if (lblUrlaubsantrag.Text.Equals(Deklarationen.Krankmeldung) & webapi.benutzerEinstellungen?.KrankFoto != true)
             {
                 cmdSend.IsEnabled = true;
             }
@@ -68,7 +65,7 @@ public partial class UrlaubPage : ContentPage
             svgPad.IsVisible = sTitel.Equals(Deklarationen.Urlaubsantrag) | sTitel.Equals(Deklarationen.UrlaubsantragStorno);
 
             // Krankmeldung mit Bild ?
-            if (webapi.benutzerEinstellungen.KrankFoto)
+            if (webapi.benutzerEinstellungen?.KrankFoto == true)
             {
                 PhotoImage.IsVisible = sTitel.Equals(Deklarationen.Krankmeldung);
                 CameraButton.IsVisible = sTitel.Equals(Deklarationen.Krankmeldung); 
@@ -174,6 +171,9 @@ public partial class UrlaubPage : ContentPage
         try
         {
             base.OnAppearing();
+            // The handler updates the title's offline suffix while the page is shown; this sets
+            // the initial state, and OnDisappearing removes the handler.
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             // The remaining leave and the reasons are loaded only when online, because they depend
             // on fetching the employee's data from the server.
@@ -191,6 +191,19 @@ public partial class UrlaubPage : ContentPage
         {
             base_.LogError(msLog + ".UrlaubPage", ex.Message, "", false);
         }
+    }
+
+    protected override void OnDisappearing()
+    {
+        try
+        {
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+        }
+        catch (Exception ex)
+        {
+            base_.LogError(msLog + ".OnDisappearing", ex.Message, "", false);
+        }
+        base.OnDisappearing();
     }
 
     private async void ResturlaubAnzeigen()
@@ -341,9 +354,13 @@ public partial class UrlaubPage : ContentPage
     {
         DatumPrüfen(false);
     }
-    private async Task SpeichernAsync()
+    /// <summary>
+    /// Returns true only when the document was sent; otherwise the form keeps its input.
+    /// </summary>
+    private async Task<bool> SpeichernAsync()
     {
         bool bException = false;
+        bool bGesendet = false;
         try
         {
             if (webapi.benutzerEinstellungen != null && webapi.benutzerEinstellungen.AnmeldungErfolgreich)
@@ -388,6 +405,8 @@ public partial class UrlaubPage : ContentPage
                             // attachment is stored as an empty array.
                             if (ImageStream != null)
                             {
+                                // From the start: a send before may have read the stream to its end.
+                                ImageStream.Position = 0;
                                 var bb = ReadFully(ImageStream);
                                 anlage.anlage = bb.ToArray();
                             }
@@ -412,6 +431,7 @@ public partial class UrlaubPage : ContentPage
                         {
                             await DisplayAlert(lblUrlaubsantrag.Text, lblUrlaubsantrag.Text + " wurde erfolgreich übertragen.", "OK");
                             EingabeLeeren();
+                            bGesendet = true;
                         }
                         else
                         {
@@ -441,7 +461,7 @@ public partial class UrlaubPage : ContentPage
         {
             await DisplayAlert(lblUrlaubsantrag.Text, "Es ist ein Fehler beim Speichern aufgetreten! Bitte probieren Sie es noch einmal.", "OK");
         }
-
+        return bGesendet;
     }
     byte[] ReadFully(Stream input)
     {
@@ -466,11 +486,13 @@ public partial class UrlaubPage : ContentPage
     {
         try
         {
-            await SpeichernAsync();
-            // Navigation happens after SpeichernAsync returns, whatever the outcome, including
-            // when the user answered "Nein". A form opened from the work plan leaves its stack first.
-            await Navigation.PopToRootAsync(false);
-            await Shell.Current.GoToAsync("//Zeiterfassung");
+            // Only a sent form is left; after "Nein" or a failed send it stays with its input for
+            // another try. A form opened from the work plan leaves its stack first.
+            if (await SpeichernAsync())
+            {
+                await Navigation.PopToRootAsync(false);
+                await Shell.Current.GoToAsync("//Zeiterfassung");
+            }
         }
         catch (Exception ex)
         {

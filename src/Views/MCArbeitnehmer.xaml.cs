@@ -43,7 +43,6 @@ public partial class MCArbeitnehmer : ContentPage
         {
             InitializeComponent();
 
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             searchResults.TextChanged += OnTextChanged;
 
             Items = new ObservableCollection<Models.Arbeitnehmer>();
@@ -66,6 +65,7 @@ public partial class MCArbeitnehmer : ContentPage
             {
 
                 lstAn=mdb.getArbeitnehmer(webApi.benutzerEinstellungen.Firma, true);
+                Items_ = null;
                 if(!CaltaRo.Models.Deklarationen.gbPasswortSchutzANOK)
                 {
                     MyListView.ItemsSource = null;
@@ -91,6 +91,8 @@ public partial class MCArbeitnehmer : ContentPage
         {
 
             #region inicialisierungen Datum und Time
+            // Subscribed while the page is shown; OnDisappearing removes it.
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             webApi = new WebApi();
             // Password protection is on whenever a display password is configured.
             if (base_.NullCut.String_(webApi.benutzerEinstellungen.AnzeigePsw).Length>0)
@@ -123,6 +125,7 @@ public partial class MCArbeitnehmer : ContentPage
                 if (webApi.benutzerEinstellungen != null)
                 {
                     lstAn = mdb.getArbeitnehmer(webApi.benutzerEinstellungen.Firma, true);
+                    Items_ = null;
                     // Only an accepted password shows the full list here. Otherwise the list stays
                     // empty until Suchleiste sets it.
                     if (!CaltaRo.Models.Deklarationen.gbPasswortSchutzANOK)
@@ -234,9 +237,8 @@ public partial class MCArbeitnehmer : ContentPage
         try
         {
 
-            // The source list is copied from lstAn once, on the first search. Later reloads of
-            // lstAn do not reach the search. If lstAn is still null, the copy throws and the error
-            // is logged.
+            // The source list is copied from lstAn on the first search after each reload of lstAn.
+            // If lstAn is still null, the copy throws and the error is logged.
             if (Items_ == null)
             {
                 Items_ = new ObservableCollection<Models.Arbeitnehmer>(this.lstAn);
@@ -333,6 +335,19 @@ public partial class MCArbeitnehmer : ContentPage
 
     }
     #endregion
+
+    protected override void OnDisappearing()
+    {
+        try
+        {
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+        }
+        catch (Exception ex)
+        {
+            _ = Services.base_.LogError(msLog + ".OnDisappearing", ex.Message, "");
+        }
+        base.OnDisappearing();
+    }
 
     #region Aktualisierung Verbindungsanzeige
     void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
