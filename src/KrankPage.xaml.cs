@@ -509,6 +509,8 @@ public partial class KrankPage : ContentPage
                         {
                             if (mImageStream != null)
                             {
+                                // From the start: a send before may have read the stream to its end.
+                                mImageStream.Position = 0;
                                 byte[] newimagebytearray = ReadFully(mImageStream);
                                 firstAnlage.anlage = newimagebytearray.ToArray();
                             }
