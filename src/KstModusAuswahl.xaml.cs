@@ -714,7 +714,7 @@ public partial class KstModusAuswahl : ContentPage
                             mZeiterfassung.programm = Deklarationen.Modul;
 
                             // Immer noch keine Location --> 0,0 
-                            if (mZeiterfassung.latitude <= 0 | mZeiterfassung.longitude <= 0)
+                            if (mZeiterfassung.latitude == 0 | mZeiterfassung.longitude == 0)
                             {
                                 mZeiterfassung.latitude = base_.Latitude;
                                 mZeiterfassung.longitude = base_.Longitude;

@@ -712,7 +712,8 @@ public partial class Zeitenanzeige : ContentPage
             {
                 mdb = new DB();
             }
-            // The handler is attached again each time the page appears.
+            // The handler is taken off first, so repeated appearances leave one subscription.
+            MyListView.Refreshing -= MyListView_Refreshing;
             MyListView.Refreshing += MyListView_Refreshing;
 
             // Reset on every appearance so a relaunched app opens on today.
