@@ -882,7 +882,7 @@ namespace CaltaRo.Services
 
         public async Task<bool> DatenSchreibenNFC()
         {
-            bool bDatenSchreibenZeiterfassung = true;
+            bool bDatenSchreibenNFC = true;
 
             try
             {
@@ -914,18 +914,18 @@ namespace CaltaRo.Services
                                                          "  WHERE fa = ? ";
 
                                             mdb!.dbConnection.Execute(sql, benutzerEinstellungen.Firma);
-                                            bDatenSchreibenZeiterfassung = true;
+                                            bDatenSchreibenNFC = true;
                                         }
                                         catch (Exception Fehler)
                                         {
                                             LogError(msLog + ".DatenSchreibenNFC.Update", Fehler.Message);
-                                            bDatenSchreibenZeiterfassung = false;
+                                            bDatenSchreibenNFC = false;
                                         }
                                     }
                                     else
                                     {
                                         LogError(msLog + ".DatenSchreibenNFC.1", "ResponseMessage nicht erfolgreich.");
-                                        bDatenSchreibenZeiterfassung = false;
+                                        bDatenSchreibenNFC = false;
                                     }
                                 });
                                 WartenAufSchreibenNFC = false;
@@ -937,12 +937,12 @@ namespace CaltaRo.Services
             catch (Exception Fehler)
             {
                 LogError(msLog + ".DatenSchreibenNFC.2", Fehler.Message);
-                bDatenSchreibenZeiterfassung = false;
+                bDatenSchreibenNFC = false;
                 WartenAufSchreibenNFC = false;
                 mbOfflineWgFehler = true;
             }
 
-            return bDatenSchreibenZeiterfassung;
+            return bDatenSchreibenNFC;
         }
 
         public async Task<Boolean> DatenSchreibenNachrichten(Models.Nachrichten na)
