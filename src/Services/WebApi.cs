@@ -747,9 +747,7 @@ namespace CaltaRo.Services
 
         private HttpClientHandler GetInsecureHandler()
         {
-            HttpClientHandler handler = new HttpClientHandler();
-
-            return handler;
+            return new HttpClientHandler();
         }
 
         private HttpClient getHttpClient()
@@ -1513,9 +1511,7 @@ namespace CaltaRo.Services
                                     {
                                         if (oHttpResponseMessage.Result.IsSuccessStatusCode)
                                         {
-                                            var content = result;
-
-                                            IEnumerable<Models.ZeiterfassungSync> s = JsonConvert.DeserializeObject<List<Models.ZeiterfassungSync>>(content)!;
+                                            IEnumerable<Models.ZeiterfassungSync> s = JsonConvert.DeserializeObject<List<Models.ZeiterfassungSync>>(result)!;
                                             foreach (Models.ZeiterfassungSync si in s)
                                             {
                                                 if ((si.Ok == true) & (zerf.guid.Equals(si.Guid)))
