@@ -659,7 +659,7 @@ namespace CaltaRo.Datenbank
         /// </summary>
         public ObservableCollection<Arbeitnehmer> getArbeitnehmer(string fa, bool KstModus)
         {
-            ObservableCollection<Arbeitnehmer> kollkost = new ObservableCollection<Arbeitnehmer>();
+            ObservableCollection<Arbeitnehmer> kollarbeitnehmer = new ObservableCollection<Arbeitnehmer>();
             try
             {
                 lock (mSperre)
@@ -668,7 +668,7 @@ namespace CaltaRo.Datenbank
 
                     foreach (var obj in db.Query<Models.Arbeitnehmer>(sSql.ToString(), fa))
                     {
-                        kollkost.Add(obj);
+                        kollarbeitnehmer.Add(obj);
                     }
                 }
             }
@@ -676,7 +676,7 @@ namespace CaltaRo.Datenbank
             {
                 base_.LogError(msLog + "getArbeitnehmer", ex.Message);
             }
-            return kollkost;
+            return kollarbeitnehmer;
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace CaltaRo.Datenbank
         /// </summary>
         public Arbeitnehmer getArbeitnehmer(string fa, string pnr)
         {
-            Arbeitnehmer kostenstelle = new Arbeitnehmer();
+            Arbeitnehmer arbeitnehmer = new Arbeitnehmer();
             try
             {
                 lock (mSperre)
@@ -697,7 +697,7 @@ namespace CaltaRo.Datenbank
 
                     foreach (var obj in db.Query<Models.Arbeitnehmer>(sSql.ToString(), fa))
                     {
-                        kostenstelle = obj;
+                        arbeitnehmer = obj;
                     }
                 }
             }
@@ -705,7 +705,7 @@ namespace CaltaRo.Datenbank
             {
                 base_.LogError(msLog + "getArbeitnehmer", ex.Message);
             }
-            return kostenstelle;
+            return arbeitnehmer;
         }
 
         /// <summary>
@@ -820,9 +820,9 @@ namespace CaltaRo.Datenbank
                     StringBuilder sSql = new StringBuilder(" SELECT * FROM sys_message_anlage WHERE fa=? and pnr= " + (pnr.Length > 0 ? pnr : "0"));
                     sSql.Append(" AND sync = '" + (NochNichtSync ? "T" : "F") + "' ");
 
-                    foreach (var oCR_kontakte_dokum in db.Query<Models.NachrichtenAnlage>(sSql.ToString(), fa))
+                    foreach (var oNachrichtenAnlage in db.Query<Models.NachrichtenAnlage>(sSql.ToString(), fa))
                     {
-                        publist.Add(oCR_kontakte_dokum);
+                        publist.Add(oNachrichtenAnlage);
 
                     }
                 }
@@ -1291,14 +1291,14 @@ namespace CaltaRo.Datenbank
         /// <summary>
         /// Returns true only when a row was written. Errors are logged and give false.
         /// </summary>
-        public bool setFehler(Models.Fehler ze)
+        public bool setFehler(Models.Fehler fehler)
         {
             int iRes = 0;
             try
             {
                 lock (mSperre)
                 {
-                    iRes = db.InsertOrReplace(ze);
+                    iRes = db.InsertOrReplace(fehler);
                 }
             }
             catch (Exception ex)
@@ -1367,14 +1367,14 @@ namespace CaltaRo.Datenbank
         /// InsertAll runs inside one transaction by default in SQLite-net, so a failing item rolls
         /// back the whole batch. The error is then logged.
         /// </summary>
-        public void Insert(System.Collections.IEnumerable lstKanban)
+        public void Insert(System.Collections.IEnumerable lstDaten)
         {
             try
             {
                 lock (mSperre)
                 {
 
-                    db.InsertAll(lstKanban);
+                    db.InsertAll(lstDaten);
                 }
             }
             catch (Exception ex)
