@@ -1041,7 +1041,7 @@ namespace CaltaRo.Datenbank
                     // "S" keeps every symbol except 'K'. Any other non-empty value keeps only 'K'.
                     if (Anzeige != null && Anzeige.Length > 0)
                     {
-                        if (Anzeige.Equals("S"))
+                        if (Anzeige.Equals(Deklarationen.SingleModus))
                         {
                             sSql.Append(" AND symbol <> 'K' ");
                         }
