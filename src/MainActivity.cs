@@ -128,11 +128,11 @@ namespace CaltaRo
                 intent.PutExtra("asnr", iArbeitsschein.ToString());
                 intent.PutExtra("pos", iPosition.ToString());
 
-                ((Context)contextwrapper).StartActivity(intent);
+                contextwrapper.StartActivity(intent);
             }
             catch(Exception ex)
             {
-                Android.Widget.Toast.MakeText((Context)contextwrapper, ex.Message, Android.Widget.ToastLength.Long).Show();
+                Android.Widget.Toast.MakeText(contextwrapper, ex.Message, Android.Widget.ToastLength.Long).Show();
             }
         }
 
