@@ -506,7 +506,7 @@ namespace CaltaRo
                             return;
                         }
 
-                        ObservableCollection<Zeiterfassung> lZeiterfassung = mdb.getZeiterfassung(nfc.fa, base_.NullCut.Integer_(miKst), Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(msAktDatum), false, "S", false, false, false, false, false);
+                        ObservableCollection<Zeiterfassung> lZeiterfassung = mdb.getZeiterfassung(nfc.fa, base_.NullCut.Integer_(miKst), Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(msAktDatum), false, Models.Deklarationen.SingleModus, false, false, false, false, false);
                         if (lZeiterfassung.Count > 0)
                         {
                             // A new start is refused while the last entry's end equals the current
@@ -1024,7 +1024,7 @@ namespace CaltaRo
                         {
                             // Messages whose Fehler is "KEINSATZ" are skipped; all others are
                             // saved back below, with read flags set.
-                            if (!n.Fehler.Equals("KEINSATZ"))
+                            if (!n.Fehler.Equals(Models.Deklarationen.KEINSATZ))
                             {
                                 if (n.Art.Equals("SMS") && n.Gelesen.Equals("F"))
                                 {
@@ -1165,7 +1165,7 @@ namespace CaltaRo
 
                 bool bZTIEingegeben = false;
 
-                mlzeiterfassung = mdb.getZeiterfassung(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, 0, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(datum).AddHours(i), false, "S", false, true, true, false, false);
+                mlzeiterfassung = mdb.getZeiterfassung(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, 0, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(datum).AddHours(i), false, Models.Deklarationen.SingleModus, false, true, true, false, false);
 
                 // An entry counts as running when it has a begin and its end is empty or "00:00";
                 // "00:00" is therefore treated as no end, and a real clock-out at midnight reads
@@ -2150,7 +2150,7 @@ namespace CaltaRo
                                 try
                                 {
                                     bool bScan = true;
-                                    ObservableCollection<Zeiterfassung> lZeiterfassung = mdb.getZeiterfassung(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, 0, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(msAktDatum), false, "S", false, false, false, false, false);
+                                    ObservableCollection<Zeiterfassung> lZeiterfassung = mdb.getZeiterfassung(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, 0, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(msAktDatum), false, Models.Deklarationen.SingleModus, false, false, false, false, false);
                                     if (lZeiterfassung.Count > 0)
                                     {
                                         DateTime datHeute = base_.DatumEuropa();
@@ -2235,7 +2235,7 @@ namespace CaltaRo
 
                 if (ende)
                 {
-                    db.getZeiterfassung(fa, kst, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(base_.DatumEuropa().ToShortDateString()), false, "S", false, false, false, false, false);
+                    db.getZeiterfassung(fa, kst, Models.Deklarationen.webApi.benutzerEinstellungen.Personalnummer, Convert.ToDateTime(base_.DatumEuropa().ToShortDateString()), false, Models.Deklarationen.SingleModus, false, false, false, false, false);
                 }
 
                 Zeiterfassung z = new Zeiterfassung();

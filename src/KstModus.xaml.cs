@@ -248,7 +248,7 @@ public partial class KstModus : ContentPage
                                             mslsZeit = DateTime.Now;
 
                                             var db = new DB();
-                                            var zjbLst = db.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), nfcLsg.pnr.ToString(), Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+                                            var zjbLst = db.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), nfcLsg.pnr.ToString(), Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
                                             if (zjbLst.Count > 0)
                                             {
                                                 // If the last closed entry for this person ended in
@@ -272,7 +272,7 @@ public partial class KstModus : ContentPage
                                             // person at this cost center. If there is one, the
                                             // choice of what to do (end, break) goes to
                                             // KstModusAuswahl instead of being made here.
-                                            var lst = db.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), nfcLsg.pnr.ToString(), Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, true, true, false, false);
+                                            var lst = db.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), nfcLsg.pnr.ToString(), Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, true, true, false, false);
                                             if (lst.Count > 0)
                                             {
                                                 dbEntry = lst.FirstOrDefault();
@@ -301,7 +301,7 @@ public partial class KstModus : ContentPage
                                                 dbEntry.angelegt_von = Deklarationen.webApi.benutzerEinstellungen.Benutzername;
                                                 dbEntry.angelegt_am = base_.DatumEuropa();
                                                 dbEntry.export = false;
-                                                dbEntry.symbol = "K";
+                                                dbEntry.symbol = Deklarationen.KostenstellenModus;
                                                 dbEntry.korrektur = false;
                                                 dbEntry.programm = Deklarationen.Modul;
                                                 dbEntry.latitude = base_.Latitude;
@@ -311,7 +311,7 @@ public partial class KstModus : ContentPage
 
                                                 if (mdb.setZeiterfassung(dbEntry))
                                                 {
-                                                    mlstZeiterfassung = mdb.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+                                                    mlstZeiterfassung = mdb.getZeiterfassung(nfcLsg.fa, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
                                                     ListViewResource(Deklarationen.TimerKstModus);
 
                                                     if (!Deklarationen.TimerKstModus) { TimerKstModus(); }
@@ -813,7 +813,7 @@ public partial class KstModus : ContentPage
 
             if (msKst.Length > 0)
             {
-                mlstZeiterfassung = mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+                mlstZeiterfassung = mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
                 DatenLesenKostenstelleArbeitnehmer();
             }
 
@@ -1045,7 +1045,7 @@ public partial class KstModus : ContentPage
 
                 if (msKst.Length > 0)
                 {
-                    mlstZeiterfassung = mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+                    mlstZeiterfassung = mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
                 }
 
                 ListViewResource(true);
@@ -1179,7 +1179,7 @@ public partial class KstModus : ContentPage
             if (Deklarationen.webApi.benutzerEinstellungen.ZeitBeendenAuto >= 10)
             {
                 mbRefreshing = true;
-                foreach (var ErfDB in mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, 0, "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, true, true, true, false))
+                foreach (var ErfDB in mdb.getZeiterfassung(Deklarationen.webApi.benutzerEinstellungen.Firma, 0, "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, true, true, true, false))
                 {
                     if (ErfDB != null)
                     {
@@ -1333,7 +1333,7 @@ public partial class KstModus : ContentPage
                                     {
                                         if (DatenSchreibenKostenstelleNeg_ZtiAsync(qrcode.fa, base_.NullCut.Integer_(msKst), false, qrcode.revier, qrcode.pnr, qrcode.bez_pnr))
                                         {
-                                            mlstZeiterfassung = mdb.getZeiterfassung(qrcode.fa, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+                                            mlstZeiterfassung = mdb.getZeiterfassung(qrcode.fa, base_.NullCut.Integer_(msKst), "", Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
                                             ListViewResource(Deklarationen.TimerKstModus);
                                             bDatenSchreibenArbeitnehmerAsync = true;
                                         }
@@ -1384,7 +1384,7 @@ public partial class KstModus : ContentPage
 
             var db = new DB();
             ObservableCollection<Models.Zeiterfassung> lst;
-            lst = db.getZeiterfassung(fa, kst, pnr, Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, false, true, false, false);
+            lst = db.getZeiterfassung(fa, kst, pnr, Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, false, true, false, false);
             if (lst.Count > 0)
             {
                 if (lst.FirstOrDefault().ende.Equals(dtAktuell.Hour.ToString("00") + ":" + dtAktuell.Minute.ToString("00")))
@@ -1399,7 +1399,7 @@ public partial class KstModus : ContentPage
             // This second query runs without the StundenMinus offset. Finding a row here switches
             // the write from creating an entry to closing it, with the end set to the current
             // minute.
-            lst = db.getZeiterfassung(fa, kst, pnr, Convert.ToDateTime(msAktDatum), false, "K", false, true, false, false, false);
+            lst = db.getZeiterfassung(fa, kst, pnr, Convert.ToDateTime(msAktDatum), false, Deklarationen.KostenstellenModus, false, true, false, false, false);
             Zeiterfassung? zjb = null;
             try
             {
@@ -1458,7 +1458,7 @@ public partial class KstModus : ContentPage
                     zjb.export = false;
                     zjb.zeitmanipulation = Deklarationen.FehlerUhrzeit24h;
                     zjb.bemerkung = Deklarationen.gsFehlerUhrzeit24hBemerkung;
-                    zjb.symbol = "K";
+                    zjb.symbol = Deklarationen.KostenstellenModus;
                     zjb.korrektur = false;
                     zjb.programm = Deklarationen.Modul;
                     zjb.datum = dtAktuell.Date;

@@ -143,7 +143,7 @@ public partial class KstModusAuswahl : ContentPage
         {
             // Only the first matching record of the "K" kind is used. If there is none, no timer
             // starts and the start field stays empty.
-            mZeiterfassung = mdb.getZeiterfassung(msFa, miKst, msPnr, Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, "K", false, true, true, false, false).FirstOrDefault();
+            mZeiterfassung = mdb.getZeiterfassung(msFa, miKst, msPnr, Convert.ToDateTime(msAktDatum).AddHours(StundenMinus()), false, Deklarationen.KostenstellenModus, false, true, true, false, false).FirstOrDefault();
             if (mZeiterfassung != null)
             {
                 lblStart.Text = mZeiterfassung.beginn;

@@ -807,11 +807,11 @@ public partial class ScanPage : ContentPage
 
             if (ende)
             {
-                db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, "S", false, false, false, false, false);
+                db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, Deklarationen.SingleModus, false, false, false, false, false);
             }
             else
             {
-                var result11 = db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, "S", false, true, false, false, false);
+                var result11 = db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, Deklarationen.SingleModus, false, true, false, false, false);
                 if (result11 != null && result11.Count > 0)
                 {
                     foreach (var alt in result11)
