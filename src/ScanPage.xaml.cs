@@ -802,7 +802,7 @@ public partial class ScanPage : ContentPage
 
             Datenbank.DB db = new Datenbank.DB();
             DateTime datum_akt = Services.base_.DatumEuropa();
-            bool bNeuErstellen = false;
+            bool bBereitsVorhanden = false;
 
 
             if (ende)
@@ -811,14 +811,14 @@ public partial class ScanPage : ContentPage
             }
             else
             {
-                var result11 = db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, Deklarationen.SingleModus, false, true, false, false, false);
-                if (result11 != null && result11.Count > 0)
+                var lZeiterfassung = db.getZeiterfassung(fa, kst, msPnr, Convert.ToDateTime(Services.base_.DatumEuropa().ToShortDateString()), false, Deklarationen.SingleModus, false, true, false, false, false);
+                if (lZeiterfassung != null && lZeiterfassung.Count > 0)
                 {
-                    foreach (var alt in result11)
+                    foreach (var alt in lZeiterfassung)
                     {
                         if (alt.beginn.Equals(datum_akt.Hour.ToString("00") + ":" + datum_akt.Minute.ToString("00")))
                         {
-                            bNeuErstellen = true;
+                            bBereitsVorhanden = true;
                         }
 
                     }
@@ -828,7 +828,7 @@ public partial class ScanPage : ContentPage
 
 
 
-            if (!bNeuErstellen)
+            if (!bBereitsVorhanden)
             {
                 Models.Zeiterfassung zeiterfassung = new Models.Zeiterfassung();
 
