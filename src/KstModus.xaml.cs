@@ -76,11 +76,11 @@ public partial class KstModus : ContentPage
                 msKst = Deklarationen.webApi.benutzerEinstellungen.KstModusKostenstelle;
                 if (msKst.Length > 0)
                 {
-                    var lst = mdb.GetKostenstelle(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst));
-                    if (lst != null)
+                    var kostenstelle = mdb.GetKostenstelle(Deklarationen.webApi.benutzerEinstellungen.Firma, base_.NullCut.Integer_(msKst));
+                    if (kostenstelle != null)
                     {
-                        msKstBez = base_.NullCut.String_(lst.bez);
-                        miGarraRio_Scan = base_.NullCut.Integer_(lst.GarraRio_Scan);
+                        msKstBez = base_.NullCut.String_(kostenstelle.bez);
+                        miGarraRio_Scan = base_.NullCut.Integer_(kostenstelle.GarraRio_Scan);
                     }
                 }
                 else
@@ -692,7 +692,7 @@ public partial class KstModus : ContentPage
 
             if (!Deklarationen.webApi.benutzerEinstellungen.SilentModus)
             {
-                IList<Zeiterfassung> invoiceLists = new ObservableCollection<Zeiterfassung>();
+                IList<Zeiterfassung> lstAnzeige = new ObservableCollection<Zeiterfassung>();
 
                 if (mlstZeiterfassung != null)
                 {
@@ -741,7 +741,7 @@ public partial class KstModus : ContentPage
                         // 01:30.
                         item.dauer_uhrdarstelung = new DateTime(1899, 12, 30).AddHours(item.dauer).Hour.ToString("00") + ":" + new DateTime(1899, 12, 30).AddHours(item.dauer).Minute.ToString("00");
 
-                        invoiceLists.Add(item);
+                        lstAnzeige.Add(item);
 
                     }
                 }
@@ -749,7 +749,7 @@ public partial class KstModus : ContentPage
                 // The source is set to null first so the ListView rebuilds its cells even when the
                 // list is handed back unchanged.
                 ListViewKstModus.ItemsSource = null;
-                ListViewKstModus.ItemsSource = invoiceLists;
+                ListViewKstModus.ItemsSource = lstAnzeige;
                 ListViewKstModus.EndRefresh();
 
                 mbRefreshing = false;
