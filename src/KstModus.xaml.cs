@@ -1580,7 +1580,7 @@ public partial class KstModus : ContentPage
                 long seconds = (long)span.TotalSeconds;
                 // This repeats the 3-second debounce with the fixed test employee. It only updates
                 // the debounce state and writes no time entry.
-                if (("666".Equals(mslsfa) & "1".ToString().Equals(mslspnr)) &
+                if (("666".Equals(mslsfa) & "1".Equals(mslspnr)) &
                     seconds < 3)
                 {
                     DisplayAlertToast("NFC", "Bitte warten sie noch " + Convert.ToString(3 - seconds) + " Sekunden.");
@@ -1589,7 +1589,7 @@ public partial class KstModus : ContentPage
                 {
                     mslsfa = "666";
                     mslskst = KstModus.msKst;
-                    mslspnr = "1".ToString();
+                    mslspnr = "1";
                     mslsdatum = msAktDatum;
                     mslsZeit = DateTime.Now;
                 }
