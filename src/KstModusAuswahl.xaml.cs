@@ -341,7 +341,7 @@ public partial class KstModusAuswahl : ContentPage
             if (dPauseBeginn != new DateTime())
             {
                 double dPause = 0;
-                bool bBreakPauseStart = false;
+                bool bDauerVorhanden = false;
                 if (sPause.Length > 0)
                 {
                     CultureInfo ci = CultureInfo.CurrentCulture;
@@ -353,7 +353,7 @@ public partial class KstModusAuswahl : ContentPage
                     {
                         dPause = Convert.ToDouble(sPause.Replace(".", ","));
                     }
-                    bBreakPauseStart = true;
+                    bDauerVorhanden = true;
                 }
 
                 lblPauseDauer.IsVisible = true;
@@ -361,7 +361,7 @@ public partial class KstModusAuswahl : ContentPage
 
                 cmdScanPause.IsVisible = true;
                 cmdScanOff.IsVisible = false;
-                if (dPause > 0 | bBreakPauseStart)
+                if (dPause > 0 | bDauerVorhanden)
                 {
                     // The minutes are rounded to whole minutes, so Seconds is always 0 here. For
                     // example, "75" gives 01:15:00 and is shown as "01:15:00". "30" is shown as
@@ -590,7 +590,7 @@ public partial class KstModusAuswahl : ContentPage
                         if (mZeiterfassung != null) mZeiterfassung.sync = false;
                         if (mZeiterfassung != null)
                         {
-                            string dateTemp;
+                            string dateStringHeute;
                             if (!Pause)
                             {
                                 // iAuto 0 sets the end time to now and stores the end location.
@@ -612,11 +612,11 @@ public partial class KstModusAuswahl : ContentPage
                                 }
                                 if (iAuto == 1)
                                 {
-                                    dateTemp = base_.DatumEuropa().ToShortDateString();
+                                    dateStringHeute = base_.DatumEuropa().ToShortDateString();
                                     // The new start must fall within 12 hours after midnight of
                                     // today. For example, 09:15 passes and 14:00 fails. On a
                                     // failure, bZeitFehlt stops the save.
-                                    if (dateEnde >= Convert.ToDateTime(dateTemp) & dateEnde.Subtract(Convert.ToDateTime(dateTemp)).Hours <= 12)
+                                    if (dateEnde >= Convert.ToDateTime(dateStringHeute) & dateEnde.Subtract(Convert.ToDateTime(dateStringHeute)).Hours <= 12)
                                     {
                                         mZeiterfassung.beginn = dateEnde.Hour.ToString("00") + ":" + dateEnde.Minute.ToString("00");
                                         lblStart.Text = mZeiterfassung.beginn;
@@ -991,7 +991,7 @@ public partial class KstModusAuswahl : ContentPage
                     {
                         if (sTitle.Equals("Möchten Sie die Pause starten?"))
                         {
-                            DateTime dateTemp = new DateTime();
+                            DateTime datePauseBeginn = new DateTime();
                             {
                                 if (mZeiterfassung.pause_beginn == new DateTime())
                                 {
@@ -1001,35 +1001,35 @@ public partial class KstModusAuswahl : ContentPage
                                     // branch at the fallback both rely on these two slots staying
                                     // in step.
                                     mZeiterfassung.pause_beginn1 = mZeiterfassung.pause_beginn;
-                                    dateTemp = mZeiterfassung.pause_beginn1;
+                                    datePauseBeginn = mZeiterfassung.pause_beginn1;
                                     mbPause[1] = true;
                                 }
                                 else if (mZeiterfassung.pause_beginn2 == new DateTime())
                                 {
                                     mZeiterfassung.pause_beginn2 = base_.DatumEuropa();
-                                    dateTemp = mZeiterfassung.pause_beginn2;
+                                    datePauseBeginn = mZeiterfassung.pause_beginn2;
                                     mbPause[2] = true;
                                 }
                                 else if (mZeiterfassung.pause_beginn3 == new DateTime())
                                 {
                                     mZeiterfassung.pause_beginn3 = base_.DatumEuropa();
-                                    dateTemp = mZeiterfassung.pause_beginn3;
+                                    datePauseBeginn = mZeiterfassung.pause_beginn3;
                                     mbPause[3] = true;
                                 }
                                 else if (mZeiterfassung.pause_beginn4 == new DateTime())
                                 {
                                     mZeiterfassung.pause_beginn4 = base_.DatumEuropa();
-                                    dateTemp = mZeiterfassung.pause_beginn4;
+                                    datePauseBeginn = mZeiterfassung.pause_beginn4;
                                     mbPause[4] = true;
                                 }
                                 else if (mZeiterfassung.pause_beginn5 == new DateTime())
                                 {
                                     mZeiterfassung.pause_beginn5 = base_.DatumEuropa();
-                                    dateTemp = mZeiterfassung.pause_beginn5;
+                                    datePauseBeginn = mZeiterfassung.pause_beginn5;
                                     mbPause[5] = true;
                                 }
                             }
-                            PauseSetzen(dateTemp);
+                            PauseSetzen(datePauseBeginn);
 
                             // The break start is saved at once with Pause=true. This stores it
                             // locally and sends it to the server, so an open break survives a
