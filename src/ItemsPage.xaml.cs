@@ -2544,11 +2544,11 @@ namespace CaltaRo
                                         }
                                         if (iAuto == 1)
                                         {
-                                            string dateStringHeuteHM = base_.DatumEuropa().ToShortDateString();
+                                            string dateStringHeute = base_.DatumEuropa().ToShortDateString();
                                             // Auto mode 1 only sets a begin within 12 hours after
                                             // today's midnight; TimeSpan.Hours drops days, so this
                                             // checks only the hour part.
-                                            if (actualTime >= Convert.ToDateTime(dateStringHeuteHM) && (actualTime.Subtract(Convert.ToDateTime(dateStringHeuteHM)).Hours <= 12))
+                                            if (actualTime >= Convert.ToDateTime(dateStringHeute) && (actualTime.Subtract(Convert.ToDateTime(dateStringHeute)).Hours <= 12))
                                             {
                                                 z.beginn = actualTime.Hour.ToString("00") + ":" + actualTime.Minute.ToString("00");
                                                 lblStart.Text = z.beginn;
