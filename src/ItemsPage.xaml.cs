@@ -2450,8 +2450,7 @@ namespace CaltaRo
                         // The work-order call comes before EingabeLeeren because that method clears
                         // miKst, miJahr, miAsnr and mbQRCode.
                         await Task.Delay(1000);
-                        bool bQRCode = mbQRCode;
-                        if (bQRCode)
+                        if (mbQRCode)
                         {
                             Models.Deklarationen.gIMessage.AufrufProTeam(Models.Deklarationen.webApi.benutzerEinstellungen.Firma, miJahr, miKst, miAsnr, 0, "");
                         }
