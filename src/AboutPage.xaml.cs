@@ -70,8 +70,8 @@ public partial class AboutPage : ContentPage
 
     private async Task<bool> FrageAsync()
     {
-        var cancelled = await DisplayAlert("Anmeldung", "Möchten sie die Anmeldung löschen?", "Ja", "Nein");
-        if (cancelled == true)
+        var bLoeschen = await DisplayAlert("Anmeldung", "Möchten sie die Anmeldung löschen?", "Ja", "Nein");
+        if (bLoeschen == true)
         {
             // The result is not awaited, so the alert returns true before registration has
             // finished.
@@ -175,14 +175,14 @@ public partial class AboutPage : ContentPage
     {
         try
         {
-            string archTAG = await DisplayPromptAsync("Sicherheitsabfrage", "Bitte geben Sie das Passwort ein.", "OK", "Cancel");
+            string sPasswort = await DisplayPromptAsync("Sicherheitsabfrage", "Bitte geben Sie das Passwort ein.", "OK", "Cancel");
             DateTime jetzt = CaltaRo.Services.base_.DatumEuropa();
             // A cancelled prompt returns null, which leaves the page unchanged.
-            if (archTAG != null)
+            if (sPasswort != null)
             {
                 // The accepted password is the day and month from DatumEuropa, each two digits: on
                 // 5 March it is "0503".
-                if (archTAG.Equals(jetzt.Day.ToString("00") + jetzt.Month.ToString("00")))
+                if (sPasswort.Equals(jetzt.Day.ToString("00") + jetzt.Month.ToString("00")))
                 {
                     CaltaRo.Views.FehlerPage fehlerp = null;
                     fehlerp = new CaltaRo.Views.FehlerPage();
