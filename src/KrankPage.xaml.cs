@@ -20,12 +20,12 @@ public partial class KrankPage : ContentPage
     /// Set on the first CamerasLoaded event so the camera is picked and started only once, even if
     /// the event fires again.
     /// </summary>
-    bool mb;
+    bool mbKamerasGeladen;
     /// <summary>
     /// Bytes of the captured sick-note photo. Only a Krankmeldung sends these; other titles send
     /// the signature stream instead.
     /// </summary>
-    private byte[] mb1;
+    private byte[] mFotoDaten;
     /// <summary>
     /// PNG of the signature pad, replaced after every completed stroke. It is reset to Stream.Null,
     /// not null, so the null check in SpeichernAsync still passes and an empty attachment is read.
@@ -133,10 +133,10 @@ public partial class KrankPage : ContentPage
     {
         try
         {
-            if (mb == false)
+            if (mbKamerasGeladen == false)
             {
                 cameraView.IsVisible = true;
-                mb = true;
+                mbKamerasGeladen = true;
 
                 // The first detected camera is used. 1280x720 is the requested preview size, and
                 // the same size is used in OnAppearing and CameraButton_Clicked.
@@ -251,7 +251,7 @@ public partial class KrankPage : ContentPage
             {
 
                 // On a return visit the camera stopped in OnDisappearing is restarted. Any photo
-                // taken before is still in mb1, but sending stays off until a new photo is taken.
+                // taken before is still in mFotoDaten, but sending stays off until a new photo is taken.
                 var result = await cameraView.StartCameraAsync(new Microsoft.Maui.Graphics.Size(1280, 720));
                 if (result == CameraResult.Success)
                 {
@@ -358,7 +358,7 @@ public partial class KrankPage : ContentPage
             cmbKrankGrund.SelectedIndex = 0;
             dpDatumVon.Date = DateTime.Now.Date;
             dpDatumBis.Date = DateTime.Now.Date;
-            // mb1 is not reset here, so the last photo stays available to a later Krankmeldung.
+            // mFotoDaten is not reset here, so the last photo stays available to a later Krankmeldung.
             mImageStream = Stream.Null;
             PhotoImage.Source = null;
         }
@@ -399,7 +399,7 @@ public partial class KrankPage : ContentPage
                 // The first capture is thrown away, and only the second capture is stored.
                 (await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG))?.Dispose();
                 using (var foto = await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.PNG))
-                    mb1 = ReadFully(foto);
+                    mFotoDaten = ReadFully(foto);
 
                 var result = await cameraView.StopCameraAsync();
                 if (result == CameraResult.Success)
@@ -492,9 +492,9 @@ public partial class KrankPage : ContentPage
                     {
                         try
                         {
-                            if (mb1 != null)
+                            if (mFotoDaten != null)
                             {
-                                firstAnlage.anlage = mb1.ToArray();
+                                firstAnlage.anlage = mFotoDaten.ToArray();
                             }
                         }
                         catch (Exception ex)
