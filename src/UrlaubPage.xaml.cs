@@ -15,7 +15,7 @@ public partial class UrlaubPage : ContentPage
     public UrlaubPage()
 	{
 		InitializeComponent();
-        UrlaubPage_("Urlaubsantrag", default, default);
+        UrlaubPage_(Deklarationen.Urlaubsantrag, default, default);
     }
 
     public UrlaubPage(string sTitel, DateTime datumbeginn, DateTime datumende)
