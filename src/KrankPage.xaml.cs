@@ -511,8 +511,7 @@ public partial class KrankPage : ContentPage
                             {
                                 // From the start: a send before may have read the stream to its end.
                                 mImageStream.Position = 0;
-                                byte[] newimagebytearray = ReadFully(mImageStream);
-                                firstAnlage.anlage = newimagebytearray.ToArray();
+                                firstAnlage.anlage = ReadFully(mImageStream).ToArray();
                             }
                         }
                         catch (Exception ex)

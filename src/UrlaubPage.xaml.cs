@@ -407,8 +407,7 @@ public partial class UrlaubPage : ContentPage
                             {
                                 // From the start: a send before may have read the stream to its end.
                                 ImageStream.Position = 0;
-                                var bb = ReadFully(ImageStream);
-                                anlage.anlage = bb.ToArray();
+                                anlage.anlage = ReadFully(ImageStream).ToArray();
                             }
                         }
 
