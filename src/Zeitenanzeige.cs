@@ -190,7 +190,7 @@ public partial class Zeitenanzeige : ContentPage
            
             if (lzeiterfassungsoll.Count > 0)
             {
-                bool bSollNichtGebucht = false;
+                bool bSollGebucht = false;
                 // Sorting by cost centre first keeps entries of one cost centre together, so its
                 // heading is shown only when ikst changes.
                 foreach (var lzsoll in lzeiterfassungsoll.OrderBy(kst => kst.kst).ThenBy(x => x.datum).ThenBy(t => t.beginn))
@@ -271,12 +271,12 @@ public partial class Zeitenanzeige : ContentPage
                     else
                     {
                         // The flag is set as soon as any entry was already booked.
-                        bSollNichtGebucht = true;
+                        bSollGebucht = true;
                     }
                 } // for
 
                 // Red marks a day where none of the planned entries was matched to a booking.
-                if (!bSollNichtGebucht)
+                if (!bSollGebucht)
                 {
                     za.ColorBackground = Colors.Red;
                 }                 
