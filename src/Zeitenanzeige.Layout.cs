@@ -331,36 +331,36 @@ public partial class Zeitenanzeige : ContentPage
 	private string PauseGesamtBerechnen(string pause, string pause1, string pause2, string pause3, string pause4, string pause5)
 	{
 		string sGesamt = "";
-		double iGesamtMinuten = 0;
+		double dGesamtStunden = 0;
 
 		try
 		{
 			if (pause1.Length > 0)
 			{
-				iGesamtMinuten += Services.base_.NullCut.Double_(pause1) / 60;
+				dGesamtStunden += Services.base_.NullCut.Double_(pause1) / 60;
 			}
 			if (pause2.Length > 0)
 			{
-				iGesamtMinuten += Services.base_.NullCut.Double_(pause2) / 60;
+				dGesamtStunden += Services.base_.NullCut.Double_(pause2) / 60;
 			}
 			if (pause3.Length > 0)
 			{
-				iGesamtMinuten += Services.base_.NullCut.Double_(pause3) / 60;
+				dGesamtStunden += Services.base_.NullCut.Double_(pause3) / 60;
 			}
 			if (pause4.Length > 0)
 			{
-				iGesamtMinuten += Services.base_.NullCut.Double_(pause4) / 60;
+				dGesamtStunden += Services.base_.NullCut.Double_(pause4) / 60;
 			}
 				if (pause5.Length > 0)
 				{
-					iGesamtMinuten += Services.base_.NullCut.Double_(pause5) / 60;
+					dGesamtStunden += Services.base_.NullCut.Double_(pause5) / 60;
 				}
 
 				// No text is produced when the break total is zero, so days without breaks show
 				// nothing.
-				if (iGesamtMinuten > 0)
+				if (dGesamtStunden > 0)
 			{
-				sGesamt = "   Pause " + DecimalToTime(iGesamtMinuten);
+				sGesamt = "   Pause " + DecimalToTime(dGesamtStunden);
 			}
 		}
 		catch (Exception ex)
