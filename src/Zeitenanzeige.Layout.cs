@@ -283,29 +283,29 @@ public partial class Zeitenanzeige : ContentPage
 
 		try
 		{
-			double sArbeitszeit = 0;
+			double dArbeitszeit = 0;
 			if (zeit.ende.Length > 0)
 			{
 				// Hours as a fraction, for example 08:00 to 16:30 gives 8.5.
-				sArbeitszeit = ((DateTime.Parse(zeit.ende).Subtract(DateTime.Parse(zeit.beginn))).TotalMinutes) / 60;
+				dArbeitszeit = ((DateTime.Parse(zeit.ende).Subtract(DateTime.Parse(zeit.beginn))).TotalMinutes) / 60;
 
 				if (DateTime.Parse(zeit.beginn) > DateTime.Parse(zeit.ende))
 				{
 					// A begin later than the end is taken as a shift past midnight, so 24 hours
 					// are added, for example 22:00 to 06:00 gives -16 + 24 = 8.
-					sArbeitszeit += 24;
+					dArbeitszeit += 24;
 				}
 			}
 
 			if (zeit.pause1.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(zeit.pause) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(zeit.pause) / 60;
 			}
 			// With an end time present the value is kept even when it is zero or negative after
 			// breaks.
-			if (sArbeitszeit > 0 | zeit.ende.Length > 0)
+			if (dArbeitszeit > 0 | zeit.ende.Length > 0)
 			{
-				zeitFormatted = sArbeitszeit;
+				zeitFormatted = dArbeitszeit;
 			}
 
 		}
@@ -386,41 +386,41 @@ public partial class Zeitenanzeige : ContentPage
 
 		try
 		{
-			double sArbeitszeit = 0;
+			double dArbeitszeit = 0;
 			if (ende.Length > 0)
 			{
-				sArbeitszeit = ((DateTime.Parse(ende).Subtract(DateTime.Parse(beginn))).TotalMinutes) / 60;
+				dArbeitszeit = ((DateTime.Parse(ende).Subtract(DateTime.Parse(beginn))).TotalMinutes) / 60;
 
 				if (DateTime.Parse(beginn) > DateTime.Parse(ende))
 				{
-					sArbeitszeit += 24;
+					dArbeitszeit += 24;
 				}
 			}
 
 			if (pause1.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(pause1) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(pause1) / 60;
 			}
 			if (pause2.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(pause2) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(pause2) / 60;
 			}
 			if (pause3.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(pause3) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(pause3) / 60;
 			}
 			if (pause4.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(pause4) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(pause4) / 60;
 			}
 			if (pause5.Length > 0)
 			{
-				sArbeitszeit -= Services.base_.NullCut.Double_(pause5) / 60;
+				dArbeitszeit -= Services.base_.NullCut.Double_(pause5) / 60;
 			}
 
-			if (sArbeitszeit > 0 | ende.Length > 0)
+			if (dArbeitszeit > 0 | ende.Length > 0)
 			{
-				sArbeitszeitFormatted = Math.Round(sArbeitszeit, 2).ToString();
+				sArbeitszeitFormatted = Math.Round(dArbeitszeit, 2).ToString();
 			}
 			// A result of exactly zero is shown as "0,00" so it matches two decimal places with a
 			// comma.
