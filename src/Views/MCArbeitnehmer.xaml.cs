@@ -250,14 +250,14 @@ public partial class MCArbeitnehmer : ContentPage
             // number 5678.
             if (s.Length > 0)
             {
-                List<string> stringSeparators = s.Split(' ').ToList();
-                var ListeKunden_ = new ObservableCollection<Models.Arbeitnehmer>(Items_);
-                var NeueListeKunden = new ObservableCollection<Models.Arbeitnehmer>();
+                List<string> lstSuchbegriffe = s.Split(' ').ToList();
+                var ListeArbeitnehmer_ = new ObservableCollection<Models.Arbeitnehmer>(Items_);
+                var NeueListeArbeitnehmer = new ObservableCollection<Models.Arbeitnehmer>();
 
-                foreach (var An in ListeKunden_)
+                foreach (var An in ListeArbeitnehmer_)
                 {
                     List<bool> lstSuch = new List<bool>();
-                    foreach (String strSuch in stringSeparators)
+                    foreach (String strSuch in lstSuchbegriffe)
                     {
                         // Repeated spaces give empty words, which are skipped. Text made only of
                         // spaces leaves lstSuch empty, so no employee matches.
@@ -275,29 +275,29 @@ public partial class MCArbeitnehmer : ContentPage
                             }
                         }
                     }
-                    bool boUb = false;
+                    bool bAlleGefunden = false;
                     if (lstSuch.Count > 0)
                     {
-                        boUb = true;
+                        bAlleGefunden = true;
                         foreach (var lstb in lstSuch)
                         {
                             if (!lstb)
                             {
-                                boUb = false; break;
+                                bAlleGefunden = false; break;
                             }
                         }
                     }
-                    if (boUb)
+                    if (bAlleGefunden)
                     {
-                        NeueListeKunden.Add(An);
+                        NeueListeArbeitnehmer.Add(An);
                     }
                 }
 
 
-                if (NeueListeKunden != null)
+                if (NeueListeArbeitnehmer != null)
                 {
                     Items.Clear();
-                    foreach (var item in new ObservableCollection<Models.Arbeitnehmer>(NeueListeKunden))
+                    foreach (var item in new ObservableCollection<Models.Arbeitnehmer>(NeueListeArbeitnehmer))
                         Items.Add(item);
                 }
                 else
