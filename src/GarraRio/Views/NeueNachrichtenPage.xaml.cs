@@ -176,8 +176,8 @@ namespace GarraRio.Views
                 }
 
                 txtNachricht.Text=Item.Text;
-                // These are assigned after the branches, so they override the value set at line
-                // 120 whenever the message comes from someone else.
+                // These are assigned after the branches, so they override the value set before
+                // them whenever the message comes from someone else.
                 txtNachrichtVon.Text = ansgabeName;                
                 txtNachrichtAn.Text = empfaengerName;
 
