@@ -15,7 +15,7 @@ public partial class UrlaubPage : ContentPage
     public UrlaubPage()
 	{
 		InitializeComponent();
-        UrlaubPage_("Urlaubsantrag", default, default);
+        UrlaubPage_(Deklarationen.Urlaubsantrag, default, default);
     }
 
     public UrlaubPage(string sTitel, DateTime datumbeginn, DateTime datumende)
@@ -407,8 +407,7 @@ public partial class UrlaubPage : ContentPage
                             {
                                 // From the start: a send before may have read the stream to its end.
                                 ImageStream.Position = 0;
-                                var bb = ReadFully(ImageStream);
-                                anlage.anlage = bb.ToArray();
+                                anlage.anlage = ReadFully(ImageStream).ToArray();
                             }
                         }
 
