@@ -266,7 +266,7 @@ public partial class KrankPage : ContentPage
                 this.Title = msTitle;
                 // Reason fields are loaded only when online, because they come from the user
                 // settings.
-                ResturlaubAnzeigen();
+                KrankGruendeAnzeigen();
             }
             else
             {
@@ -284,7 +284,7 @@ public partial class KrankPage : ContentPage
     /// Fills the reason picker. Index 0 is always "kein Grund", and after it come the non-empty
     /// settings krkgrund1..10 in order. EingabeLeeren relies on index 0.
     /// </summary>
-    private async void ResturlaubAnzeigen()
+    private async void KrankGruendeAnzeigen()
     {
         try
         {
